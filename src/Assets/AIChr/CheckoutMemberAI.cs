@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.AI;
+
+public class CheckoutMemberAI : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}
