@@ -1644,6 +1644,7 @@ public static partial class GameData
 
 	public enum ChatType {
 		CHAT = 0,
+		TEXT = CHAT,
 		VOICE = 1,
 		STICKER = 2,
 	}

@@ -656,6 +656,7 @@ public class MainCustomerAI : MonoBehaviour
         checkOutQueue,
         checkOut,
         readyToLeave,
+        paidBill = readyToLeave,
         readyToleaveWalk,
         leaveStore,
         leaveStoreWalk,

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using GameData;
+using static GameData;
 
 public class AppearancePicture : MonoBehaviour
 {

@@ -72,7 +72,7 @@ public class ErrorHandle
         }
     }
 
-    public static void OnError(long errorCode, string handleCode, UnityAction errorAction, string[] para)
+    public static void OnError(long errorCode, string handleCode, UnityAction errorAction = null, string[] para = null)
     {
         string message = "";
 

@@ -1,9 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameData;
+using static GameData;
 using SimpleJSON;
 using StateComplete;
-using FileData;
+using static FileData;
 using Firebase.Analytics;
 
 

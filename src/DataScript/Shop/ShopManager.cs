@@ -4,7 +4,7 @@ using DStore;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using FileData;
+using static FileData;
 using SimpleJSON;
 
 public class ShopManager : MonoBehaviour

@@ -150,10 +150,10 @@ public class GotoManager : Singleton<GotoManager>
     {
         Action action = () =>
         {
-            if (SocialManager.Instance.GetStreetData(StreetType.OPEN_SEND) == null)
+            if (SocialManager.Instance.GetStreetData((int)SocialScript.StreetType.FRIEND) == null)
             {
               
-                SocialRequest request = SocialRequest.GetStreetData(StreetType.OPEN_SEND);
+                SocialRequest request = SocialRequest.GetStreetData((int)SocialScript.StreetType.FRIEND);
                 request.SetCompleteAction(() =>
                 {
                     UIManager.Instance.ShowPanel("SendGiftPanel");

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using FileData;
+using static FileData;
 using DStore;
 
 using Random = UnityEngine.Random;

@@ -1,6 +1,6 @@
 using SimpleJSON;
 using UnityEngine;
-using GameData;
+using static GameData;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -250,7 +250,7 @@ public class GameResponseParser
                 if (body["punish"] != null)
                 {
                     InfoManager.Instance.bPunish = true;
-                    DNetworkRequest request = new GeneralGetRequest("game/player/updatePunish");
+                    GameRequest request = new GeneralGetRequest("game/player/updatePunish");
                     DNetworkManager.Instance.PushRequest(request).StartSend();
                 }
 

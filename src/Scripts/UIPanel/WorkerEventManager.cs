@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using FileData;
-using GameData;
+using static FileData;
+using static GameData;
 
 public class WorkerEventManager : MonoBehaviour {
 	public System.Action preAction;

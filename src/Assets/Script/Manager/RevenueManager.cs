@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DataDefine;
-using GameData;
-using FileData;
+using static GameData;
+using static FileData;
 using SimpleJSON;
 
 /// <summary>

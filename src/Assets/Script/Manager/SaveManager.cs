@@ -24,7 +24,7 @@ public class SaveManager {
         PlayerPrefs.Save();
     }
 
-    public static T Load<T>(bool bPrefix, string _loadName, T defaultValue) {
+    public static T Load<T>(bool bPrefix, string _loadName, T defaultValue = default(T)) {
         var loadName = GetName(bPrefix, _loadName);
         if (typeof(T) == typeof(string)) {
             return (T)System.Convert.ChangeType(PlayerPrefs.GetString(loadName, defaultValue.ToString()), typeof(T));

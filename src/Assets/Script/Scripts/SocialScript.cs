@@ -5,14 +5,14 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using DStore;
-using GameData;
+using static GameData;
 using UnityEngine.Events;
 using UnityEngine.UI.Extensions;
 
 
 public class SocialScript : MonoBehaviour {
     public enum StreetType {
-        MYSELF, FRIEND = 101, ADDRESS = 201, FOLLOW = 301, NEIGHBOR = 401, FATE = 501, GOTO = 601
+        MYSELF, OTHERS_STREET = MYSELF, FRIEND = 101, ADDRESS = 201, FOLLOW = 301, NEIGHBOR = 401, FATE = 501, GOTO = 601
     }
 
     [Header("Profile")]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using DStore;
+using static GameData;
 using System.Linq;
 
 public class UserManager : UserDataManager {
@@ -748,6 +749,12 @@ public class UserManager : UserDataManager {
 		return own;
 	}
 
+	public bool CheckCreateOrUpgradeShelf(int shelf_id) {
+		for (int level = 1; DataManager.Instance.GetShelfDataById (shelf_id).HasLevelData (level); level++)
+			if (CheckCreateOrUpgradeShelf (shelf_id, level)) return true;
+		return false;
+	}
+
 	public bool CheckCreateOrUpgradeShelf(int shelf_id, int shelf_level) {
 		FileData.ShelfFileData shelfData = DataManager.Instance.GetShelfDataById (shelf_id);
 
@@ -962,7 +969,7 @@ public class UserManager : UserDataManager {
 		return CheckResourceEnough (false, bPushRequest, type, cost);
 	}
 
-	public bool CheckResourceEnoughWithError(int type, int cost, bool bPushRequest) {
+	public bool CheckResourceEnoughWithError(int type, int cost, bool bPushRequest = false) {
 		return CheckResourceEnough (true, bPushRequest, type, cost);
 	}
 
@@ -970,7 +977,7 @@ public class UserManager : UserDataManager {
 		return CheckResourceEnough (false, bPushRequest, list.ToArray ());
 	}
 
-	public bool CheckResourceEnoughWithError(List<int> list, bool bPushRequest) {
+	public bool CheckResourceEnoughWithError(List<int> list, bool bPushRequest = false) {
 		return CheckResourceEnough (true, bPushRequest, list.ToArray ());
 	}
 
@@ -1012,7 +1019,7 @@ public class UserManager : UserDataManager {
 			if(states.IndexOf(ResourceEnoughState.SETTLE) >= 0) {
 				// Settle
 				GeneralPostRequest req = GeneralPostRequest.CalculateRevenue();
-				DStore.DNetworkManager.Instance.PushRequest(req);
+				DNetworkManager.Instance.PushRequest(req);
 			}
 			return true;
 		}

@@ -1,5 +1,5 @@
 using DStore;
-using GameData;
+using static GameData;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

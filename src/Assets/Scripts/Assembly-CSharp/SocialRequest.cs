@@ -22,7 +22,7 @@ public class SocialRequest : GameRequest
 
     }
 
-    public static SocialRequest GetStreetData(int streetType, string index)
+    public static SocialRequest GetStreetData(int streetType, string index = "")
     {
         SocialRequest request = new SocialRequest();
         request.type = RequestType.GET_STREET_DATA;

@@ -102,7 +102,7 @@ public class AudioSourceManager : MonoBehaviour
         PlayLoopingMusic(audioName, 0.85f, 1.0f, false);
     }
 
-    public void PlayLoopingMusic(string audioName, float volumeScale, float fadeSeconds, bool persist)
+    public void PlayLoopingMusic(string audioName, float volumeScale, float fadeSeconds = 1.0f, bool persist = false)
     {
         var obj = GameObject.Instantiate(AssetManager.Instance.GetPrefab(audioName, string.Empty), transform);
         SoundManager.PlayLoopingMusic(obj.GetComponent<AudioSource>(), volumeScale, fadeSeconds, persist);

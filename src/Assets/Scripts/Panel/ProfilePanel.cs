@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using RallaLin;
-using GameData;
+using static GameData;
 using UnityEngine.UI;
 
 public class ProfilePanel : MonoBehaviour {

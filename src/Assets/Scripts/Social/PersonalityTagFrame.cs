@@ -50,7 +50,7 @@ public class PersonalityTagFrame : MonoBehaviour {
         selectObj.SetActive(_bSelect && _canSelect);
     }
 
-    public void InitData(int __id, bool __bSelect, bool __canSelect) {
+    public void InitData(int __id, bool __bSelect = false, bool __canSelect = false) {
         _id = __id;
         _bSelect = __bSelect;
         _canSelect = __canSelect;

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using FileData;
+using static FileData;
 using UnityEngine.UI;
 using UnityEngine.Events;
 

@@ -458,7 +458,7 @@ public class UIManager : MonoBehaviour
         returnButton.SetActive(active);
     }
 
-    public void SetReturnButtonAction(UnityAction action, string text = "", bool actionOnce = true)
+    public void SetReturnButtonAction(UnityAction action = null, string text = "", bool actionOnce = true)
     {
         hasReturnAction = (action == null) ? false : true;
         bReturnActionOnce = actionOnce;
@@ -1219,7 +1219,7 @@ public class UIManager : MonoBehaviour
         mainScript.UpdateButtonScripte(type);
     }
 
-    public void SetMainUIButtonVisible(bool active, bool bAnimation)
+    public void SetMainUIButtonVisible(bool active, bool bAnimation = true)
     {
         Debug.Log("SetMainUIButtonVisible : " + active);
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using GameData;
+using static GameData;
 using RallaLin;
 using System.Collections;
 

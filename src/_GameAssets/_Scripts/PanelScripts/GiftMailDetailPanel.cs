@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using RallaLin;
-using GameData;
+using static GameData;
 
 public class GiftMailDetailPanel : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using GameData;
+using static GameData;
 using System;
 using RallaLin;
 

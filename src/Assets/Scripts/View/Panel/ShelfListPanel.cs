@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FileData;
-using GameData;
+using static FileData;
+using static GameData;
 using DStore;
 using System.Collections.Generic;
 

@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using RallaLin;
-using FileData;
-using GameData;
+using static FileData;
+using static GameData;
 
 public class ArrangeUI : MonoBehaviour
 {

@@ -1,0 +1,209 @@
+// Engine stand-in: Resources and the prefab library. Prefabs are built from one plain description file,
+// Assets/Resources/prefabs.txt: a line per object, "Name: Component Component ...", children indented
+// under their parent. Null serialized reference fields are then filled as DESIGN.md says: bound to a
+// child of the field's name where one fits, else a blank object of the field's type. Art is a blank
+// placeholder named after the asset.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path, Type type)
+        {
+            if (type == typeof(TextAsset))
+                return PrefabLibrary.LoadText(Path.Combine(Application.dataPath, "Resources", path));
+            if (type == typeof(GameObject) || type == typeof(Object) || typeof(Component).IsAssignableFrom(type))
+            {
+                var go = PrefabLibrary.Get(path);
+                if (go == null) { Debug.LogWarning("Resources.Load: no prefab '" + path + "'"); return null; }
+                return typeof(Component).IsAssignableFrom(type) ? (Object)go.GetComponent(type) : go;
+            }
+            return PrefabLibrary.Placeholder(type, Path.GetFileName(path));
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object { var o = Load<T>(path); return o == null ? new T[0] : new[] { o }; }
+
+        public static void UnloadUnusedAssets() { }
+        public static void UnloadAsset(Object asset) { }
+    }
+
+    public static class PrefabLibrary
+    {
+        class Node
+        {
+            public string name;
+            public List<string> components = new List<string>();
+            public List<Node> children = new List<Node>();
+        }
+
+        static Dictionary<string, Node> descriptions;
+        static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
+        static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
+
+        static PrefabLibrary() { PlayerLoop.OnReset += () => { descriptions = null; built.Clear(); }; }
+
+        public static string DescriptionFile { get { return Path.Combine(Application.dataPath, "Resources", "prefabs.txt"); } }
+
+        static Dictionary<string, Node> Descriptions
+        {
+            get
+            {
+                if (descriptions != null) return descriptions;
+                descriptions = new Dictionary<string, Node>();
+                if (!File.Exists(DescriptionFile)) return descriptions;
+                var stack = new List<KeyValuePair<int, Node>>();
+                foreach (var raw in File.ReadAllLines(DescriptionFile))
+                {
+                    var trimmed = raw.Trim();
+                    if (trimmed.Length == 0 || trimmed.StartsWith("#")) continue;
+                    int indent = raw.Length - raw.TrimStart().Length;
+                    int colon = trimmed.IndexOf(':');
+                    var node = new Node { name = colon < 0 ? trimmed : trimmed.Substring(0, colon).Trim() };
+                    if (colon >= 0)
+                        node.components.AddRange(trimmed.Substring(colon + 1).Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+                    while (stack.Count > 0 && stack[stack.Count - 1].Key >= indent) stack.RemoveAt(stack.Count - 1);
+                    if (stack.Count == 0) descriptions[node.name] = node;
+                    else stack[stack.Count - 1].Value.children.Add(node);
+                    stack.Add(new KeyValuePair<int, Node>(indent, node));
+                }
+                return descriptions;
+            }
+        }
+
+        /// <summary>True when the description names this prefab (by full path or by its last part).</summary>
+        public static bool Has(string path) { return Find(path) != null; }
+
+        static Node Find(string path)
+        {
+            Node n;
+            if (Descriptions.TryGetValue(path, out n)) return n;
+            var last = path.Replace('\\', '/').Split('/').Last();
+            if (last.EndsWith(".prefab")) last = last.Substring(0, last.Length - 7);
+            return Descriptions.TryGetValue(last, out n) ? n : null;
+        }
+
+        /// <summary>The prefab asset (not in any scene, not awake) built from the description, or null.</summary>
+        public static GameObject Get(string path)
+        {
+            GameObject go;
+            if (built.TryGetValue(path, out go) && go != null) return go;
+            var node = Find(path);
+            if (node == null) return null;
+            go = Build(node, null);
+            Fill(go);
+            built[path] = go;
+            return go;
+        }
+
+        static GameObject Build(Node node, GameObject parent)
+        {
+            var types = node.components.Select(ResolveType).Where(t => t != null).ToList();
+            bool rect = types.Any(t => typeof(RectTransform).IsAssignableFrom(t) || IsUiType(t))
+                        || (parent != null && parent.transform is RectTransform);
+            var go = new GameObject(node.name, rect, true) { isAsset = parent == null };
+            if (parent != null) go.transform.AttachTo(parent.transform);
+            foreach (var t in types)
+                if (!typeof(Transform).IsAssignableFrom(t) && go.GetComponent(t) == null) go.AddComponentInternal(t);
+            foreach (var child in node.children) Build(child, go);
+            return go;
+        }
+
+        static bool IsUiType(Type t) { return t.Namespace != null && t.Namespace.StartsWith("UnityEngine.UI"); }
+
+        internal static Type ResolveType(string name)
+        {
+            Type t;
+            if (typeCache.TryGetValue(name, out t)) return t;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                t = asm.GetType(name) ?? asm.GetType("UnityEngine." + name) ?? asm.GetType("UnityEngine.UI." + name)
+                    ?? asm.GetType("UnityEngine.AI." + name) ?? asm.GetType("UnityEngine.EventSystems." + name) ?? asm.GetType("UnityEngine.UI.Extensions." + name);
+                if (t != null && typeof(Component).IsAssignableFrom(t)) break;
+                t = null;
+            }
+            if (t == null) Debug.LogWarning("Prefab description names an unknown component: " + name);
+            typeCache[name] = t;
+            return t;
+        }
+
+        /// <summary>Fills the null serialized fields of every script in the tree (see the file's header).</summary>
+        public static void Fill(GameObject root)
+        {
+            foreach (var comp in root.ComponentsInChildren(typeof(MonoBehaviour), true).ToList())
+            {
+                if (comp.GetType().Assembly == typeof(Object).Assembly) continue;
+                foreach (var f in Object.SerializedFields(comp.GetType()))
+                {
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType) || (Object)f.GetValue(comp) != null) continue;
+                    f.SetValue(comp, Blank(f.FieldType, f.Name, comp.gameObject));
+                }
+            }
+        }
+
+        static Object Blank(Type type, string fieldName, GameObject owner)
+        {
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                var match = owner.ComponentsInChildren(typeof(Transform), true).Cast<Transform>()
+                    .FirstOrDefault(t => t.gameObject != owner && string.Equals(t.name, fieldName, StringComparison.OrdinalIgnoreCase)
+                                         && (type == typeof(GameObject) || t.gameObject.GetComponent(type) != null));
+                GameObject target = match != null ? match.gameObject : null;
+                if (target == null)
+                {
+                    if (type == typeof(Transform) || type == typeof(RectTransform) && owner.transform is RectTransform)
+                        target = owner.ComponentsInChildren(typeof(Transform), true).Cast<Transform>()
+                            .Where(t => t.gameObject != owner && string.Equals(t.name, fieldName, StringComparison.OrdinalIgnoreCase))
+                            .Select(t => t.gameObject).FirstOrDefault();
+                }
+                if (target == null)
+                {
+                    if (type.IsAbstract) return null;
+                    target = new GameObject(fieldName, owner.transform is RectTransform || IsUiType(type), true);
+                    target.transform.AttachTo(owner.transform);
+                    if (type != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(type)) target.AddComponentInternal(type);
+                    Fill(target);
+                }
+                if (type == typeof(GameObject)) return target;
+                return typeof(Transform).IsAssignableFrom(type) ? target.transform : target.GetComponent(type);
+            }
+            return Placeholder(type, fieldName);
+        }
+
+        /// <summary>A blank asset (sprite, texture, clip, material, ...) named after the asset.</summary>
+        public static Object Placeholder(Type type, string name)
+        {
+            if (type.IsAbstract || type == typeof(Object)) return null;
+            var o = (Object)Activator.CreateInstance(type, true);
+            o.name = name;
+            return o;
+        }
+
+        internal static TextAsset LoadText(string pathWithoutExtension)
+        {
+            foreach (var ext in new[] { "", ".json", ".txt", ".bytes", ".csv" })
+                if (File.Exists(pathWithoutExtension + ext))
+                    return new TextAsset(File.ReadAllText(pathWithoutExtension + ext)) { name = Path.GetFileName(pathWithoutExtension) };
+            return null;
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly string content;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { content = text; }
+        public string text { get { return content; } }
+        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
+        public override string ToString() { return content; }
+    }
+}
