@@ -86,8 +86,8 @@ namespace GameServer
 
         JToken Read(string file)
         {
-            string path = Path.Combine(folder, file);
-            if (!File.Exists(path)) return null;
+            string path = folder.Split(Path.PathSeparator).Select(f => Path.Combine(f, file)).FirstOrDefault(File.Exists);
+            if (path == null) return null;
             try { return Server.ParseJson(File.ReadAllText(path).TrimStart('\uFEFF')); }
             catch (Newtonsoft.Json.JsonException) { return null; }
         }

@@ -32,6 +32,19 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
         UnityPurchasing.Initialize(this, builder);
     }
 
+    // A buy button (GiftPackItem, BuySoySauceItem): the store asks for payment; the answer comes to
+    // ProcessPurchase or OnPurchaseFailed, and the waiting mask stays up until then
+    public void BuyProduct(string productId)
+    {
+        if (controller == null)
+        {
+            Debug.Log("BuyProduct : the store is not open, " + productId);
+            return;
+        }
+        UIManager.Instance.SetWaitingPurchase(true);
+        controller.InitiatePurchase(productId);
+    }
+
     // The server has credited the purchase: the store may finish it
     public void ConfirmPendingPurchase()
     {

@@ -137,6 +137,7 @@ namespace UnityEngine
                 var copy = go.AddComponentInternal(comp.GetType());
                 if (comp is Behaviour) ((Behaviour)copy).SetEnabledSilently(((Behaviour)comp).enabled);
                 map[comp] = copy;
+                PlayerLoop.ComponentAdded(copy);
             }
             foreach (Transform child in source.transform)
             {

@@ -1,14 +1,18 @@
 // Engine stand-in: Resources and the prefab library. Prefabs are built from one plain description file,
 // Assets/Resources/prefabs.txt: a line per object, "Name: Component Component ...", children indented
-// under their parent. Null serialized reference fields are then filled as DESIGN.md says: bound to a
-// child of the field's name where one fits, else a blank object of the field's type. Art is a blank
-// placeholder named after the asset.
+// under their parent. Among the components: "!inactive" makes the object start inactive, "tag=T" and
+// "layer=N" set those, "field=path/from/root" binds a script's reference field, "field*N" gives an array
+// field N elements (children field_0 ... where they exist, else blanks).
+// Null serialized reference fields are then filled as DESIGN.md says (see Bind): bound to an object of the
+// field's name where one fits, else a blank object of the field's type. Art is a blank placeholder named
+// after the asset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using UnityEngine.UI;
 
 namespace UnityEngine
 {
@@ -42,6 +46,7 @@ namespace UnityEngine
         class Node
         {
             public string name;
+            public bool inactive;
             public List<string> components = new List<string>();
             public List<Node> children = new List<Node>();
         }
@@ -50,7 +55,7 @@ namespace UnityEngine
         static readonly Dictionary<string, GameObject> built = new Dictionary<string, GameObject>();
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
 
-        static PrefabLibrary() { PlayerLoop.OnReset += () => { descriptions = null; built.Clear(); }; }
+        static PrefabLibrary() { PlayerLoop.OnReset += () => { descriptions = null; built.Clear(); nodes.Clear(); }; }
 
         public static string DescriptionFile { get { return Path.Combine(Application.dataPath, "Resources", "prefabs.txt"); } }
 
@@ -71,6 +76,7 @@ namespace UnityEngine
                     var node = new Node { name = colon < 0 ? trimmed : trimmed.Substring(0, colon).Trim() };
                     if (colon >= 0)
                         node.components.AddRange(trimmed.Substring(colon + 1).Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+                    node.inactive = node.components.Remove("!inactive");
                     while (stack.Count > 0 && stack[stack.Count - 1].Key >= indent) stack.RemoveAt(stack.Count - 1);
                     if (stack.Count == 0) descriptions[node.name] = node;
                     else stack[stack.Count - 1].Value.children.Add(node);
@@ -105,12 +111,21 @@ namespace UnityEngine
             return go;
         }
 
+        static readonly Dictionary<GameObject, Node> nodes = new Dictionary<GameObject, Node>();
+
         static GameObject Build(Node node, GameObject parent)
         {
-            var types = node.components.Select(ResolveType).Where(t => t != null).ToList();
+            var types = node.components.Where(c => c.IndexOf('=') < 0 && c.IndexOf('*') < 0).Select(ResolveType).Where(t => t != null).ToList();
             bool rect = types.Any(t => typeof(RectTransform).IsAssignableFrom(t) || IsUiType(t))
                         || (parent != null && parent.transform is RectTransform);
             var go = new GameObject(node.name, rect, true) { isAsset = parent == null };
+            nodes[go] = node;
+            if (node.inactive) go.SetActiveSilently(false);
+            foreach (var c in node.components)
+            {
+                if (c.StartsWith("tag=")) go.tag = c.Substring(4);
+                else if (c.StartsWith("layer=")) go.layer = int.Parse(c.Substring(6));
+            }
             if (parent != null) go.transform.AttachTo(parent.transform);
             foreach (var t in types)
                 if (!typeof(Transform).IsAssignableFrom(t) && go.GetComponent(t) == null) go.AddComponentInternal(t);
@@ -136,47 +151,89 @@ namespace UnityEngine
             return t;
         }
 
-        /// <summary>Fills the null serialized fields of every script in the tree (see the file's header).</summary>
+        static string Token(GameObject go, string field, char sep)
+        {
+            Node node;
+            if (!nodes.TryGetValue(go, out node)) return null;
+            var prefix = field + sep;
+            var token = node.components.FirstOrDefault(c => c.StartsWith(prefix, StringComparison.Ordinal));
+            return token == null ? null : token.Substring(prefix.Length);
+        }
+
+        /// <summary>Fills the null serialized fields of every script in the tree (see the file's header), and gives
+        /// audio sources and renderers a blank clip or material.</summary>
         public static void Fill(GameObject root)
         {
-            foreach (var comp in root.ComponentsInChildren(typeof(MonoBehaviour), true).ToList())
+            var all = root.ComponentsInChildren(typeof(Transform), true).Cast<Transform>().Select(t => t.gameObject).ToList();
+            foreach (var comp in root.ComponentsInChildren(typeof(Component), true).ToList())
             {
-                if (comp.GetType().Assembly == typeof(Object).Assembly) continue;
+                if (comp is AudioSource && ((AudioSource)comp).clip == null) ((AudioSource)comp).clip = (AudioClip)Placeholder(typeof(AudioClip), comp.name);
+                if (comp is Renderer && ((Renderer)comp).sharedMaterial == null) ((Renderer)comp).sharedMaterial = (Material)Placeholder(typeof(Material), comp.name);
+                if (!(comp is MonoBehaviour) || comp.GetType().Assembly == typeof(Object).Assembly) continue;
                 foreach (var f in Object.SerializedFields(comp.GetType()))
                 {
+                    var element = f.FieldType.IsArray ? f.FieldType.GetElementType()
+                        : f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+                    if (element != null && typeof(Object).IsAssignableFrom(element))
+                    {
+                        var list = f.GetValue(comp) as IList;
+                        if (list != null && list.Count > 0) continue;
+                        var count = Token(comp.gameObject, f.Name, '*');
+                        var items = new List<Object>();
+                        for (int i = 0; count != null ? i < int.Parse(count) : all.Any(g => g.name == f.Name + "_" + i); i++)
+                            items.Add(Bind(element, f.Name + "_" + i, comp, all, true));
+                        var value = Array.CreateInstance(element, items.Count);
+                        for (int i = 0; i < items.Count; i++) value.SetValue(items[i], i);
+                        f.SetValue(comp, f.FieldType.IsArray ? (object)value : Activator.CreateInstance(f.FieldType, value));
+                        continue;
+                    }
                     if (!typeof(Object).IsAssignableFrom(f.FieldType) || (Object)f.GetValue(comp) != null) continue;
-                    f.SetValue(comp, Blank(f.FieldType, f.Name, comp.gameObject));
+                    f.SetValue(comp, Bind(f.FieldType, f.Name, comp, all, false));
                 }
             }
         }
 
-        static Object Blank(Type type, string fieldName, GameObject owner)
+        static Object Pick(Type type, GameObject go)
         {
-            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            if (go == null) return null;
+            if (type == typeof(GameObject)) return go;
+            if (type == typeof(RectTransform)) go.UseRectTransform();
+            return typeof(Transform).IsAssignableFrom(type) ? go.transform : go.GetComponent(type);
+        }
+
+        // A reference field: an explicit "field=path" on the owner's line, a child of the field's name, an object of
+        // that name anywhere in the prefab, the owner's own component (not for texts and images), the only object
+        // in the prefab that has the type, else a blank child (never a blank game script: that stays null).
+        static Object Bind(Type type, string fieldName, Component owner, List<GameObject> all, bool element)
+        {
+            var path = element ? null : Token(owner.gameObject, fieldName, '=');
+            if (path != null)
             {
-                var match = owner.ComponentsInChildren(typeof(Transform), true).Cast<Transform>()
-                    .FirstOrDefault(t => t.gameObject != owner && string.Equals(t.name, fieldName, StringComparison.OrdinalIgnoreCase)
-                                         && (type == typeof(GameObject) || t.gameObject.GetComponent(type) != null));
-                GameObject target = match != null ? match.gameObject : null;
-                if (target == null)
-                {
-                    if (type == typeof(Transform) || type == typeof(RectTransform) && owner.transform is RectTransform)
-                        target = owner.ComponentsInChildren(typeof(Transform), true).Cast<Transform>()
-                            .Where(t => t.gameObject != owner && string.Equals(t.name, fieldName, StringComparison.OrdinalIgnoreCase))
-                            .Select(t => t.gameObject).FirstOrDefault();
-                }
-                if (target == null)
-                {
-                    if (type.IsAbstract) return null;
-                    target = new GameObject(fieldName, owner.transform is RectTransform || IsUiType(type), true);
-                    target.transform.AttachTo(owner.transform);
-                    if (type != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(type)) target.AddComponentInternal(type);
-                    Fill(target);
-                }
-                if (type == typeof(GameObject)) return target;
-                return typeof(Transform).IsAssignableFrom(type) ? target.transform : target.GetComponent(type);
+                var t = all[0].transform.Find(path);
+                return t == null ? null : Pick(type, t.gameObject);
             }
-            return Placeholder(type, fieldName);
+            bool isComponent = typeof(Component).IsAssignableFrom(type);
+            Func<GameObject, bool> fits = g => type == typeof(GameObject) || !isComponent || Pick(type, g) != null;
+            Func<GameObject, bool> named = g => g != owner.gameObject && string.Equals(g.name, fieldName, StringComparison.OrdinalIgnoreCase) && fits(g);
+            var found = owner.gameObject.ComponentsInChildren(typeof(Transform), true).Cast<Transform>().Select(t => t.gameObject).FirstOrDefault(named)
+                        ?? all.FirstOrDefault(named);
+            if (found == null && isComponent && !element)
+            {
+                if (!typeof(Graphic).IsAssignableFrom(type) && Pick(type, owner.gameObject) != null) found = owner.gameObject;
+                else
+                {
+                    var only = all.Where(g => Pick(type, g) != null).ToList();
+                    if (only.Count == 1 && !typeof(Graphic).IsAssignableFrom(type)) found = only[0];
+                }
+            }
+            if (found != null) return Pick(type, found);
+            if (type != typeof(GameObject) && !isComponent) return Placeholder(type, fieldName);
+            if (type.IsAbstract || type.Assembly != typeof(Object).Assembly && type != typeof(GameObject)) return null;
+            var target = new GameObject(fieldName, owner.transform is RectTransform || IsUiType(type), true);
+            target.transform.AttachTo(owner.transform);
+            if (type != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(type)) target.AddComponentInternal(type);
+            all.Add(target);
+            return Pick(type, target);
         }
 
         /// <summary>A blank asset (sprite, texture, clip, material, ...) named after the asset.</summary>

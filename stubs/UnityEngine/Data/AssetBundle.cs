@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle, AssetBundleManifest, AssetBundleCreateRequest and AssetBundleRequest.
 // Our bundles are plain JSON text:
-//   a bundle:   {"name": "ui", "assets": ["LogoPanel", "circle", "config.json", ...],
+//   a bundle:   {"name": "ui", "assets": ["LogoPanel", "circle", "config.json", ...],   ("*": any name, blank art)
 //                "subAssets": {"Worker1": ["Worker1_Drama", "Worker1_Profile"]}}      ("name", "subAssets" optional)
 //   a manifest: {"bundles": {"ui": {"hash": "<hex>", "dependencies": ["common"]}, ...}}
 // LoadAsset builds a GameObject through PrefabLibrary, a TextAsset from the file beside the bundle
@@ -175,7 +175,7 @@ namespace UnityEngine
                     || string.Equals(Short(e), assetName, StringComparison.OrdinalIgnoreCase))
                     return e;
             }
-            return null;
+            return entries.Contains("*") ? assetName : null;
         }
 
         bool CheckAlive()

@@ -29,6 +29,7 @@ public class LanguageManager : MonoBehaviour {
             textMap = new Dictionary<string, string>();
             nameMap = new Dictionary<string, JSONNode>();
             errorMap = new Dictionary<int, JSONNode>();
+            InitData();
         }
         else if (instance != this)
         {

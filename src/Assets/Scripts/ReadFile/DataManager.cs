@@ -131,7 +131,7 @@ public class DataManager : MonoBehaviour
     /// </summary>
     public static string LoadResourceTextfileFromAsset(string name)
     {
-        TextAsset textAsset = AssetManager.Instance.GetTextAsset(name);
+        TextAsset textAsset = AssetManager.Instance.GetTextAsset(name) ?? Resources.Load<TextAsset>(System.IO.Path.GetFileNameWithoutExtension(name));
         return textAsset != null ? textAsset.text : null;
     }
 

@@ -146,7 +146,7 @@ public class ArrangeUI : MonoBehaviour
     private void SetApperanceTypeList()
     {
         appearanceTypeButtonList.Clear();
-        Utils.DestoryAllChildren(appearanceTypeList);
+        Utils.DestoryAllChildren(this.appearanceTypeList);
         var appearanceTypeList = UserManager.Instance.GetOwnAppearnceTypeList();
         // 一般飾品のみ
         selectedType = 0;
