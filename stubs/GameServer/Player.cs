@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public sealed class Player
+    public sealed partial class Player
     {
         // Sign-in
         public string Id;                  // 24 hex digits, like the real server's ids

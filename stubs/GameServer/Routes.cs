@@ -47,7 +47,19 @@ namespace GameServer
             routes["login/resourceVersion/"] = c => c.Answer.Tag(Tags.User, new JObject { ["version"] = assets.Version(c.Path.Split('/').Last()).ToString(CultureInfo.InvariantCulture) });
             routes["login/calculateRevenue"] = CalculateRevenue;
             routes["game/player/incBagCapacity"] = IncBagCapacity;
+            RegisterStoreRoutes(); RegisterWorkerRoutes(); RegisterAppearanceRoutes(); RegisterShopRoutes();
+            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterOtherRoutes();
         }
+
+        // Each feature's routes live in a file of their own.
+        partial void RegisterStoreRoutes();
+        partial void RegisterWorkerRoutes();
+        partial void RegisterAppearanceRoutes();
+        partial void RegisterShopRoutes();
+        partial void RegisterSocialRoutes();
+        partial void RegisterChatRoutes();
+        partial void RegisterWarRoutes();
+        partial void RegisterOtherRoutes();
 
         // Sign-in -----------------------------------------------------------------------------------
 

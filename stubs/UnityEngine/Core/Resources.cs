@@ -1,5 +1,5 @@
-// Engine stand-in: Resources and the prefab library. Prefabs are built from one plain description file,
-// Assets/Resources/prefabs.txt: a line per object, "Name: Component Component ...", children indented
+// Engine stand-in: Resources and the prefab library. Prefabs are built from plain description files,
+// Assets/Resources/prefabs*.txt: a line per object, "Name: Component Component ...", children indented
 // under their parent. Among the components: "!inactive" makes the object start inactive, "tag=T" and
 // "layer=N" set those, "field=path/from/root" binds a script's reference field, "field*N" gives an array
 // field N elements (children field_0 ... where they exist, else blanks).
@@ -57,7 +57,10 @@ namespace UnityEngine
 
         static PrefabLibrary() { PlayerLoop.OnReset += () => { descriptions = null; built.Clear(); nodes.Clear(); }; }
 
-        public static string DescriptionFile { get { return Path.Combine(Application.dataPath, "Resources", "prefabs.txt"); } }
+        static IEnumerable<string> DescriptionFiles
+        {
+            get { return Directory.GetFiles(Path.Combine(Application.dataPath, "Resources"), "prefabs*.txt").OrderBy(f => f); }
+        }
 
         static Dictionary<string, Node> Descriptions
         {
@@ -65,9 +68,8 @@ namespace UnityEngine
             {
                 if (descriptions != null) return descriptions;
                 descriptions = new Dictionary<string, Node>();
-                if (!File.Exists(DescriptionFile)) return descriptions;
                 var stack = new List<KeyValuePair<int, Node>>();
-                foreach (var raw in File.ReadAllLines(DescriptionFile))
+                foreach (var raw in DescriptionFiles.SelectMany(File.ReadAllLines))
                 {
                     var trimmed = raw.Trim();
                     if (trimmed.Length == 0 || trimmed.StartsWith("#")) continue;

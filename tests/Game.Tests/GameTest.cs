@@ -1,0 +1,38 @@
+using System.Linq;
+using UnityEngine;
+
+// The game as the start runs it: the scene list, the server stand-in in-process on a free loopback port,
+// PlayerPrefs in a temp folder; the boot has run to the logo panel's terms.
+public abstract class GameTest : EngineTest
+{
+    protected GameServer.Server Server { get { return Start.Server; } }
+
+    protected GameTest()
+    {
+        PluginStandIns.StandIns.Reset();
+        Start.Server = null;
+        Start.StartServer();
+        Start.Boot();
+    }
+
+    /// <summary>Runs a typed command as the start does and returns what it printed.</summary>
+    protected string Run(params string[] commands)
+    {
+        return string.Concat(commands.Select(Start.Execute));
+    }
+
+    /// <summary>Accepts the terms, downloads, registers as a guest and skips the opening movie: the store is up.</summary>
+    protected void EnterStoreAsGuest()
+    {
+        Run("LogoScript.agreeCheck true", "LogoScript.AgreeChanged", "LogoScript.ContinueGame",
+            "LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp");
+    }
+
+    protected T Find<T>() where T : Component { return (T)Start.Find(typeof(T).Name); }
+
+    public override void Dispose()
+    {
+        if (Server != null) Server.Stop();
+        base.Dispose();
+    }
+}
