@@ -118,7 +118,7 @@ namespace UnityEngine
         }
 
         /// <summary>True while a request, an asset or a scene load is under way.</summary>
-        public static bool Busy { get { return operations.Count > 0 || startQueue.Count > 0; } }
+        public static bool Busy { get { return operations.Count > 0; } }
 
         /// <summary>Runs frames until nothing has been under way for quietSeconds (at most maxSeconds).</summary>
         public static void RunUntilSettled(float quietSeconds = 2f, float maxSeconds = 120f)
