@@ -5,6 +5,7 @@
 //   Type.Method args...   call a public method of the active component of that type (as a tap would)
 //   Type.field value      type into that component's InputField, or set its Toggle/Slider/Dropdown
 //   show Type             print the texts that this component's active objects show
+//   tap Name              tap the active button or toggle of that name (the topmost: a popup's Close, ConfirmButton, ...)
 //   wait N                run N seconds of game time
 //   pause N               send the app to the background for N seconds of server time, then back
 //   quit
@@ -35,6 +36,7 @@ public static class Start
 
     static void Main()
     {
+        NativeGallery.PickedImagePath = Environment.GetEnvironmentVariable("DSTORE_PICTURE");   // the image the gallery hands over
         StartServer(Path.Combine(Application.persistentDataPath, "server.json"));
         Boot();
         string line;
@@ -56,6 +58,8 @@ public static class Start
         if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DSTORE_SERVER"))) return;
         string assets = Path.Combine(Application.dataPath, "StreamingAssets");
         Server = new GameServer.Server(Path.Combine(assets, "Android", "data.assets") + Path.PathSeparator + Path.Combine(Application.dataPath, "Resources"), assets, stateFile);
+        var t0 = DateTime.UtcNow.AddSeconds(-Time.unscaledTime);
+        Server.Clock = () => t0.AddSeconds(Time.unscaledTime);   // the server's time follows the game's simulated time
         string url = Server.Start();
         IPConsts.IP_LOGIN_SERVER = url;
         IPConsts.IP_GAME_SERVER = url + "game/";
@@ -101,6 +105,7 @@ public static class Start
                 PlayerLoop.ApplicationPause(false);
             }
             else if (parts[0] == "show") Show(Find(parts[1]), output);
+            else if (parts[0] == "tap") UnityEngine.Object.FindObjectsOfType<Selectable>().OfType<UnityEngine.EventSystems.IPointerClickHandler>().Last(b => ((Component)b).name == parts[1]).OnPointerClick(null);
             else
             {
                 int dot = parts[0].IndexOf('.');

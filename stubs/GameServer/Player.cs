@@ -101,6 +101,7 @@ namespace GameServer
         public int Exp;
         public int Promotion;
         public DateTime GainDate;
+        public JObject Drama = new JObject();   // drama id -> {chapter, bNext} (WorkerRoutes.cs)
     }
 
     /// <summary>Builds new players: a floor with shelves, a checkout, an entry and an exit, a party of workers, goods, customers, coins.</summary>
@@ -128,6 +129,7 @@ namespace GameServer
                 FreeSoySauce = StartSoySauce,
                 CustomerBonusLeft = (int)data.ConfigNumber("customer_bonus_day_limit", 0),
                 WorkerCapacity = WorkerCapacity,
+                Tutorial = data.Rows("TutorialData").Select(r => (int)r["step"]).DefaultIfEmpty(0).Min(),
             };
             p.Name = "Guest#" + p.Account;
             p.FirebaseUid = p.Id;
@@ -147,6 +149,7 @@ namespace GameServer
                 p.Background = (int)background["appearance_id"];
                 p.OwnAppearance[++p.LastArrangementNumber] = p.Background;
             }
+            Server.Welcome(data, p, now);
             return p;
         }
 
@@ -174,6 +177,7 @@ namespace GameServer
             Place(p, floor, FirstOfType(data, shelves, "checkout"), 4, 1);
             Place(p, floor, FirstOfType(data, shelves, "entry"), 6, 0);
             Place(p, floor, FirstOfType(data, shelves, "exit"), 7, 0);
+            foreach (var wall in Server.Walls(data, floor)) floor.Placements[++p.LastPlacementNumber] = wall;
             p.Floors.Add(floor);
 
             foreach (var shelf in chosen)
@@ -223,7 +227,7 @@ namespace GameServer
             var workers = data.Rows("WorkerData").OfType<JObject>()
                 .OrderBy(w => (int)w["worker_rate"]).ThenBy(w => (int)w["worker_id"])
                 .Take(Math.Min(3, limit)).Select(w => (int)w["worker_id"]).ToList();
-            foreach (int id in workers) p.Workers[id] = new Worker { GainDate = now };
+            foreach (int id in workers) p.Gain(data, id, now);
             var party = workers.ToList();
             while (party.Count < limit) party.Add(-1);
             p.Parties.Add(party);

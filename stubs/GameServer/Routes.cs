@@ -102,6 +102,7 @@ namespace GameServer
             CountLoginDay(p, now);
             p.Initialized = true;
             Tags.AddLoginData(c.Answer, p, data, now, AccountJson(p));
+            AddChatLoginData(c.Answer, p); AddWarLoginData(c.Answer, p, now); AnnounceList(c);
         }
 
         void CountLoginDay(Player p, DateTime now)
@@ -308,17 +309,22 @@ namespace GameServer
             c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
         }
 
-        /// <summary>Takes a cost from the player, or refuses with "not enough" (90110) naming what is short.</summary>
-        static void Spend(Player p, int type, int amount)
+        /// <summary>How much of a resource (coin, soy sauce, a material, ...) the player has.</summary>
+        static long Own(Player p, int type)
         {
-            if (amount <= 0) return;
-            long own = type == 990001 || type == 990002 ? p.Coin
+            return type == 990001 || type == 990002 ? p.Coin
                 : type == 990004 ? p.SocialCoin
                 : type == 990010 ? p.SoySauce
                 : type == 990011 ? p.PaidSoySauce
                 : p.Inventory.TryGetValue(type, out int inv) ? inv
                 : p.Materials.TryGetValue(type, out int mat) ? mat : 0;
-            if (own < amount) throw new GameError(ErrorCodes.NotEnough, type.ToString(CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>Takes a cost from the player, or refuses with "not enough" (90110) naming what is short.</summary>
+        static void Spend(Player p, int type, int amount)
+        {
+            if (amount <= 0) return;
+            if (Own(p, type) < amount) throw new GameError(ErrorCodes.NotEnough, type.ToString(CultureInfo.InvariantCulture));
             switch (type)
             {
                 case 990001: case 990002: p.Coin -= amount; break;

@@ -161,13 +161,15 @@ namespace GameServer
                     var session = SessionFor(request.Headers["game-token"]);
                     response.AddHeader("server-time", Tags.Js(Now));
                     response.AddHeader("game-token", session.Token);
+                    response.AddHeader("announce-date", AnnounceDate());
 
                     Action<Call> route;
                     if (FindRoute(path, out route))
                     {
-                        var call = new Call(request.HttpMethod, path, ParseBody(body), ParseQuery(q < 0 ? "" : raw.Substring(q + 1)), request.Headers, session);
+                        var call = new Call(request.HttpMethod, path, ParseBody(body), ParseQuery(q < 0 ? "" : raw.Substring(q + 1)), request.Headers, session) { Raw = body };
                         Run(route, call);
-                        Write(response, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(call.Answer.ToJson().ToString(Formatting.None)), false);
+                        Deliver(call);
+                        Write(response, 200, call.Answer.File != null ? "image/jpeg" : "application/json; charset=utf-8", call.Answer.File ?? Encoding.UTF8.GetBytes(call.Answer.ToJson().ToString(Formatting.None)), false);
                         if (call.Changed) Save();
                         return;
                     }
@@ -313,6 +315,7 @@ namespace GameServer
         internal Session Session { get; private set; }
         public Answer Answer { get; } = new Answer();
         public bool Changed;          // the state changed: save it
+        public byte[] Raw;            // the body as sent (a multipart upload)
 
         /// <summary>A parameter from the body or the query string, as text ("" when absent).</summary>
         public string Arg(string name)
@@ -329,6 +332,7 @@ namespace GameServer
     {
         public JArray TagList { get; } = new JArray();
         public JObject Error;
+        public byte[] File;           // a picture answered instead of the tags
 
         public void Tag(int tag, JToken body)
         {

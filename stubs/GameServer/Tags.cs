@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public static class Tags
+    public static partial class Tags
     {
         public const int User = 1000, Config = 1001, GetInfo = 1005, PlayerTag = 1010, Login = 1015, Bag = 1020,
             Market = 1025, Purchase = 1026, Goods = 1060, Customer = 1070, Placement = 1100, Status = 1160,
@@ -38,7 +38,7 @@ namespace GameServer
         {
             return new JObject
             {
-                ["_id"] = p.Id, ["name"] = p.Name, ["address"] = 0, ["gender"] = p.Gender, ["coin"] = p.Coin, ["topic"] = "",
+                ["_id"] = p.Id, ["name"] = p.Name, ["address"] = 0, ["gender"] = p.Gender, ["coin"] = p.Coin, ["topic"] = p.Topic,
                 ["social_coin"] = p.SocialCoin, ["war_coin"] = 0, ["piece_coin"] = 0,
                 ["free_soy_sauce"] = p.FreeSoySauce, ["paid_soy_sauce"] = p.PaidSoySauce,
                 ["last_update"] = Js(p.LastUpdate), ["settle_date"] = Js(p.SettleDate),
@@ -46,7 +46,7 @@ namespace GameServer
                 ["revenue_level"] = p.RevenueLevel, ["experience"] = p.Experience,
                 ["people_per_hour"] = p.PeoplePerHour, ["revenue_per_hour"] = p.RevenuePerHour,
                 ["happy_value"] = 0, ["environmental_value"] = 0,
-                ["customer_update"] = Js(p.LastUpdate), ["customer_bonus_left"] = p.CustomerBonusLeft,
+                ["customer_update"] = Js(p.CustomerUpdate), ["customer_bonus_left"] = p.CustomerBonusLeft,
             };
         }
 
@@ -108,7 +108,7 @@ namespace GameServer
             };
         }
 
-        static JObject PlacedJson(PlacedShelf s)
+        internal static JObject PlacedJson(PlacedShelf s)
         {
             return new JObject
             {
@@ -124,11 +124,16 @@ namespace GameServer
                 ["worker_capacity"] = p.WorkerCapacity,
                 ["skill_speed"] = new JArray(), ["skill_intelligence"] = new JArray(), ["skill_friendly"] = new JArray(),
                 // "drama" before the worker_id the parser adds: its second ServerDataTranform takes the first matching key.
-                ["own_worker"] = Keyed(p.Workers, w => new JObject
-                {
-                    ["worker_level"] = w.Level, ["worker_exp"] = w.Exp, ["promotion"] = w.Promotion,
-                    ["gain_date"] = Js(w.GainDate), ["drama"] = new JObject(),
-                }),
+                ["own_worker"] = Keyed(p.Workers, WorkerJson),
+            };
+        }
+
+        public static JObject WorkerJson(Worker w)
+        {
+            return new JObject
+            {
+                ["worker_level"] = w.Level, ["worker_exp"] = w.Exp, ["promotion"] = w.Promotion,
+                ["gain_date"] = Js(w.GainDate), ["drama"] = w.Drama.DeepClone(),
             };
         }
 
@@ -145,14 +150,14 @@ namespace GameServer
         {
             return new JObject
             {
-                ["_id"] = p.Id, ["visits"] = p.Visits, ["thumbs_up"] = p.ThumbsUp, ["follow"] = 0,
+                ["_id"] = p.Id, ["visits"] = p.Visits, ["thumbs_up"] = p.ThumbsUp, ["follow"] = p.Followers,
                 ["background"] = p.Background, ["last_number"] = p.LastArrangementNumber,
-                ["arrange_save"] = new JObject { ["0"] = new JObject { ["scale"] = 0, ["arrangements"] = new JArray() } },
+                ["arrange_save"] = p.ArrangeSaveJson(),
                 ["own_appearance"] = Keyed(p.OwnAppearance, id => OwnAppearanceJson(id, data)),
             };
         }
 
-        static JObject OwnAppearanceJson(int appearanceId, Tables data)
+        public static JObject OwnAppearanceJson(int appearanceId, Tables data)
         {
             var row = data.Row("AppearanceData", "appearance_id", appearanceId) ?? new JObject();
             return new JObject
@@ -173,7 +178,7 @@ namespace GameServer
             a.Tag(PlayerTag, new JObject { ["player"] = PlayerJson(p) });
             a.Tag(Login, LoginJson(p, now));
             a.Tag(Bag, new JObject { ["all"] = BagJson(p) });
-            a.Tag(Market, new JObject { ["all"] = MarketJson(data, now) });
+            a.Tag(Market, new JObject { ["all"] = MarketJson(p, data, now) });
             a.Tag(Purchase, new JObject { ["all"] = new JObject { ["soysauceDouble"] = new JObject(), ["fbShopBuyDate"] = "", ["giftBox"] = new JObject() } });
             a.Tag(Goods, new JObject { ["all"] = GoodsJson(p) });
             a.Tag(Customer, new JObject { ["all"] = new JObject { ["customer"] = CustomersJson(p.Customers) } });
@@ -182,8 +187,7 @@ namespace GameServer
             a.Tag(Workers, new JObject { ["worker"] = WorkersJson(p) });
             a.Tag(Party, new JObject { ["party"] = PartyJson(p) });
             a.Tag(LittleGame, LittleGameJson(p));
-            a.Tag(Social, new JObject { ["all"] = SocialJson(p) });
-            a.Tag(FriendShop, new JObject { ["all"] = new JObject { ["_id"] = p.Id, ["shop"] = new JObject(), ["shopUpdate"] = "" } });
+            AddSocialLogin(a, p, data);
             a.Tag(Personality, new JObject
             {
                 ["all"] = new JObject
@@ -195,31 +199,32 @@ namespace GameServer
                 ["labels"] = new JArray(),
             });
             a.Tag(Appearance, new JObject { ["appearance"] = AppearanceJson(p, data) });
-            a.Tag(GachaPool, new JObject { ["all"] = new JObject { ["pool"] = new JObject(), ["insurance"] = new JObject(), ["novice_times"] = 0, ["novice"] = true } });
+            a.Tag(GachaPool, new JObject { ["all"] = new JObject { ["pool"] = Keyed(p.AppearancePools, l => new JObject { ["list"] = new JArray(l) }), ["insurance"] = p.Insurance.DeepClone(), ["novice_times"] = 0, ["novice"] = true } });
             a.Tag(Action, new JObject { ["all"] = new JObject { ["action"] = new JObject() } });
             a.Tag(Quest, new JObject
             {
                 ["all"] = new JObject
                 {
                     ["novice"] = new JObject(), ["level"] = new JObject(), ["drama"] = new JObject(), ["activity"] = new JObject(),
-                    ["daily"] = new JArray(), ["material"] = new JArray(), ["next"] = new JObject(),
-                    ["dailyUpdate"] = "", ["materialUpdate"] = "",
+                    ["daily"] = p.DailyQuests, ["material"] = new JArray(), ["next"] = new JObject(),
+                    ["dailyUpdate"] = Js(p.DailyUpdate), ["materialUpdate"] = "",
                 },
             });
         }
 
-        static JObject MarketJson(Tables data, DateTime now)
+        /// <summary>The player's shop (the stock is drawn the first time it is asked for).</summary>
+        public static JObject MarketJson(Player p, Tables data, DateTime now)
         {
+            Server.Stock(p, data, now);
             return new JObject
             {
-                ["videoTimes"] = 0, ["video"] = new JArray(), ["videoSoysauce"] = 0, ["videoUpdateDate"] = "",
-                ["refreshTimes"] = 0, ["data"] = new JArray(), ["updateDate"] = Js(now),
+                ["videoTimes"] = p.VideoTimes, ["video"] = new JArray(p.Video), ["videoSoysauce"] = 0, ["videoUpdateDate"] = Js(p.VideoUpdate),
+                ["refreshTimes"] = p.MarketRefreshes, ["data"] = new JArray(p.Market), ["updateDate"] = Js(p.MarketUpdate),
                 ["coinShopTimes"] = 0, ["coinShopCostTimes"] = 0, ["coinShopUpdate"] = "",
                 ["socialCoinShopTimes"] = 0, ["socialCoinShopCostTimes"] = 0, ["socialCoinShopUpdate"] = "",
-                ["pieceShopRefreshTimes"] = 0, ["pieceShop"] = new JArray(), ["pieceShopUpdate"] = "",
-                ["orderTimes"] = 0, ["orderLimit"] = (int)data.ConfigNumber("order_times", 0),
-                ["orderCost"] = (int)data.ConfigNumber("order_basic_cost", 0),
-                ["orderIncreaseCost"] = (int)data.ConfigNumber("order_times_increase_basic_cost", 0), ["orderUpdate"] = "",
+                ["pieceShopRefreshTimes"] = p.PieceRefreshes, ["pieceShop"] = new JArray(p.PieceShop), ["pieceShopUpdate"] = Js(p.PieceUpdate),
+                ["orderTimes"] = p.OrderTimes, ["orderLimit"] = p.OrderLimit, ["orderCost"] = p.OrderCost,
+                ["orderIncreaseCost"] = p.OrderIncreaseCost, ["orderUpdate"] = Js(p.OrderUpdate),
             };
         }
 
@@ -240,29 +245,9 @@ namespace GameServer
                     ["memgame"] = new JObject { ["times"] = 0, ["reward"] = new JArray(), ["content"] = new JArray() },
                     ["material_box"] = new JArray(), ["opponents"] = new JArray(),
                     ["slot"] = new JObject { ["reward"] = 0, ["number1"] = 0, ["operation"] = "+", ["number2"] = 0 },
-                    ["drama"] = new JObject { ["eventId"] = 0, ["dramaId"] = 0, ["chapter"] = 0, ["talk_id"] = 0, ["nextTalk"] = new JArray() },
-                    ["drama_book"] = new JArray(), ["warWin"] = false,
+                    ["drama"] = p.DramaStep.DeepClone(), ["drama_book"] = new JArray(p.DramaBook), ["warWin"] = false,
                 },
                 ["warrank"] = new JObject { ["rank"] = 0, ["season"] = "", ["section"] = 0, ["stage"] = 0, ["daily"] = settle, ["week"] = settle.DeepClone() },
-            };
-        }
-
-        static JObject SocialJson(Player p)
-        {
-            return new JObject
-            {
-                ["_id"] = p.Id,
-                ["gps_data"] = new JObject { ["coordinates"] = new JArray(), ["last_update"] = "" },
-                ["send"] = new JArray(), ["sendUpdate"] = "", ["social_level"] = 1, ["social_exp"] = 0,
-                ["friend"] = new JObject { ["account"] = new JArray(), ["count"] = 0 },
-                ["follow"] = new JObject { ["today"] = new JArray(), ["update_date"] = "" },
-                ["bind"] = new JObject
-                {
-                    ["token"] = p.Account, ["account"] = new JArray(), ["count"] = 0, ["reward_get"] = new JObject(),
-                    ["purchase"] = 0, ["bound"] = new JArray(),
-                },
-                ["gift"] = new JObject { ["update"] = "", ["refresh"] = 0, ["list"] = new JArray() },
-                ["need"] = new JObject(), ["needSelect"] = new JArray(), ["invited_account"] = new JArray(), ["invited_count"] = 0,
             };
         }
 

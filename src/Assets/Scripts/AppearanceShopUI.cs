@@ -157,7 +157,7 @@ public class AppearanceShopUI : MonoBehaviour
         {
             appearanceShopItemList[appearanceTobuy.appearance_id].SetVaryInformation();
             buyPanel.SetActive(false);
-            UIManager.Instance.PopUpMessage("purchase_succeed");
+            UIManager.Instance.PopUpMessage(LanguageManager.GetText("purchase_succeed"));
         });
         DNetworkManager.Instance.PushRequest(sendRequest);
         DNetworkManager.Instance.StartSend();

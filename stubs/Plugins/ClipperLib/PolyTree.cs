@@ -14,7 +14,6 @@ namespace ClipperLib
         public PolyNode Parent { get { return m_Parent; } }
         public List<IntPoint> Contour { get { return m_polygon; } }
         public List<PolyNode> Childs { get { return m_Childs; } }
-        public int ChildCount { get { return m_Childs.Count; } }
         public bool IsOpen { get { return m_IsOpen; } }
 
         // Outer contours sit at odd depths below the tree, holes at even depths.

@@ -151,11 +151,6 @@ namespace Facebook.Unity
             LogIn(permissions, callback);
         }
 
-        public static void LogInWithPublishPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
-        {
-            LogIn(permissions, callback);
-        }
-
         public static void LogOut()
         {
             if (AccessToken.CurrentAccessToken != null) Debug.Log("[Facebook] logged out user " + AccessToken.CurrentAccessToken.UserId);

@@ -33,21 +33,7 @@ namespace Firebase.Analytics
     {
         // Suggested event and parameter names (Analytics' standard names).
         public const string EventLevelUp = "level_up";
-        public const string EventLogin = "login";
         public const string EventShare = "share";
-        public const string EventSignUp = "sign_up";
-        public const string EventTutorialBegin = "tutorial_begin";
-        public const string EventTutorialComplete = "tutorial_complete";
-        public const string EventEarnVirtualCurrency = "earn_virtual_currency";
-        public const string EventSpendVirtualCurrency = "spend_virtual_currency";
-        public const string ParameterLevel = "level";
-        public const string ParameterCharacter = "character";
-        public const string ParameterMethod = "method";
-        public const string ParameterContentType = "content_type";
-        public const string ParameterItemId = "item_id";
-        public const string ParameterValue = "value";
-        public const string ParameterVirtualCurrencyName = "virtual_currency_name";
-        public const string UserPropertySignUpMethod = "sign_up_method";
 
         const int MaxEventNameLength = 40;
         const int MaxParameterNameLength = 40;
@@ -112,22 +98,6 @@ namespace Firebase.Analytics
             }
             userId = string.IsNullOrEmpty(id) ? null : id;
             Debug.Log("[Firebase Analytics] user id " + (userId ?? "(cleared)"));
-        }
-
-        public static void SetUserProperty(string name, string property)
-        {
-            if (!IsValidName(name, 24))
-            {
-                Debug.LogWarning("[Firebase Analytics] invalid user property name, ignored: " + name);
-                return;
-            }
-            Debug.Log("[Firebase Analytics] user property " + name + "=" + (property ?? "(cleared)"));
-        }
-
-        public static void SetAnalyticsCollectionEnabled(bool enabled)
-        {
-            collectionEnabled = enabled;
-            Debug.Log("[Firebase Analytics] collection " + (enabled ? "enabled" : "disabled"));
         }
 
         static void Log(string name, Parameter[] parameters)

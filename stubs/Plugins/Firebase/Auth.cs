@@ -120,7 +120,6 @@ namespace Firebase.Auth
         public Uri PhotoUrl { get { return null; } }
         public string PhoneNumber { get; internal set; }
         public bool IsAnonymous { get; internal set; }
-        public bool IsEmailVerified { get { return false; } }
 
         /// <summary>The providers linked to this user (empty for a guest).</summary>
         public IEnumerable<IUserInfo> ProviderData
@@ -152,17 +151,6 @@ namespace Firebase.Auth
                 return FirebaseAuth.Fail<FirebaseUser>(AuthError.ProviderAlreadyLinked, "User has already been linked to the given provider.");
             auth.Link(this, credential);
             Debug.Log("[Firebase Auth] linked " + credential + " to user " + UserId);
-            return Task.FromResult(this);
-        }
-
-        /// <summary>Removes a linked provider ("phone", "facebook.com").</summary>
-        public Task<FirebaseUser> UnlinkAsync(string provider)
-        {
-            if (!IsSignedIn) return FirebaseAuth.Fail<FirebaseUser>(AuthError.NoSignedInUser, "This user is not signed in.");
-            var info = providers.Find(p => p.ProviderId == provider);
-            if (info == null) return FirebaseAuth.Fail<FirebaseUser>(AuthError.NoSuchProvider, "User was not linked to an account with the given provider.");
-            auth.Unlink(this, info);
-            Debug.Log("[Firebase Auth] unlinked " + provider + " from user " + UserId);
             return Task.FromResult(this);
         }
 
@@ -257,13 +245,6 @@ namespace Firebase.Auth
             return Task.FromResult(user);
         }
 
-        public void SignOut()
-        {
-            if (currentUser == null) return;
-            Debug.Log("[Firebase Auth] signed out " + currentUser.UserId);
-            SetCurrent(null);
-        }
-
         public void Dispose() { }
 
         internal void Link(FirebaseUser user, Credential credential)
@@ -273,13 +254,6 @@ namespace Firebase.Auth
             user.IsAnonymous = false;
             if (credential.Provider == PhoneAuthProvider.ProviderId) user.PhoneNumber = credential.Subject;
             if (string.IsNullOrEmpty(user.DisplayName) && !string.IsNullOrEmpty(credential.DisplayName)) user.DisplayName = credential.DisplayName;
-        }
-
-        internal void Unlink(FirebaseUser user, ProviderUserInfo info)
-        {
-            user.providers.Remove(info);
-            links.Remove(info.ProviderId + "|" + info.UserId);
-            if (info.ProviderId == PhoneAuthProvider.ProviderId) user.PhoneNumber = string.Empty;
         }
 
         void SetCurrent(FirebaseUser user)

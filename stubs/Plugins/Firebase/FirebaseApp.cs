@@ -47,22 +47,6 @@ namespace Firebase
 
         public string Name { get; private set; }
 
-        /// <summary>Checks the services' native parts; all are built in here, so the task is already complete with Available.</summary>
-        public static Task<DependencyStatus> CheckAndFixDependenciesAsync()
-        {
-            return Task.FromResult(CheckDependencies());
-        }
-
-        public static Task<DependencyStatus> CheckDependenciesAsync()
-        {
-            return Task.FromResult(CheckDependencies());
-        }
-
-        public static DependencyStatus CheckDependencies()
-        {
-            return DependencyStatus.Available;
-        }
-
         public void Dispose() { if (ReferenceEquals(this, defaultInstance)) defaultInstance = null; }
 
         internal static void ResetStandIn()

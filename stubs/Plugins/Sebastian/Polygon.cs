@@ -47,19 +47,11 @@ namespace Sebastian.Geometry
         }
 
         // Index in points of the hole's first point.
-        public int IndexOfFirstPointInHole(int holeIndex)
-        {
-            return holeStartIndices[holeIndex];
-        }
 
         public int IndexOfPointInHole(int index, int holeIndex)
         {
             return holeStartIndices[holeIndex] + index;
         }
 
-        public Vector2 GetHolePoint(int index, int holeIndex)
-        {
-            return points[holeStartIndices[holeIndex] + index];
-        }
     }
 }

@@ -39,7 +39,6 @@ namespace UnityEngine.UI.Extensions
         }
 
         /// <summary>The page nearest the scroll position.</summary>
-        public int CurrentPage { get { return Clamp(Mathf.RoundToInt(position)); } }
 
         /// <summary>The width of one page: this pager's own width, else the first page's.</summary>
         public float PageSize

@@ -22,7 +22,6 @@ namespace UnityEngine.AI
 
         public float speed { get { return moveSpeed; } set { moveSpeed = value; } }
         public float angularSpeed { get { return turnSpeed; } set { turnSpeed = value; } }
-        public float stoppingDistance { get { return stopDistance; } set { stopDistance = value; } }
         public int avoidancePriority { get { return priority; } set { priority = Math.Max(0, Math.Min(99, value)); } }
 
         /// <summary>Paths are straight lines, found at once.</summary>

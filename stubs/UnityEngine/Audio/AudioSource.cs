@@ -68,7 +68,6 @@ namespace UnityEngine
         public float volume { get { return sourceVolume; } set { sourceVolume = Mathf.Clamp01(value); } }
         public float pitch { get { return sourcePitch; } set { sourcePitch = Mathf.Clamp(value, -3f, 3f); } }
         public bool loop { get { return looping; } set { looping = value; } }
-        public bool mute { get { return muted; } set { muted = value; } }
         public bool playOnAwake { get { return autoPlay; } set { autoPlay = value; } }
 
         /// <summary>True while the clip plays (not paused) or a one-shot is still sounding.</summary>

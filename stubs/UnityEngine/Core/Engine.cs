@@ -11,13 +11,11 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get { return PlayerLoop.unscaledTime; } }
         public static float deltaTime { get { return PlayerLoop.deltaTime; } }
         public static float unscaledDeltaTime { get { return PlayerLoop.unscaledDeltaTime; } }
-        public static float fixedDeltaTime { get { return PlayerLoop.Step * PlayerLoop.timeScale; } set { } }
         public static float fixedUnscaledDeltaTime { get { return PlayerLoop.Step; } }
         public static float timeScale { get { return PlayerLoop.timeScale; } set { PlayerLoop.timeScale = value; } }
         public static int frameCount { get { return PlayerLoop.frameCount; } }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -31,10 +29,8 @@ namespace UnityEngine
 
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
         public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
@@ -48,11 +44,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
     public enum UserAuthorization { WebCam = 1, Microphone = 2 }
-
-    public enum SystemLanguage { ChineseTraditional = 41, ChineseSimplified = 40, English = 10, Japanese = 22, Unknown = 42 }
 
     public static class Application
     {
@@ -104,20 +96,11 @@ namespace UnityEngine
         public static string temporaryCachePath { get { var p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static bool isPlaying { get { return true; } }
         public static string version { get; set; } = "1.0.0";
         public static string identifier { get; set; } = "com.dstore.game";
-        public static string productName { get; set; } = "DStore";
-        public static string unityVersion { get { return "2018.4"; } }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.ChineseTraditional;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = 30;
-        public static bool runInBackground { get; set; }
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
-        public static void Quit() { PlayerLoop.ApplicationQuit(); }
 
         public static bool HasUserAuthorization(UserAuthorization mode) { return true; }
 
@@ -131,9 +114,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1080;
         public static int height { get; set; } = 1920;
-        public static float dpi { get { return 320f; } }
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -144,10 +124,7 @@ namespace UnityEngine
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
-
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13, Mouse0 = 323 }
 
     /// <summary>Input: the host sets the pointer and touches (nothing is pressed unless it does).</summary>
     public static class Input
@@ -164,9 +141,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return mouseButtonsDown[button]; }
         public static bool GetMouseButtonUp(int button) { return mouseButtonsUp[button]; }
         public static float GetAxis(string axisName) { return 0f; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKey(KeyCode key) { return false; }
-        public static bool multiTouchEnabled { get; set; } = true;
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return instanceId; }
-
         internal bool IsAlive { get { return !destroyed; } }
 
         public static bool operator ==(Object a, Object b)
@@ -194,6 +192,8 @@ namespace UnityEngine
                 foreach (var item in (IList)value) list.Add(Remap(item, map));
                 return list;
             }
+            if (value != null && value.GetType().IsValueType && value.GetType().IsDefined(typeof(SerializableAttribute), false))
+                foreach (var f in SerializedFields(value.GetType())) f.SetValue(value, Remap(f.GetValue(value), map));
             return value;
         }
 

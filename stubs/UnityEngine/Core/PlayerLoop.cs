@@ -61,6 +61,8 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene, timer and registration: a fresh engine.</summary>
         public static void Reset()
         {
+            foreach (var s in scenes.ToList())
+                foreach (var root in s.roots.ToList()) DestroyNow(root);
             foreach (var go in AllGameObjects().ToList()) MarkDestroyed(go);
             scenes.Clear(); sceneBuilders.Clear(); behaviours.Clear(); startQueue.Clear(); pendingAwake.Clear();
             coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); operations.Clear(); Exceptions.Clear();
@@ -77,8 +79,6 @@ namespace UnityEngine
         {
             sceneBuilders.Add(new KeyValuePair<string, Action>(name, build));
         }
-
-        internal static int SceneCountInBuild { get { return sceneBuilders.Count; } }
 
         internal static int SceneIndex(string name) { return sceneBuilders.FindIndex(p => p.Key == name); }
 
@@ -136,8 +136,6 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationPause to every active script, as the device does.</summary>
         public static void ApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
 
-        public static void ApplicationFocus(bool focus) { Broadcast("OnApplicationFocus", focus); }
-
         public static void ApplicationQuit() { Broadcast("OnApplicationQuit", null); PlayerPrefs.Save(); }
 
         static void Broadcast(string method, object value)
@@ -155,8 +153,6 @@ namespace UnityEngine
             return s;
         }
 
-        internal static SceneData ActiveScene { get { return activeScene; } }
-        internal static IEnumerable<SceneData> LoadedScenes { get { return scenes.Where(s => s != dontDestroyScene); } }
 
         internal static void SetActiveScene(SceneData s) { activeScene = s; }
 

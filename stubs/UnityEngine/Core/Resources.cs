@@ -1,8 +1,11 @@
 // Engine stand-in: Resources and the prefab library. Prefabs are built from plain description files,
 // Assets/Resources/prefabs*.txt: a line per object, "Name: Component Component ...", children indented
 // under their parent. Among the components: "!inactive" makes the object start inactive, "tag=T" and
-// "layer=N" set those, "field=path/from/root" binds a script's reference field, "field*N" gives an array
-// field N elements (children field_0 ... where they exist, else blanks).
+// "layer=N" set those, "pos=x/y/z" and "euler=x/y/z" its local position and rotation, "box=x/y/z" its BoxCollider's size,
+// "onClick=Type.Method" a Button's persistent call (a public method of the active component of that type),
+// "field=path/from/root" binds a script's reference field, "field*N" gives an array
+// field N elements (children field_0 ... where they exist, else blanks; an element that is a serializable
+// struct gets its reference fields from the objects of their names under field_i).
 // Null serialized reference fields are then filled as DESIGN.md says (see Bind): bound to an object of the
 // field's name where one fits, else a blank object of the field's type. Art is a blank placeholder named
 // after the asset.
@@ -37,8 +40,6 @@ namespace UnityEngine
 
         public static T[] LoadAll<T>(string path) where T : Object { var o = Load<T>(path); return o == null ? new T[0] : new[] { o }; }
 
-        public static void UnloadUnusedAssets() { }
-        public static void UnloadAsset(Object asset) { }
     }
 
     public static class PrefabLibrary
@@ -131,8 +132,21 @@ namespace UnityEngine
             if (parent != null) go.transform.AttachTo(parent.transform);
             foreach (var t in types)
                 if (!typeof(Transform).IsAssignableFrom(t) && go.GetComponent(t) == null) go.AddComponentInternal(t);
+            foreach (var c in node.components)
+            {
+                if (c.StartsWith("euler=")) go.transform.localEulerAngles = Vec(c.Substring(6));
+                else if (c.StartsWith("pos=")) go.transform.localPosition = Vec(c.Substring(4));
+                else if (c.StartsWith("box=")) go.GetComponent<BoxCollider>().size = Vec(c.Substring(4));
+                else if (c.StartsWith("onClick=")) go.GetComponent<Button>().persistent = c.Substring(8);
+            }
             foreach (var child in node.children) Build(child, go);
             return go;
+        }
+
+        static Vector3 Vec(string s)
+        {
+            var v = s.Split('/').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(v[0], v[1], v[2]);
         }
 
         static bool IsUiType(Type t) { return t.Namespace != null && t.Namespace.StartsWith("UnityEngine.UI"); }
@@ -171,11 +185,29 @@ namespace UnityEngine
             {
                 if (comp is AudioSource && ((AudioSource)comp).clip == null) ((AudioSource)comp).clip = (AudioClip)Placeholder(typeof(AudioClip), comp.name);
                 if (comp is Renderer && ((Renderer)comp).sharedMaterial == null) ((Renderer)comp).sharedMaterial = (Material)Placeholder(typeof(Material), comp.name);
+                if (comp is SpriteRenderer && ((SpriteRenderer)comp).sprite == null) ((SpriteRenderer)comp).sprite = (Sprite)Placeholder(typeof(Sprite), comp.name);
                 if (!(comp is MonoBehaviour) || comp.GetType().Assembly == typeof(Object).Assembly) continue;
                 foreach (var f in Object.SerializedFields(comp.GetType()))
                 {
+                    if (f.DeclaringType.Assembly == typeof(Object).Assembly) continue;   // an engine base class's own fields (a Dropdown's template)
                     var element = f.FieldType.IsArray ? f.FieldType.GetElementType()
                         : f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+                    var n = Token(comp.gameObject, f.Name, '*');
+                    if (f.FieldType.IsArray && element.IsValueType && n != null)
+                    {
+                        var structs = Array.CreateInstance(element, int.Parse(n));
+                        for (int i = 0; i < structs.Length; i++)
+                        {
+                            var item = Activator.CreateInstance(element);
+                            var under = all.FirstOrDefault(g => g.name == f.Name + "_" + i);
+                            foreach (var sf in Object.SerializedFields(element))
+                                if (under != null && typeof(Object).IsAssignableFrom(sf.FieldType))
+                                    sf.SetValue(item, Pick(sf.FieldType, under.ComponentsInChildren(typeof(Transform), true).Cast<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name == sf.Name)));
+                            structs.SetValue(item, i);
+                        }
+                        f.SetValue(comp, structs);
+                        continue;
+                    }
                     if (element != null && typeof(Object).IsAssignableFrom(element))
                     {
                         var list = f.GetValue(comp) as IList;
@@ -204,8 +236,8 @@ namespace UnityEngine
         }
 
         // A reference field: an explicit "field=path" on the owner's line, a child of the field's name, an object of
-        // that name anywhere in the prefab, the owner's own component (not for texts and images), the only object
-        // in the prefab that has the type, else a blank child (never a blank game script: that stays null).
+        // that name anywhere in the prefab, the owner's own component (not for texts and images), the only object in
+        // the prefab that has the type, else a blank child (never a blank game script).
         static Object Bind(Type type, string fieldName, Component owner, List<GameObject> all, bool element)
         {
             var path = element ? null : Token(owner.gameObject, fieldName, '=');
@@ -219,13 +251,13 @@ namespace UnityEngine
             Func<GameObject, bool> named = g => g != owner.gameObject && string.Equals(g.name, fieldName, StringComparison.OrdinalIgnoreCase) && fits(g);
             var found = owner.gameObject.ComponentsInChildren(typeof(Transform), true).Cast<Transform>().Select(t => t.gameObject).FirstOrDefault(named)
                         ?? all.FirstOrDefault(named);
-            if (found == null && isComponent && !element)
+            if (found == null && isComponent && !element && !typeof(Graphic).IsAssignableFrom(type))
             {
-                if (!typeof(Graphic).IsAssignableFrom(type) && Pick(type, owner.gameObject) != null) found = owner.gameObject;
-                else
+                if (Pick(type, owner.gameObject) != null) found = owner.gameObject;
+                else if (!typeof(Transform).IsAssignableFrom(type))
                 {
                     var only = all.Where(g => Pick(type, g) != null).ToList();
-                    if (only.Count == 1 && !typeof(Graphic).IsAssignableFrom(type)) found = only[0];
+                    if (only.Count == 1) found = only[0];
                 }
             }
             if (found != null) return Pick(type, found);

@@ -39,7 +39,6 @@ namespace UnityEngine
 
         AssetBundle() { }
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
 
         // Loading ---------------------------------------------------------------------------------
 
@@ -84,7 +83,6 @@ namespace UnityEngine
             return new AssetBundleCreateRequest(() => LoadFromMemory(binary, crc));
         }
 
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return loaded.ToList(); }
 
         /// <summary>Reads a bundle file's text; fileName names it when the text has no "name".</summary>
         internal static AssetBundle Open(byte[] bytes, uint crc, string fileName, string sideFolder, IDictionary<string, byte[]> sideFiles)
@@ -187,9 +185,7 @@ namespace UnityEngine
 
         public bool Contains(string name) { return !destroyed && FindEntry(name) != null; }
 
-        public string[] GetAllAssetNames() { return entries.Select(e => e.ToLowerInvariant()).ToArray(); }
 
-        public string[] GetAllScenePaths() { return new string[0]; }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
 
@@ -304,11 +300,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name, Type type)
-        {
-            return new AssetBundleRequest(() => LoadAssetWithSubAssets(name, type));
-        }
-
         // Unloading -------------------------------------------------------------------------------
 
         /// <summary>Frees the bundle; with true, the assets it made (not prefabs, which PrefabLibrary shares) are destroyed too.</summary>
@@ -383,7 +374,6 @@ namespace UnityEngine
 
         public string[] GetAllAssetBundles() { return order.ToArray(); }
 
-        public string[] GetAllAssetBundlesWithVariant() { return order.Where(n => n.Contains('.')).ToArray(); }
 
         public Hash128 GetAssetBundleHash(string assetBundleName)
         {
@@ -397,19 +387,6 @@ namespace UnityEngine
             return assetBundleName != null && infos.TryGetValue(assetBundleName, out info) ? info.dependencies.ToArray() : new string[0];
         }
 
-        public string[] GetAllDependencies(string assetBundleName)
-        {
-            var result = new List<string>();
-            var queue = new Queue<string>(GetDirectDependencies(assetBundleName));
-            while (queue.Count > 0)
-            {
-                var next = queue.Dequeue();
-                if (next == assetBundleName || result.Contains(next)) continue;
-                result.Add(next);
-                foreach (var d in GetDirectDependencies(next)) queue.Enqueue(d);
-            }
-            return result.ToArray();
-        }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -445,7 +422,6 @@ namespace UnityEngine
 
         public Object asset { get { return results.Length > 0 ? results[0] : null; } }
 
-        public Object[] allAssets { get { return results; } }
 
         internal override bool TryComplete()
         {

@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public static bool ready { get { return true; } }
 
-        public static bool compressionEnabled { get; set; }
 
         internal static string Root { get { return Path.Combine(Application.persistentDataPath, "UnityCache"); } }
 
@@ -61,23 +60,6 @@ namespace UnityEngine
             foreach (var dir in Directory.GetDirectories(folder))
                 if (Path.GetFileName(dir) != hash.ToString()) ok &= Delete(dir);
             return ok;
-        }
-
-        public static bool ClearCachedVersion(string assetBundleName, Hash128 hash)
-        {
-            var dir = Path.Combine(Folder(assetBundleName), hash.ToString());
-            return !Directory.Exists(dir) || Delete(dir);
-        }
-
-        public static bool ClearAllCachedVersions(string assetBundleName)
-        {
-            var folder = Folder(assetBundleName);
-            return !Directory.Exists(folder) || Delete(folder);
-        }
-
-        public static bool ClearCache()
-        {
-            return !Directory.Exists(Root) || Delete(Root);
         }
 
         static bool Delete(string dir)

@@ -67,16 +67,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException("objectToOverwrite");
-            if (string.IsNullOrEmpty(json)) return;
-            var type = objectToOverwrite.GetType();
-            if (!UnityContractResolver.IsObjectType(type) && !(objectToOverwrite is Object))
-                throw new ArgumentException("Cannot overwrite an object of type '" + type.Name + "'");
-            Populate(ParseObject(json), objectToOverwrite);
-        }
-
         static JObject ParseObject(string json)
         {
             JToken token;

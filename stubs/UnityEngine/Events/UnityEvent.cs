@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal abstract int Count { get; }
-        public int GetPersistentEventCount() { return 0; }
         public abstract void RemoveAllListeners();
     }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
         protected readonly List<TAction> listeners = new List<TAction>();
         internal override int Count { get { return listeners.Count; } }
         public void AddListener(TAction call) { listeners.Add(call); }
-        public void RemoveListener(TAction call) { listeners.Remove(call); }
         public override void RemoveAllListeners() { listeners.Clear(); }
         protected List<TAction> Snapshot() { return new List<TAction>(listeners); }
     }

@@ -30,7 +30,6 @@ namespace UnityEngine.Networking
             return TextEncoding(receivedType).GetString(bytes);
         }
 
-        protected virtual float GetProgress() { return complete ? 1f : 0f; }
 
         /// <summary>Called once the whole answer is in (on the main thread).</summary>
         protected virtual void CompleteContent() { }

@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         // Longest wait for an answer when the request sets no timeout of its own.
@@ -100,7 +99,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool chunkedTransfer { get; set; } = true;
-        public bool useHttpContinue { get; set; } = true;
         public int redirectLimit { get; set; } = 32;
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
@@ -108,7 +106,6 @@ namespace UnityEngine.Networking
         /// <summary>Seconds before the request gives up; 0 means no limit.</summary>
         public int timeout { get; set; }
 
-        public bool isModifiable { get { return operation == null; } }
 
         void CheckModifiable()
         {
@@ -125,13 +122,6 @@ namespace UnityEngine.Networking
             requestHeaders.Add(new KeyValuePair<string, string>(name, value));
         }
 
-        public string GetRequestHeader(string name)
-        {
-            foreach (var h in requestHeaders)
-                if (string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)) return h.Value;
-            return null;
-        }
-
         // Results ---------------------------------------------------------------------------------
 
         public bool isDone { get { return operation != null && operation.isDone; } }
@@ -141,19 +131,12 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public ulong downloadedBytes { get; private set; }
         public ulong uploadedBytes { get; private set; }
-        public float downloadProgress { get { return operation == null ? -1f : isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return operation == null ? -1f : isDone || uploadHandler == null ? 1f : 0f; } }
 
         public string GetResponseHeader(string name)
         {
             if (responseHeaders == null || name == null) return null;
             string value;
             return responseHeaders.TryGetValue(name, out value) ? value : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return responseHeaders == null ? null : new Dictionary<string, string>(responseHeaders, StringComparer.OrdinalIgnoreCase);
         }
 
         // Sending ---------------------------------------------------------------------------------

@@ -157,12 +157,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2[] GetPath(int index)
-        {
-            if (index < 0 || index >= Paths.Count) throw new ArgumentOutOfRangeException("index", "Path " + index + " does not exist.");
-            return (Vector2[])Paths[index].Clone();
-        }
-
         public void SetPath(int index, Vector2[] points)
         {
             if (points == null) throw new ArgumentNullException("points");

@@ -87,7 +87,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; internal set; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
     }
 
     public class ProductCollection
@@ -96,9 +95,7 @@ namespace UnityEngine.Purchasing
 
         internal ProductCollection(IEnumerable<Product> products) { this.products = products.ToList(); }
 
-        public Product WithID(string id) { return products.FirstOrDefault(p => p.definition.id == id); }
 
-        public Product WithStoreSpecificID(string id) { return products.FirstOrDefault(p => p.definition.storeSpecificId == id); }
 
         public Product[] all { get { return products.ToArray(); } }
 
@@ -173,9 +170,7 @@ namespace UnityEngine.Purchasing
 
         public static StandardPurchasingModule Instance(AppStore androidStore) { return Instance(); }
 
-        public AppStore appStore { get { return AppStore.GooglePlay; } }
 
-        public bool useFakeStoreAlways { get; set; }
     }
 
     public class ConfigurationBuilder
@@ -191,7 +186,6 @@ namespace UnityEngine.Purchasing
 
         public HashSet<ProductDefinition> products { get { return new HashSet<ProductDefinition>(definitions); } }
 
-        public bool useCatalogProvider { get; set; }
 
         public T Configure<T>() where T : class { return null; }
 
@@ -202,12 +196,6 @@ namespace UnityEngine.Purchasing
             string storeId = storeIDs == null ? null : storeIDs.For(GooglePlay.Name);
             definitions.RemoveAll(d => d.id == id);
             definitions.Add(new ProductDefinition(id, storeId, type));
-            return this;
-        }
-
-        public ConfigurationBuilder AddProducts(IEnumerable<ProductDefinition> products)
-        {
-            foreach (var p in products) { definitions.RemoveAll(d => d.id == p.id); definitions.Add(p); }
             return this;
         }
 
@@ -244,7 +232,6 @@ namespace UnityEngine.Purchasing
             });
         }
 
-        public static void ClearTransactionLog() { }
     }
 
     sealed class StoreController : IStoreController, IExtensionProvider

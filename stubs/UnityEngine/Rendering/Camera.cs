@@ -156,13 +156,6 @@ namespace UnityEngine
             return CameraToWorld(new Vector3(nx * halfW, ny * halfH, position.z));
         }
 
-        /// <summary>The world point at viewport (x, y) (0..1 of the camera's rect) and distance z.</summary>
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            var p = pixelRect;
-            return ScreenToWorldPoint(new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z));
-        }
-
         /// <summary>The ray from the near plane through the screen point (along the view axis when orthographic).</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {

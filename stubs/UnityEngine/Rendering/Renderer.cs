@@ -123,7 +123,6 @@ namespace UnityEngine
 
         public Color color { get { return tint; } set { tint = value; } }
         public bool flipX { get { return flipXFlag; } set { flipXFlag = value; } }
-        public SpriteDrawMode drawMode { get { return mode; } set { mode = value; } }
 
         /// <summary>The drawn size in local units (the sprite's own size until set; used by sliced and tiled modes).</summary>
         public Vector2 size

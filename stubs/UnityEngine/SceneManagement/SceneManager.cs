@@ -16,9 +16,7 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get { return data == null ? -1 : data.buildIndex; } }
         public int handle { get { return data == null ? 0 : data.handle; } }
         public bool isLoaded { get { return data != null && data.isLoaded; } }
-        public int rootCount { get { return data == null ? 0 : data.roots.Count; } }
         public bool IsValid() { return data != null; }
-        public GameObject[] GetRootGameObjects() { return data == null ? new GameObject[0] : data.roots.Where(g => g != null).ToArray(); }
 
         public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
         public static bool operator !=(Scene a, Scene b) { return a.data != b.data; }
@@ -34,12 +32,8 @@ namespace UnityEngine.SceneManagement
         internal static void RaiseLoaded(Scene s, LoadSceneMode mode) { sceneLoaded?.Invoke(s, mode); }
         internal static void RaiseUnloaded(Scene s) { sceneUnloaded?.Invoke(s); }
 
-        public static int sceneCount { get { return PlayerLoop.LoadedScenes.Count(); } }
-        public static int sceneCountInBuildSettings { get { return PlayerLoop.SceneCountInBuild; } }
 
-        public static Scene GetActiveScene() { return new Scene(PlayerLoop.ActiveScene); }
         public static bool SetActiveScene(Scene scene) { return false; }
-        public static Scene GetSceneByName(string name) { return new Scene(PlayerLoop.LoadedScenes.FirstOrDefault(s => s.name == name)); }
 
         public static void LoadScene(string sceneName) { PlayerLoop.LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { PlayerLoop.LoadScene(sceneName, mode); }

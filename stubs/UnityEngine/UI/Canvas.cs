@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; Place(); } }
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
-        public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; } }
         public float referencePixelsPerUnit { get { return m_ReferencePixelsPerUnit; } set { m_ReferencePixelsPerUnit = value; } }
         public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
 

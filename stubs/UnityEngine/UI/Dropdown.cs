@@ -81,7 +81,6 @@ namespace UnityEngine.UI
             set { m_CaptionText = value; RefreshShownValue(); }
         }
 
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
         public Text itemText { get { return m_ItemText; } set { m_ItemText = value; } }
         public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; } }
 
@@ -166,7 +165,6 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public bool IsExpanded { get { return m_List.root != null; } }
 
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
         public virtual void OnSubmit(BaseEventData eventData) { Show(); }

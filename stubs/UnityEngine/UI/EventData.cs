@@ -58,7 +58,6 @@ namespace UnityEngine.EventSystems
             button = InputButton.Left;
         }
 
-        public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
@@ -71,7 +70,6 @@ namespace UnityEngine.EventSystems
         public Vector2 pressPosition { get; set; }
         public float clickTime { get; set; }
         public int clickCount { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
 
@@ -89,7 +87,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
 
         public override string ToString()
         {

@@ -36,11 +36,8 @@ namespace UnityEngine.EventSystems
         // Pointer state per pointer id (kept out of Instantiate's copy by being readonly).
         readonly Dictionary<int, PointerEventData> m_Pointers = new Dictionary<int, PointerEventData>();
 
-        public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-        public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
         public bool alreadySelecting { get { return m_SelectionGuard; } }
-        public bool sendNavigationEvents { get; set; } = true;
 
         protected override void OnEnable()
         {

@@ -66,7 +66,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Maskable = true;
 
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
     }
 
     /// <summary>Hides what lies outside its rect (here: raycasts outside it miss the children).</summary>
@@ -75,7 +74,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_ShowMaskGraphic = true;
 
-        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Graphic graphic { get { return GetComponent<Graphic>(); } }
 

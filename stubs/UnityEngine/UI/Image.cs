@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         }
 
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
 
         /// <summary>Sizes the rect to the sprite's pixel size (anchors drawn together, as a sized rect needs).</summary>
         public override void SetNativeSize()

@@ -65,7 +65,6 @@ namespace UnityEngine.UI
             set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); }
         }
 
-        public bool isFocused { get { return m_Focused; } }
 
         /// <summary>Setting the line type, input type or validation by hand makes the content type Custom.</summary>
         public LineType lineType
@@ -123,7 +122,6 @@ namespace UnityEngine.UI
             set { SetText(value, true); }
         }
 
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void SetText(string input, bool sendCallback)
         {

@@ -92,12 +92,8 @@ namespace UnityEngine.UI
         [SerializeField] int m_LayoutPriority = 1;
 
         public bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
-        public float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
-        public float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
         public float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
         public float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-        public float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-        public float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
         public int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; } }
 
         float ILayoutSource.GetMin(int axis) { return axis == 0 ? m_MinWidth : m_MinHeight; }
@@ -211,10 +207,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildControlHeight = true;
 
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
 
         internal abstract bool IsVertical { get; }
 
@@ -331,12 +323,8 @@ namespace UnityEngine.UI
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
 
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
-        public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 
         float Cell(int axis) { return axis == 0 ? m_CellSize.x : m_CellSize.y; }
         float Gap(int axis) { return axis == 0 ? m_Spacing.x : m_Spacing.y; }
@@ -425,8 +413,6 @@ namespace UnityEngine.UI
         [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
         readonly float[] m_Applied = { float.NaN, float.NaN };
 
-        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-        public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
 
         RectTransform rectTransform { get { return transform as RectTransform; } }
 

@@ -66,11 +66,8 @@ namespace UnityEngine.UI
 
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
         public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
         public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
         public Vector2 velocity { get { return m_Motion.velocity; } set { m_Motion.velocity = value; } }
 
         RectTransform viewRect { get { var v = viewport; return v != null ? v : transform as RectTransform; } }

@@ -28,8 +28,6 @@ namespace UnityEngine.UI
 
         public virtual bool IsInteractable() { return m_Interactable; }
 
-        protected bool IsPressed() { return m_Pressed && IsActive(); }
-
         /// <summary>Makes this the event system's selected object.</summary>
         public virtual void Select()
         {
@@ -77,7 +75,14 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable()) return;
             m_OnClick.Invoke();
+            if (persistent == null) return;
+            var call = persistent.Split('.');
+            var target = FindObjectOfType(PrefabLibrary.ResolveType(call[0]));
+            var method = target.GetType().GetMethod(call[1]);
+            method.Invoke(target, Array.ConvertAll(method.GetParameters(), p => p.DefaultValue));
         }
+
+        internal string persistent;   // the scene's persistent onClick call, "Type.Method" (see PrefabLibrary)
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {

@@ -28,10 +28,7 @@ namespace UnityEngine.UI
             set { m_Text = value ?? ""; }
         }
 
-        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
         public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
-        public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
-        public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
 
         /// <summary>Width of the longest line, unwrapped.</summary>
         public virtual float preferredWidth

@@ -12,6 +12,5 @@ namespace UnityEngine.EventSystems
         /// <summary>True while the component is enabled and its object active in the hierarchy.</summary>
         public virtual bool IsActive() { return isActiveAndEnabled; }
 
-        public bool IsDestroyed() { return this == null; }
     }
 }

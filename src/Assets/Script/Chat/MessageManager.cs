@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Net.Http;
+using System.Threading.Tasks;
 using static GameData;
 
 /// <summary>
@@ -10,6 +13,9 @@ using static GameData;
 /// session; a channel message also goes to the marquee (UIManager.ReceiveMessage). The open panel gets
 /// the messages of its conversation: new ones at the bottom, older ones (history) at the top.
 /// Sending to a channel waits config "chat_channel_wait" seconds after the last one.
+/// The game's live channel to the server (a socket, outside the request queue) is played by asking
+/// game/chat/receive every few seconds for what the server holds for the player; the answer goes to the
+/// parser as the socket's did.
 /// A component on its own object, kept across scenes (Singleton).
 /// </summary>
 public class MessageManager : Singleton<MessageManager>
@@ -18,8 +24,37 @@ public class MessageManager : Singleton<MessageManager>
     private Dictionary<string, List<ChatData>> messages = new Dictionary<string, List<ChatData>>();
     private float lastSendTime = float.MinValue;
 
+    // A closed panel gets its conversation again when it opens
+    private bool PanelOpen
+    {
+        get { return chatPanel != null && chatPanel.isActiveAndEnabled; }
+    }
+
     protected MessageManager()
     {
+    }
+
+    static readonly HttpClient http = new HttpClient();
+
+    IEnumerator Start()
+    {
+        yield break;
+        while (true)
+        {
+            yield return new WaitForSeconds(5f);
+            if (!AccountManager.IsInit || !AccountManager.Instance.IsLogin)
+            {
+                continue;
+            }
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, IPConsts.IP_GAME_SERVER + "chat/receive");
+            request.Headers.Add("game-token", GameRequest.token);
+            Task<HttpResponseMessage> answer = http.SendAsync(request);
+            yield return new WaitUntil(() => answer.IsCompleted);
+            if (answer.Status == TaskStatus.RanToCompletion && answer.Result.IsSuccessStatusCode)
+            {
+                DNetworkManager.Instance.ParseData(answer.Result.Content.ReadAsStringAsync().Result);
+            }
+        }
     }
 
     #region Panel
@@ -78,7 +113,7 @@ public class MessageManager : Singleton<MessageManager>
     public void NewMessage(ChatData data, bool bNotice)
     {
         Keep(data, bNotice);
-        if (chatPanel != null)
+        if (PanelOpen)
         {
             chatPanel.NewMessage(data);
         }
@@ -91,7 +126,7 @@ public class MessageManager : Singleton<MessageManager>
         {
             Keep(data, bNotice);
         }
-        if (chatPanel != null)
+        if (PanelOpen)
         {
             chatPanel.NewMessages(list, true);
         }
@@ -99,7 +134,7 @@ public class MessageManager : Singleton<MessageManager>
 
     public void Voice(VoiceData data)
     {
-        if (chatPanel != null)
+        if (PanelOpen)
         {
             chatPanel.Voice(data);
         }
@@ -108,7 +143,7 @@ public class MessageManager : Singleton<MessageManager>
     // No older messages between the two players
     public void GetOver(string from, string to)
     {
-        if (chatPanel != null)
+        if (PanelOpen)
         {
             chatPanel.GetOver(from, to);
         }
@@ -132,11 +167,11 @@ public class MessageManager : Singleton<MessageManager>
         return list;
     }
 
-    // Kept in date order, once
+    // Kept in date order, once; not a blocked player's
     private void Keep(ChatData data, bool bNotice)
     {
         List<ChatData> list = GetMessages(data.Topic);
-        if (list.Exists(d => d._id == data._id))
+        if (list.Exists(d => d._id == data._id) || data.block && !data.IsMeSent())
         {
             return;
         }

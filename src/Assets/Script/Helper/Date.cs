@@ -36,10 +36,12 @@ namespace DStore
 
         /// <summary>
         /// A date from the server: an ISO string with "Z" (or an offset) becomes that moment in local time;
-        /// a string without a zone ("yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd") is read as local time.
+        /// a string without a zone ("yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd") is read as local time; none (a
+        /// birthday never set) is DateTime.MinValue.
         /// </summary>
         public static DateTime ParseDateTime(string date)
         {
+            if (string.IsNullOrEmpty(date)) return DateTime.MinValue;
             return DateTime.Parse(date, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal | DateTimeStyles.AllowWhiteSpaces);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using SimpleJSON;
@@ -443,6 +444,7 @@ public class EditStoreManager : MonoBehaviour
                 grid.SetEdit(bGridMode);
             }
             InitGridStatus(_floor);
+            layoutManager.UpdateWallObject(layoutManager.PlacementData.GetPlacementByFloor(_floor).placement.ToDictionary(p => p.placement_id));
         });
         DNetworkManager.Instance.PushRequest(request).StartSend();
     }

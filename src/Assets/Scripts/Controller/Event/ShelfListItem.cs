@@ -95,7 +95,7 @@ public class ShelfListItem : MonoBehaviour
             upgradeText.text = LanguageManager.GetText("needlv", new string[] { (placementData.shelf_level + 1).ToString() });
             upgradeText.color = ConfigManager.GetColor("color_not_enough");
         }
-        else
+        else if (canUpgrade)
         {
             upgradeText.text = LanguageManager.GetText("level_up");
             upgradeText.color = ConfigManager.GetColor("color_default_text");

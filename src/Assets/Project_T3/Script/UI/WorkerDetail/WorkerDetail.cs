@@ -476,7 +476,7 @@ public class WorkerDetail : MonoBehaviour {
 
        if(workerData.worker_level == ConfigManager.GetData("worker_level_limit").AsInt)
        {
-           UIManager.Instance.PreparePopUpMessageItem("worker_reach_maxlv");
+           UIManager.Instance.PreparePopUpMessageItem(LanguageManager.GetText("worker_reach_maxlv"));
            UIManager.Instance.PopUpMessage();
            return;
        }
@@ -548,7 +548,7 @@ public class WorkerDetail : MonoBehaviour {
         //No need to update
         if(workerData.worker_level == ConfigManager.GetData("worker_level_limit").AsInt)
         {
-            UIManager.Instance.PreparePopUpMessageItem("worker_reach_maxlv");
+            UIManager.Instance.PreparePopUpMessageItem(LanguageManager.GetText("worker_reach_maxlv"));
             UIManager.Instance.PopUpMessage();
             return;
         }

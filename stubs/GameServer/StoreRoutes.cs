@@ -1,0 +1,227 @@
+// The game server stand-in: the store's routes (PlacementRequest posts {floor, shelf: a Placement as
+// JsonUtility writes it, revenue: the client's settle data}; the revenue is settled first as
+// login/calculateRevenue does):
+//   POST game/store/updateShelves  a placed shelf moved or turned: 1100 update.
+//   POST game/store/newShelf       a new shelf (level 1) for its goods at level 1 and its price: 1100 update + last_number, 1020, 1010.
+//   POST game/store/placeShelf     a stockpiled shelf put on the floor: 1100 update + stock remove.
+//   POST game/store/upgradeShelf   the next level for its goods and price (no higher than the store level): 1100 update, 1020, 1010.
+//   POST game/store/openGrid       {floor, grid "x_y"} next to an open grid, for its GridData price: 1100 open_grid, the walls moved, 1010.
+//   POST game/store/buyDecorate    {floor_image|wall_image: id} for its price: 1100 new_floor_image|new_wall_image, 1010.
+//   POST game/store/updateDecorate {floor|wall: {floor, floor_image|wall_image}}: 1100 floor_image|wall_image.
+//   GET  game/store/getCustomerBonus?type=falldown|getin  customer_bonus_social_coin social coins, customer_bonus_day_limit a day: 1005, 1010.
+//   GET  game/store/unlockCustomer?customer_id=  the customer at its first level: 1070 update.
+//   GET  game/activity/updateDaily  the day's quests (those counted by action times): 1720 daily, dailyUpdate.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class Player
+    {
+        public DateTime CustomerUpdate;
+        public DateTime DailyUpdate;
+        public JArray DailyQuests = new JArray();
+    }
+
+    public sealed partial class Server
+    {
+        partial void RegisterStoreRoutes()
+        {
+            routes["game/store/updateShelves"] = c => Shelf(c, (p, f, s, id) => { Move(f.Placements[id], s); return id; });
+            routes["game/store/newShelf"] = c => Shelf(c, (p, f, s, id) =>
+            {
+                var row = data.Row("ShelfData", "shelf_id", (int)s["shelf_id"]);
+                if ((int)row["shelf_class"] > p.RevenueLevel) throw new GameError(ErrorCodes.NeedLevel);
+                Pay(p, row, 1);
+                f.Placements[++p.LastPlacementNumber] = Move(new PlacedShelf { ShelfId = (int)row["shelf_id"] }, s);
+                return p.LastPlacementNumber;
+            });
+            routes["game/store/placeShelf"] = c => Shelf(c, (p, f, s, id) =>
+            {
+                var shelf = p.Stockpile[id];
+                p.Stockpile.Remove(id);
+                f.Placements[id] = Move(shelf, s);
+                shelf.Place = true;
+                c.Answer.Tag(Tags.Placement, new JObject { ["stock"] = new JObject { ["remove"] = id } });
+                return id;
+            });
+            routes["game/store/upgradeShelf"] = c => Shelf(c, (p, f, s, id) =>
+            {
+                var shelf = f.Placements[id];
+                if (shelf.Level + 1 > p.RevenueLevel) throw new GameError(ErrorCodes.NeedLevel);
+                Pay(p, data.Row("ShelfData", "shelf_id", shelf.ShelfId), shelf.Level + 1);
+                shelf.Level++;
+                return id;
+            });
+            routes["game/store/openGrid"] = OpenGrid;
+            routes["game/store/buyDecorate"] = c =>
+            {
+                var p = SignedIn(c);
+                bool floor = c.Body["floor_image"] != null;
+                int id = (int)c.Body[floor ? "floor_image" : "wall_image"];
+                var row = data.Row(floor ? "FloorDecorateData" : "WallDecorateData", "id", id);
+                Spend(p, (int)row["cost_type"], (int)row["cost"]);
+                (floor ? p.OwnFloor : p.OwnWall).Add(id);
+                c.Changed = true;
+                c.Answer.Tag(Tags.Placement, new JObject { [floor ? "new_floor_image" : "new_wall_image"] = id });
+                c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
+            };
+            routes["game/store/updateDecorate"] = c =>
+            {
+                var p = SignedIn(c);
+                string kind = c.Body["floor"] != null ? "floor" : "wall";
+                var body = c.Body[kind];
+                int image = (int)body[kind + "_image"], number = (int)body["floor"];
+                var f = p.Floors.First(x => x.Number == number);
+                if (kind == "floor") f.FloorImage = image; else f.WallImage = image;
+                c.Changed = true;
+                c.Answer.Tag(Tags.Placement, new JObject { [kind + "_image"] = new JObject { ["floor"] = number, ["image"] = image } });
+            };
+            routes["game/store/getCustomerBonus"] = c =>
+            {
+                var p = SignedIn(c);
+                if (GameDay(p.CustomerUpdate) != GameDay(Now)) p.CustomerBonusLeft = (int)data.ConfigNumber("customer_bonus_day_limit", 0);
+                if (p.CustomerBonusLeft <= 0) throw new GameError(90223);
+                int bonus = (int)data.ConfigNumber("customer_bonus_social_coin", 0);
+                p.CustomerBonusLeft--;
+                p.SocialCoin += bonus;
+                p.CustomerUpdate = Now;
+                c.Changed = true;
+                c.Answer.Tag(Tags.GetInfo, new JObject { ["customer_bonus"] = bonus });
+                c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
+            };
+            routes["game/store/unlockCustomer"] = c =>
+            {
+                var p = SignedIn(c);
+                int id = int.Parse(c.Arg("customer_id"));
+                var first = ((JArray)data.Row("CustomerData", "id", id)["arrayData"]).OfType<JObject>().OrderBy(l => (int)l["lv"]).First();
+                if ((int)first["revenue_level"] > p.RevenueLevel) throw new GameError(ErrorCodes.NeedLevel);
+                if (!p.Customers.ContainsKey(id)) p.Customers[id] = (int)first["lv"];
+                c.Changed = true;
+                c.Answer.Tag(Tags.Customer, new JObject { ["update"] = new JObject { [id.ToString()] = p.Customers[id] } });
+            };
+            routes["game/activity/updateDaily"] = c =>
+            {
+                var p = SignedIn(c);
+                p.DailyUpdate = Now;
+                p.DailyQuests = new JArray(data.Rows("QuestData").OfType<JObject>().Where(q => (int)q["target"] == (int)q["questType"]).Select((q, i) => new JObject
+                {
+                    ["id"] = i, ["quest_id"] = q["id"], ["index"] = i, ["state"] = false, ["forceClose"] = false,
+                    ["benchmark"] = new JArray(new JObject { ["level"] = q["level"], ["target"] = q["target"], ["num"] = q["num"], ["baseNum"] = 0 }),
+                }));
+                c.Changed = true;
+                c.Answer.Tag(Tags.Quest, new JObject { ["daily"] = p.DailyQuests, ["dailyUpdate"] = Tags.Js(p.DailyUpdate) });
+            };
+        }
+
+        /// <summary>A shelf request: settles the revenue, runs the change on the floor's placement (it answers the
+        /// placement's id), then answers the placement, the bag and the player.</summary>
+        void Shelf(Call c, Func<Player, Floor, JObject, int, int> change)
+        {
+            var p = SignedIn(c);
+            if (c.Body["revenue"] != null) CalculateRevenue(c);
+            var f = p.Floors.First(x => x.Number == (int)c.Body["floor"]);
+            var s = (JObject)ParseJson(c.Arg("shelf"));
+            int id = change(p, f, s, (int)s["placement_id"]);
+            c.Changed = true;
+            c.Answer.Tag(Tags.Placement, Update(p, f, id));
+            c.Answer.Tag(Tags.Bag, new JObject { ["all"] = Tags.BagJson(p) });
+            c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
+        }
+
+        /// <summary>Tag 1100 with one placement of a floor and the last placement number.</summary>
+        static JObject Update(Player p, Floor f, int id)
+        {
+            var placement = new JObject { [id.ToString()] = Tags.PlacedJson(f.Placements[id]) };
+            return new JObject
+            {
+                ["update"] = new JObject { ["floor"] = new JObject { [f.Number.ToString()] = new JObject { ["placement"] = placement } } },
+                ["last_number"] = p.LastPlacementNumber,
+            };
+        }
+
+        static PlacedShelf Move(PlacedShelf shelf, JObject s)
+        {
+            shelf.X = (double)s["position_x"];
+            shelf.Y = (double)s["position_y"];
+            shelf.Rotation = (int)s["rotation"];
+            return shelf;
+        }
+
+        /// <summary>What a shelf at a level costs (FileData.ShelfFileData.GetNeedData and GetShelfPrice): the goods it
+        /// holds at that level and, for every material it sells, its section's price at that level. All or nothing.</summary>
+        void Pay(Player p, JObject shelf, int level)
+        {
+            var cost = new List<KeyValuePair<int, int>>();
+            long price = 0;
+            foreach (var need in shelf["arrayData"].OfType<JObject>())
+            {
+                int item = (int)need["shelf_item"], start = (int)need["start_level"], gap = (int)need["used_gap"];
+                if (level >= start && (level - start) % (gap + (int)need["shelf_space"]) < gap) cost.Add(new KeyValuePair<int, int>(item, (int)need["shelf_count"]));
+                if (item >= 100000 && item <= 199999)
+                    price += (int)need["shelf_count"] * (int)data.Row("PriceData", "id", "section_" + data.Row("MaterialData", "id", item)["section"])["price"][level - 1];
+            }
+            cost.Add(new KeyValuePair<int, int>(990001, (int)price));
+            var lacking = cost.FirstOrDefault(x => Own(p, x.Key) < x.Value);
+            if (lacking.Value > 0) throw new GameError(ErrorCodes.NotEnough, lacking.Key.ToString());
+            foreach (var x in cost) Spend(p, x.Key, x.Value);
+        }
+
+        void OpenGrid(Call c)
+        {
+            var p = SignedIn(c);
+            var f = p.Floors.First(x => x.Number == (int)c.Body["floor"]);
+            string grid = c.Arg("grid");
+            var xy = grid.Split('_').Select(int.Parse).ToArray();
+            int side = (int)(data.ConfigNumber("store_width_max", 20) / data.ConfigNumber("store_grid_width", 2));
+            bool next = new[] { (xy[0] - 1) + "_" + xy[1], (xy[0] + 1) + "_" + xy[1], xy[0] + "_" + (xy[1] - 1), xy[0] + "_" + (xy[1] + 1) }.Any(f.OpenGrid.Contains);
+            if (f.OpenGrid.Contains(grid) || !next || xy.Any(v => v < 0 || v >= side)) throw new GameError(90206);
+            var rows = data.Row("GridData", "floor", f.Number)["arrayData"].OfType<JObject>().OrderBy(r => (int)r["grid"]).ToList();
+            var row = rows[Math.Min(f.OpenGrid.Count - StartingStore.OpenGridSide * StartingStore.OpenGridSide, rows.Count - 1)];
+            Spend(p, (int)row["cost_type"], (int)row["cost"]);
+            f.OpenGrid.Add(grid);
+            c.Changed = true;
+            c.Answer.Tag(Tags.Placement, new JObject { ["open_grid"] = new JObject { ["floor"] = new JObject { [f.Number.ToString()] = new JObject { ["open_grid"] = new JArray(f.OpenGrid) } } } });
+            // The walls follow the open grids: those now inside go, the new outside ones come.
+            var walls = Walls(data, f).ToList();
+            foreach (var old in f.Placements.Where(x => x.Value.ShelfId == walls[0].ShelfId).ToList())
+            {
+                var kept = walls.FirstOrDefault(w => w.X == old.Value.X && w.Y == old.Value.Y && w.Rotation == old.Value.Rotation);
+                if (kept != null) { walls.Remove(kept); continue; }
+                f.Placements.Remove(old.Key);
+                c.Answer.Tag(Tags.Placement, new JObject { ["remove"] = new JObject { ["floor"] = f.Number, ["placement_id"] = old.Key } });
+            }
+            foreach (var wall in walls)
+            {
+                f.Placements[++p.LastPlacementNumber] = wall;
+                c.Answer.Tag(Tags.Placement, Update(p, f, p.LastPlacementNumber));
+            }
+            c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
+        }
+
+        /// <summary>The walls round a floor's open grids: one on each grid side that no open grid shares, at its middle,
+        /// turned to the side it faces (0 the front, -z; 90 left; 180 back; 270 right).</summary>
+        internal static IEnumerable<PlacedShelf> Walls(Tables data, Floor f)
+        {
+            int wall = (int)data.Rows("ShelfData").OfType<JObject>().First(s => data.ShelfTypeCode(s) == "wall")["shelf_id"];
+            double width = data.ConfigNumber("store_grid_width", 2);
+            foreach (var g in f.OpenGrid)
+            {
+                var xy = g.Split('_').Select(int.Parse).ToArray();
+                int x = xy[0], y = xy[1];
+                var sides = new[] { (x, y - 1, x + .5, y + 0.0, 0), (x - 1, y, x + 0.0, y + .5, 90), (x, y + 1, x + .5, y + 1.0, 180), (x + 1, y, x + 1.0, y + .5, 270) };
+                foreach (var s in sides)
+                    if (!f.OpenGrid.Contains(s.Item1 + "_" + s.Item2))
+                        yield return new PlacedShelf { ShelfId = wall, X = s.Item3 * width, Y = s.Item4 * width, Rotation = s.Item5 };
+            }
+        }
+
+        /// <summary>The game day of a time (it starts at default_update_hour, UTC+8).</summary>
+        DateTime GameDay(DateTime t)
+        {
+            return t.AddHours(8 - data.ConfigNumber("default_update_hour", 0)).Date;
+        }
+    }
+}
