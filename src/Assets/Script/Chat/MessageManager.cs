@@ -38,7 +38,6 @@ public class MessageManager : Singleton<MessageManager>
 
     IEnumerator Start()
     {
-        yield break;
         while (true)
         {
             yield return new WaitForSeconds(5f);
