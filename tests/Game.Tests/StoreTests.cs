@@ -289,12 +289,15 @@ public class StoreTests : GameTest
         Assert.True(customer == null);
     }
 
+    // A customer in the store, waiting at a shelf in sight
     static MainCustomerAI Shopper()
     {
-        MainCustomerAI customer = null;
-        for (int i = 0; i < 120 && customer == null; i++, PlayerLoop.Run(1))
-            customer = All<MainCustomerAI>().FirstOrDefault(c => c.enabled && c.status == MainCustomerAI.AIStatus.shoppingWait && Spot(c, 0).x >= 0);
-        return customer;
+        for (int i = 0; i < 120; i++, PlayerLoop.Run(1))
+        {
+            var customer = All<MainCustomerAI>().FirstOrDefault(c => c.enabled && c.status == MainCustomerAI.AIStatus.shoppingWait && Spot(c, 0).x >= 0);
+            if (customer != null) return customer;
+        }
+        return null;
     }
 
     [Fact]

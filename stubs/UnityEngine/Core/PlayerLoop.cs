@@ -69,6 +69,9 @@ namespace UnityEngine
             buildDepth = 0; time = unscaledTime = deltaTime = 0f; timeScale = 1f; frameCount = 0;
             activeScene = NewScene("Untitled", -1);
             dontDestroyScene = null;
+            Screen.width = 1080; Screen.height = 1920;
+            Input.mousePosition = Vector3.zero; Input.touches = new Touch[0];
+            Input.mouseButtons = new bool[3]; Input.mouseButtonsDown = new bool[3]; Input.mouseButtonsUp = new bool[3];
             OnReset?.Invoke();
         }
 
