@@ -10,7 +10,6 @@ public class StoreTests : GameTest
 
     public override void Dispose()
     {
-        Input.touches = new Touch[0];
         var errors = PlayerLoop.Exceptions.ToList();
         base.Dispose();
         Assert.Empty(errors);
@@ -305,11 +304,12 @@ public class StoreTests : GameTest
     {
         var interact = Find<AIInteractManager>();
         var cashier = All<WorkerAI>().Single(w => w.IsCheckoutMember);
+        while (cashier.isWorking) PlayerLoop.Frame();
         Press(Spot(cashier));
         Assert.Same(cashier, interact.selectedWorker);
         Assert.True(interact.transform.Find("SelectedCircle(Clone)").gameObject.activeSelf);
 
-        Press(OnScreen(new Vector3(3, 0, 1)));        // an open grid: it walks there
+        Press(Spot(Find<StoreLayoutManager>().openGridList["3_1"]));   // an open grid: it walks there
         Assert.False(cashier.IsCheckoutMember);
         Assert.True(interact.transform.Find("MovePointer(Clone)").gameObject.activeSelf);
         Press(Spot(GameObject.Find("checkoutCounter").transform));
