@@ -148,7 +148,6 @@ namespace GameServer
         static string PathEnd(Call c) { return c.Path.Split('/').Last(); }
 
         /// <summary>A game day starts at default_update_hour on the game's clock (UTC+8).</summary>
-        DateTime SocialDay(DateTime d) { return d.AddHours(8 - data.ConfigNumber("default_update_hour", 0)).Date; }
 
         static DateTime DateOf(string s)
         {
@@ -369,7 +368,7 @@ namespace GameServer
             int limit = (int)data.ConfigNumber("social_gift_times_limit", 3);
             if (paid)
             {
-                int times = SocialDay(p.GiftUpdate) == SocialDay(now) ? p.GiftRefresh : 0;
+                int times = GameDay(p.GiftUpdate) == GameDay(now) ? p.GiftRefresh : 0;
                 int space = Math.Max(1, (int)data.ConfigNumber("social_gift_refresh_add_space", 1));
                 Spend(p, 990010, (int)data.ConfigNumber("social_gift_refresh_base", 0) + (int)data.ConfigNumber("social_gift_refresh_add", 0) * (times / space));
                 p.GiftRefresh = times + 1;
@@ -393,7 +392,7 @@ namespace GameServer
             int index = (int)Number(c.Arg("index")), num = Math.Max(1, (int)Number(c.Arg("num")));
             var gift = index >= 0 && index < p.Gifts.Count ? (JObject)p.Gifts[index] : throw new GameError(NotFound);
             int type = (int)gift["type"];
-            var buy = p.BuyGifts.TryGetValue(t.Id, out var b) && SocialDay(DateOf((string)b["date"])) == SocialDay(Now) ? b
+            var buy = p.BuyGifts.TryGetValue(t.Id, out var b) && GameDay(DateOf((string)b["date"])) == GameDay(Now) ? b
                 : new JObject { ["from"] = p.Id, ["to"] = t.Id, ["times"] = 0 };
             if ((int)buy["times"] >= (int)data.ConfigNumber("social_gift_per_time", 3)) throw new GameError(91027);
             var row = data.Row("MaterialData", "id", type);
