@@ -28,7 +28,7 @@ public class BuyCoinPanel : MonoBehaviour
 
         int rewardType = GetRewardType();
         shopRows = new List<FileData.BuyShopFileData>();
-        foreach (FileData.BuyShopFileData row in JsonHelper.FromJson<FileData.BuyShopFileData>(DataManager.LoadResourceTextfileFromAsset("BuyShopData.json")))
+        foreach (FileData.BuyShopFileData row in DataManager.Instance.GetBuyShopData())
         {
             if (row.reward_type == rewardType)
                 shopRows.Add(row);

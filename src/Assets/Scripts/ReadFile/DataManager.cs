@@ -400,6 +400,11 @@ public class DataManager : MonoBehaviour
         DecorateData data;
         return wallDecorateDict.TryGetValue(id, out data) ? data : null;
     }
+
+    public IEnumerable<DecorateData> GetDecorateData(bool floor)
+    {
+        return (floor ? floorDecorateDict : wallDecorateDict).Values;
+    }
     #endregion
 
     #region 店員
@@ -833,6 +838,11 @@ public class DataManager : MonoBehaviour
     /// <summary>
     /// 每日可兌換次數: 兌換表中得到此貨幣的筆數(第 n 次用第 n 筆)
     /// </summary>
+    public IEnumerable<BuyShopFileData> GetBuyShopData()
+    {
+        return buyShopArray;
+    }
+
     public int GetShopMaxTimes(BuyShopFileData.ShopType type)
     {
         int rewardType = type == BuyShopFileData.ShopType.COIN ? 990001 : 990004;
@@ -974,6 +984,11 @@ public class DataManager : MonoBehaviour
     {
         RegionData data;
         return id != null && regionDict.TryGetValue(id, out data) ? data : null;
+    }
+
+    public IEnumerable<RegionData> GetRegionData()
+    {
+        return regionDict.Values;
     }
     #endregion
 

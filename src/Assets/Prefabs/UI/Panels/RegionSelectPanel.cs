@@ -20,8 +20,7 @@ public class RegionSelectPanel : MonoBehaviour
 
         DStore.Utils.DestoryAllChildren(regionContent);
         GameObject itemPrefab = AssetManager.Instance.GetPrefab("RegionItem");
-        FileData.RegionData[] regions = JsonHelper.FromJson<FileData.RegionData>(DataManager.LoadResourceTextfileFromAsset("RegionData.json"));
-        foreach (FileData.RegionData region in regions)
+        foreach (FileData.RegionData region in DataManager.Instance.GetRegionData())
         {
             string regionId = region.id;
             GameObject item = Instantiate(itemPrefab, regionContent, false);

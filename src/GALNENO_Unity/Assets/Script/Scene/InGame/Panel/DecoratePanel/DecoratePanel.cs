@@ -46,8 +46,7 @@ public class DecoratePanel : MonoBehaviour
         bool floor = decorateType == DecorateType.FLOOR;
         GameData.PlayerPlacement placement = UserManager.Instance.PlacementData;
         GameData.FloorData floorData = placement.GetPlacementByFloor(editManager.layoutManager.floor);
-        string table = DataManager.LoadResourceTextfileFromAsset(floor ? "FloorDecorateData.json" : "WallDecorateData.json");
-        foreach (FileData.DecorateData data in JsonHelper.FromJson<FileData.DecorateData>(table))
+        foreach (FileData.DecorateData data in DataManager.Instance.GetDecorateData(floor))
         {
             DecorateEvent item = Instantiate(AssetManager.Instance.GetPrefab("DecorateItem"), itemList, false).GetComponent<DecorateEvent>();
             bool own = (floor ? placement.own_floor : placement.own_wall).Contains(data.id);
