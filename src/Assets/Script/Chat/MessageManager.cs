@@ -2,8 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using System.Net.Http;
-using System.Threading.Tasks;
+using UnityEngine.Networking;
 using static GameData;
 
 /// <summary>
@@ -34,8 +33,6 @@ public class MessageManager : Singleton<MessageManager>
     {
     }
 
-    static readonly HttpClient http = new HttpClient();
-
     IEnumerator Start()
     {
         while (true)
@@ -45,13 +42,14 @@ public class MessageManager : Singleton<MessageManager>
             {
                 continue;
             }
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, IPConsts.IP_GAME_SERVER + "chat/receive");
-            request.Headers.Add("game-token", GameRequest.token);
-            Task<HttpResponseMessage> answer = http.SendAsync(request);
-            yield return new WaitUntil(() => answer.IsCompleted);
-            if (answer.Status == TaskStatus.RanToCompletion && answer.Result.IsSuccessStatusCode)
+            using (UnityWebRequest request = UnityWebRequest.Get(IPConsts.IP_GAME_SERVER + "chat/receive"))
             {
-                DNetworkManager.Instance.ParseData(answer.Result.Content.ReadAsStringAsync().Result);
+                request.SetRequestHeader("game-token", GameRequest.token);
+                yield return request.SendWebRequest();
+                if (!request.isNetworkError && !request.isHttpError)
+                {
+                    DNetworkManager.Instance.ParseData(request.downloadHandler.text);
+                }
             }
         }
     }
