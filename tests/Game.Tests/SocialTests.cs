@@ -11,16 +11,11 @@ using Xunit;
 // are registered on the server as another client would, and act through their own session.
 public class SocialTests : GameTest
 {
-    // Static events keep the handlers of an earlier test's scene (its objects were never disabled): start clean.
+    // The street's cache flag is static: start each test without an earlier test's cache.
     public SocialTests()
     {
-        foreach (var e in new[] { typeof(SocialScript).GetField("friendShopEvent", Flags), typeof(SocialScript).GetField("friendEvent", Flags),
-            typeof(SocialScript).GetField("gotoEvent", Flags), typeof(UIManager).GetField("noticeEvent", Flags) })
-            e.SetValue(null, null);
         SocialScript.bCache = false;
     }
-
-    const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
 
     GameServer.Player Me { get { return Server.FindPlayer(UserManager.Instance.playerId); } }
 
