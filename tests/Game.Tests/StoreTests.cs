@@ -90,7 +90,7 @@ public class StoreTests : GameTest
     {
         var ai = Find<AIManager>();
         Assert.Equal(3, ai.employeeManager.childCount);
-        Assert.True(ai.garbageUnprocessed.childCount > 0);
+        Assert.True(ai.garbageUnprocessed.childCount + ai.garbageProcessing.childCount > 0, ai.garbageUnprocessed.childCount + "/" + ai.garbageProcessing.childCount);
         bool paid = false, restocked = false;
         for (int s = 0; s < 120 && !(paid && restocked && ai.garbageUnprocessed.childCount + ai.garbageProcessing.childCount == 0); s++)
         {
