@@ -282,8 +282,8 @@ public class StoreTests : GameTest
         Assert.Equal(1, Sent("getCustomerBonus"));
 
         customer = Shopper();
-        Vector2 at = Spot(customer);
-        Press(at, 1.5f, at + new Vector2(400, 0));
+        Vector2 at = Spot(customer);   // flung well past where it may have walked in the second before the drag takes it
+        Press(at, 1.5f, at + new Vector2(at.x < 540 ? 600 : -600, 0));
         PlayerLoop.Run(10);
         Assert.True(customer == null);
     }
@@ -309,7 +309,8 @@ public class StoreTests : GameTest
         Assert.Same(cashier, interact.selectedWorker);
         Assert.True(interact.transform.Find("SelectedCircle(Clone)").gameObject.activeSelf);
 
-        Press(Spot(Find<StoreLayoutManager>().openGridList["3_1"]));   // an open grid: it walks there
+        // an open grid in sight (not under garbage): it walks there
+        Press(Find<StoreLayoutManager>().openGridList.Values.Where(g => g.opened).Select(g => Spot(g, 0)).First(at => at.x >= 0));
         Assert.False(cashier.IsCheckoutMember);
         Assert.True(interact.transform.Find("MovePointer(Clone)").gameObject.activeSelf);
         Press(Spot(GameObject.Find("checkoutCounter").transform));
