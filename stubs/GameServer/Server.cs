@@ -43,8 +43,12 @@ namespace GameServer
             assets = new AssetFiles(assetFolder);
             this.stateFile = stateFile;
             if (stateFile != null && File.Exists(stateFile))
-                foreach (var p in JsonConvert.DeserializeObject<List<Player>>(File.ReadAllText(stateFile)) ?? new List<Player>())
+            {
+                var state = JToken.Parse(File.ReadAllText(stateFile));
+                if (state is JObject) clockOffset = TimeSpan.FromSeconds((double)state["clockOffset"]);
+                foreach (var p in (state is JObject ? state["players"] : state).ToObject<List<Player>>() ?? new List<Player>())
                     players[p.Id] = p;
+            }
             RegisterRoutes();
         }
 
@@ -58,8 +62,14 @@ namespace GameServer
         /// <summary>The server's clock (UTC). The host may tie it to the game's simulated time.</summary>
         public Func<DateTime> Clock { get; set; } = () => DateTime.UtcNow;
 
-        /// <summary>Added to the clock: tests move the server's time forward with it.</summary>
-        public TimeSpan ClockOffset { get; set; }
+        TimeSpan clockOffset;
+
+        /// <summary>Added to the clock: a pause and tests move the server's time forward with it. It is kept with the players.</summary>
+        public TimeSpan ClockOffset
+        {
+            get { return clockOffset; }
+            set { lock (SyncRoot) { clockOffset = value; Save(); } }
+        }
 
         public DateTime Now
         {
@@ -237,7 +247,7 @@ namespace GameServer
             string dir = Path.GetDirectoryName(Path.GetFullPath(stateFile));
             Directory.CreateDirectory(dir);
             string tmp = stateFile + ".tmp";
-            File.WriteAllText(tmp, JsonConvert.SerializeObject(players.Values.ToList(), Formatting.Indented));
+            File.WriteAllText(tmp, JsonConvert.SerializeObject(new { clockOffset = clockOffset.TotalSeconds, players = players.Values.ToList() }, Formatting.Indented));
             File.Move(tmp, stateFile, true);
         }
 

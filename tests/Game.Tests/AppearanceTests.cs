@@ -157,8 +157,8 @@ public class AppearanceTests : GameTest
         Buy(852001);
         Run("AppearanceUI.ArrangeMode", "OwnAppearanceEvent.OnPointerClick -", "AppearanceArrange.ConfirmAppearance", "ArrangeUI.ClickSave");
         Run("tap SaveButton_1");
-        Assert.Contains("Nothing saved yet.", Shows(Click("LoadArchiveButton")));
-        Assert.Contains("Decoration saved.", Shows(Click("SaveArchiveButton")));
+        Assert.Contains("Nothing saved yet.", Run("wait 3", "tap LoadArchiveButton", "show UIManager"));   // once the purchase message is gone
+        Assert.Contains("Decoration saved.", Run("wait 3", "tap SaveArchiveButton", "show UIManager"));
         Assert.Single(Me.ArrangeSaves[2]["arrangements"]);
         Assert.Empty(Me.ArrangeSaves[1]["arrangements"]);
 

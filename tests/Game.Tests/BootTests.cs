@@ -105,7 +105,7 @@ public class BootTests : GameTest
         Assert.Contains("Please select a region.", Run("show UIManager"));
         Run("AccountPanel.ClickSelectRegion");
         Assert.Contains("RegionItem_JP/RegionText: Japan +81", Run("show RegionSelectPanel"));
-        Run("RegionSelectPanel.SelectRegion TW", "AccountPanel.phoneNumberInput 0912345678", "AccountPanel.ClickSend", "AccountPanel.phoneVerifyInput 000000", "AccountPanel.ClickVerifyPhone");
+        Run("RegionSelectPanel.SelectRegion TW", "AccountPanel.phoneNumberInput 0912345678", "AccountPanel.ClickSend", "AccountPanel.phoneVerifyInput 000000", "wait 3", "AccountPanel.ClickVerifyPhone");
         Assert.Contains("Verification failed.", Run("show UIManager"));
         Assert.Empty(Server.Players);
         Run("AccountPanel.phoneVerifyInput " + Firebase.Auth.PhoneAuthProvider.LastSmsCode, "AccountPanel.ClickVerifyPhone", "OpeningMovieScript.SkipOp");

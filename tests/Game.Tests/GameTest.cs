@@ -25,7 +25,7 @@ public abstract class GameTest : EngineTest
     protected void EnterStoreAsGuest()
     {
         Run("LogoScript.agreeCheck true", "LogoScript.AgreeChanged", "LogoScript.ContinueGame",
-            "LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp");
+            "LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp", "wait 2");
     }
 
     protected T Find<T>() where T : Component { return (T)Start.Find(typeof(T).Name); }

@@ -81,14 +81,13 @@ public class ShopTests : GameTest
         var items = UnityEngine.Object.FindObjectsOfType<MarketItem>();   // the video, six market and six piece slots
         int goods = (int)Me.Market[0]["type"], price = (int)Me.Market[0]["cost_array"][1], piece = (int)Me.PieceShop[0]["type"];
         int own = Me.Materials.GetValueOrDefault(goods);
-        Tap(items[1]);
-        Assert.Contains("Pay " + price + "Coins for 5 ", Run("show UIManager"));
+        Assert.Contains("Pay " + price + "Coins for 5 ", Run("tap MarketItem[1]", "show UIManager"));
         Run("tap ConfirmButton", "GetItemScript.ClickConfirm");
         Assert.Equal(3000 - price, Me.Coin);
         Assert.Equal(own + 5, Me.Materials[goods]);
         Assert.True(items[1].soldOut.activeSelf);
-        Assert.Contains("Already sold out.", Shown(() => items[1].OnPointerClick(null)));
-        Assert.Contains("Reach store level 5 to unlock.", Shown(() => items[11].OnPointerClick(null)));
+        Assert.Contains("Already sold out.", Run("tap MarketItem[1]", "show UIManager"));
+        Assert.Contains("Reach store level 5 to unlock.", Run("wait 3", "tap MarketItem[11]", "show UIManager"));
 
         Tap(items[7]);
         Run("tap ConfirmButton", "GetItemScript.ClickConfirm");

@@ -43,9 +43,9 @@ public class WarTests : GameTest
         Enter(0);
         Run("UIManager.ShowPanel WarPanel");
         string first = Run("show WarScript");
-        string second = Run("WarScript.Next", "show WarScript");
+        string second = Run("WarScript.Next", "wait 1", "show WarScript");
         Assert.NotEqual(first, second);
-        Assert.Equal(first, Run("WarScript.Prev", "show WarScript"));
+        Assert.Equal(first, Run("WarScript.Prev", "wait 1", "show WarScript"));
         Assert.Contains("ruleTitleText: Store war", Run("WarScript.ShowRulePanel", "show WarRulePanel", "WarRulePanel.CloseRulePanel"));
         var loser = new[] { a, b }.First(o => first.Contains("enemyNameText: " + o.State.Name)).State;
         string result = Run("WarScript.Attack", "WarScript.BetAttack", "show WarResultPanel");

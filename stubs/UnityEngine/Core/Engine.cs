@@ -126,10 +126,12 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>Input: the host sets the pointer and touches (nothing is pressed unless it does).</summary>
+    /// <summary>Input: the host sets the pointer and touches (nothing is pressed unless it does). As on a device, the
+    /// first touch also drives the mouse: its position, and button 0 down, held and up with the touch's phase.</summary>
     public static class Input
     {
-        public static Vector3 mousePosition { get; set; }
+        static Vector3 pointer;
+        public static Vector3 mousePosition { get { return touches.Length > 0 ? (Vector3)touches[0].position : pointer; } set { pointer = value; } }
         public static bool[] mouseButtons = new bool[3];
         public static bool[] mouseButtonsDown = new bool[3];
         public static bool[] mouseButtonsUp = new bool[3];
@@ -137,9 +139,10 @@ namespace UnityEngine
 
         public static int touchCount { get { return touches.Length; } }
         public static Touch GetTouch(int index) { return touches[index]; }
-        public static bool GetMouseButton(int button) { return mouseButtons[button]; }
-        public static bool GetMouseButtonDown(int button) { return mouseButtonsDown[button]; }
-        public static bool GetMouseButtonUp(int button) { return mouseButtonsUp[button]; }
+        static bool FirstTouch(int button, params TouchPhase[] phases) { return button == 0 && touches.Length > 0 && Array.IndexOf(phases, touches[0].phase) >= 0; }
+        public static bool GetMouseButton(int button) { return mouseButtons[button] || FirstTouch(button, TouchPhase.Began, TouchPhase.Moved, TouchPhase.Stationary); }
+        public static bool GetMouseButtonDown(int button) { return mouseButtonsDown[button] || FirstTouch(button, TouchPhase.Began); }
+        public static bool GetMouseButtonUp(int button) { return mouseButtonsUp[button] || FirstTouch(button, TouchPhase.Ended, TouchPhase.Canceled); }
         public static float GetAxis(string axisName) { return 0f; }
     }
 

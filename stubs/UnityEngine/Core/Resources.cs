@@ -2,7 +2,9 @@
 // Assets/Resources/prefabs*.txt: a line per object, "Name: Component Component ...", children indented
 // under their parent. Among the components: "!inactive" makes the object start inactive, "tag=T" and
 // "layer=N" set those, "pos=x/y/z" and "euler=x/y/z" its local position and rotation, "box=x/y/z" its BoxCollider's size,
-// "onClick=Type.Method" a Button's persistent call (a public method of the active component of that type),
+// "onClick=Type.Method" a Button's persistent call (a public method of the component of that type on the button's
+// object or its parents, else the first active in the scene; "Type.Method(arg)" passes a constant), "onValueChanged="
+// the same for a Toggle (the method gets the new value unless the call gives one),
 // "field=path/from/root" binds a script's reference field, "field*N" gives an array
 // field N elements (children field_0 ... where they exist, else blanks; an element that is a serializable
 // struct gets its reference fields from the objects of their names under field_i).
@@ -137,7 +139,7 @@ namespace UnityEngine
                 if (c.StartsWith("euler=")) go.transform.localEulerAngles = Vec(c.Substring(6));
                 else if (c.StartsWith("pos=")) go.transform.localPosition = Vec(c.Substring(4));
                 else if (c.StartsWith("box=")) go.GetComponent<BoxCollider>().size = Vec(c.Substring(4));
-                else if (c.StartsWith("onClick=")) go.GetComponent<Button>().persistent = c.Substring(8);
+                else if (c.StartsWith("onClick=") || c.StartsWith("onValueChanged=")) go.GetComponent<Selectable>().persistent = c.Substring(c.IndexOf('=') + 1);
             }
             foreach (var child in node.children) Build(child, go);
             return go;

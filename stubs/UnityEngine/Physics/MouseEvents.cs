@@ -17,14 +17,6 @@ namespace UnityEngine
 
             bool down = Input.GetMouseButtonDown(0), held = Input.GetMouseButton(0), up = Input.GetMouseButtonUp(0);
             Vector3 position = Input.mousePosition;
-            if (!down && !held && !up && Input.touchCount > 0)
-            {
-                var touch = Input.GetTouch(0);
-                position = touch.position;
-                down = touch.phase == TouchPhase.Began;
-                up = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
-                held = !up;
-            }
             if (!down && !up && !held && pressed == null) return;
 
             if (down)

@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.UI.Selectable (interactable, target graphic, selection through the event system) and
 // UnityEngine.UI.Button (onClick, invoked on a click or submit while active and interactable).
 using System;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -49,6 +50,24 @@ namespace UnityEngine.UI
             m_Pressed = false;
         }
 
+        internal string persistent;   // the call wired in the editor, "Type.Method" or "Type.Method(arg)" (see PrefabLibrary)
+
+        /// <summary>Runs the wired call on the component of its type on this object or a parent, else the first in the
+        /// scene; the method gets the call's own argument, else the event's value, else its defaults.</summary>
+        protected void InvokePersistent(object value)
+        {
+            if (persistent == null) return;
+            int dot = persistent.IndexOf('.'), open = persistent.IndexOf('(');
+            var type = PrefabLibrary.ResolveType(persistent.Substring(0, dot));
+            var target = (Object)GetComponentsInParent<Component>().FirstOrDefault(type.IsInstanceOfType) ?? FindObjectOfType(type);
+            var method = target.GetType().GetMethod(open < 0 ? persistent.Substring(dot + 1) : persistent.Substring(dot + 1, open - dot - 1));
+            var ps = method.GetParameters();
+            var args = Array.ConvertAll(ps, p => p.DefaultValue is DBNull ? null : p.DefaultValue);
+            if (ps.Length > 0 && open >= 0) args[0] = Convert.ChangeType(persistent.Substring(open + 1, persistent.Length - open - 2), ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+            else if (ps.Length > 0 && value != null) args[0] = value;
+            method.Invoke(target, args);
+        }
+
         public virtual void OnSelect(BaseEventData eventData) { m_Selected = true; }
         public virtual void OnDeselect(BaseEventData eventData) { m_Selected = false; }
 
@@ -75,14 +94,8 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable()) return;
             m_OnClick.Invoke();
-            if (persistent == null) return;
-            var call = persistent.Split('.');
-            var target = FindObjectOfType(PrefabLibrary.ResolveType(call[0]));
-            var method = target.GetType().GetMethod(call[1]);
-            method.Invoke(target, Array.ConvertAll(method.GetParameters(), p => p.DefaultValue));
+            InvokePersistent(null);
         }
-
-        internal string persistent;   // the scene's persistent onClick call, "Type.Method" (see PrefabLibrary)
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {

@@ -95,7 +95,7 @@ namespace UnityEngine.UI
                 }
             }
             ShowState(!IsActive());
-            if (sendCallback && m_IsOn != before) m_OnValueChanged.Invoke(m_IsOn);
+            if (sendCallback && m_IsOn != before) { m_OnValueChanged.Invoke(m_IsOn); InvokePersistent(m_IsOn); }
         }
 
         void ShowState(bool instant)
