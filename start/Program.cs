@@ -227,6 +227,7 @@ public static class Start
 
     static void Fingers(TouchPhase phase, Vector2[] at)
     {
+        at = at.Select(p => new Vector2(Mathf.Round(p.x), Mathf.Round(p.y))).ToArray();   // a screen reports whole pixels
         var before = Input.touches;
         Input.touches = at.Select((p, i) =>
         {

@@ -78,19 +78,11 @@ public class AppearanceTests : GameTest
         Assert.False(hud.gameObject.activeSelf);
     }
 
-    // A press on the placed item, a drag up and right, a release (AppearanceArrange reads the mouse).
+    // A finger on the placed item, dragged up and right, lifted (AppearanceArrange reads the mouse that the touch drives).
     void Drag(ArrangementScript item, Vector3 by)
     {
-        var from = Find<AppearanceArrange>().mainCamera.WorldToScreenPoint(item.transform.position);
-        Input.mousePosition = from;
-        Input.mouseButtons[0] = Input.mouseButtonsDown[0] = true;
-        PlayerLoop.Frame();
-        Input.mouseButtonsDown[0] = false;
-        for (int i = 1; i <= 10; i++) { Input.mousePosition = from + by * i / 10; PlayerLoop.Frame(); }
-        Input.mouseButtons[0] = false;
-        Input.mouseButtonsUp[0] = true;
-        PlayerLoop.Frame();
-        Input.mouseButtonsUp[0] = false;
+        var to = Find<AppearanceArrange>().mainCamera.WorldToScreenPoint(item.transform.position) + by;
+        Run("drag ArrangementScript[" + System.Array.IndexOf(UnityEngine.Object.FindObjectsOfType<ArrangementScript>(), item) + "] " + (int)to.x + "," + (int)to.y);
     }
 
     [Fact]

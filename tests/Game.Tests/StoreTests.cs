@@ -21,36 +21,16 @@ public class StoreTests : GameTest
 
     static Vector2 OnScreen(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
-    // A finger put on the screen, held (and moved) for some seconds, then lifted
-    static void Press(Vector2 at, float seconds = 0f, Vector2? to = null)
-    {
-        Finger(at, TouchPhase.Began);
-        for (float t = 0; t < seconds; t += PlayerLoop.Step) Finger(Vector2.Lerp(at, to ?? at, t / seconds), TouchPhase.Moved);
-        Finger(to ?? at, TouchPhase.Ended);
-        Input.touches = new Touch[0];
-        PlayerLoop.Run(0.2f);
-    }
+    // The start's names for a screen point and for one of the active objects of a type
+    static string At(Vector2 p) { return p.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + p.y.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+    static string Of<T>(T c) where T : Component { return typeof(T).Name + "[" + System.Array.IndexOf(All<T>(), c) + "]"; }
 
-    static void Finger(Vector2 at, TouchPhase phase)
-    {
-        Input.touches = new[] { new Touch { position = at, phase = phase } };
-        Input.mousePosition = at;
-        PlayerLoop.Frame();
-    }
-
-    // A screen point whose first hit is the object's collider (waiting a few seconds while people pass in front)
-    static Vector2 Spot(Component c, float wait = 5)
+    // Nothing stands between the camera and the top of the object's collider
+    static bool InSight(Component c)
     {
         RaycastHit hit;
-        for (float t = 0; t <= wait; t += PlayerLoop.Step, PlayerLoop.Frame())
-            foreach (float dx in new[] { 0f, -0.3f, 0.3f })
-                foreach (float dz in new[] { 0f, -0.3f, 0.3f })
-                {
-                    var box = c.GetComponent<Collider>().bounds;
-                    Vector2 at = OnScreen(new Vector3(box.center.x + dx, box.max.y, box.center.z + dz));
-                    if (Physics.Raycast(Camera.main.ScreenPointToRay(at), out hit) && hit.collider.gameObject == c.gameObject) return at;
-                }
-        return new Vector2(-1, -1);
+        var box = c.GetComponent<Collider>().bounds;
+        return Physics.Raycast(Camera.main.ScreenPointToRay(OnScreen(new Vector3(box.center.x, box.max.y, box.center.z))), out hit) && hit.collider.gameObject == c.gameObject;
     }
 
     // Drags a shelf in edit mode so that its centre comes over the floor point
@@ -58,7 +38,7 @@ public class StoreTests : GameTest
     {
         Vector2 from = OnScreen(shelf.transform.position);
         Vector3 floor = Find<EditStoreManager>().TransPosToFloor(from), at = shelf.transform.position;
-        Press(from, 0.5f, OnScreen(floor + centre - new Vector3(at.x, 0, at.z)));
+        Run("drag " + At(from) + " " + At(OnScreen(floor + centre - new Vector3(at.x, 0, at.z))));
     }
 
     int Sent(string route) { return Server.Requests.Count(r => r.EndsWith(route)); }
@@ -112,7 +92,7 @@ public class StoreTests : GameTest
     {
         var edit = Find<EditStoreManager>();
         var shelf = Find<StoreLayoutManager>().placementDict[1];
-        Press(Spot(shelf), 1.2f);
+        Run("hold " + Of(shelf) + " 1.2");
         Assert.True(edit.bGridMode);
         Assert.Same(shelf, edit.selectEditPlacement);
         Assert.Equal(0, Find<AIManager>().employeeManager.childCount);
@@ -127,7 +107,7 @@ public class StoreTests : GameTest
 
         shelf.TurnRight();
         PlayerLoop.Run(0.5f);
-        Press(OnScreen(shelf.transform.position));  // a tap puts it down, turned
+        Run("touch " + At(OnScreen(shelf.transform.position)));  // a tap puts it down, turned
         Assert.Null(edit.selectEditPlacement);
         Assert.Equal((5.5, 5.5, 90), (placed.X, placed.Y, placed.Rotation));
 
@@ -141,12 +121,11 @@ public class StoreTests : GameTest
     {
         var layout = Find<StoreLayoutManager>();
         Run("StoreMainUI.EditPanelTrigger true");
-        Press(OnScreen(layout.openGridList["6_6"].transform.position));
+        Run("touch " + At(OnScreen(layout.openGridList["6_6"].transform.position)));
         Assert.False(layout.openGridList["6_6"].opened);
         Assert.Equal(0, Sent("openGrid"));
 
-        Press(OnScreen(layout.openGridList["4_0"].transform.position));
-        PlayerLoop.RunUntilSettled();
+        Run("touch " + At(OnScreen(layout.openGridList["4_0"].transform.position)));
         Assert.True(layout.openGridList["4_0"].opened);
         Assert.Contains("4_0", Me.Floors[0].OpenGrid);
         Assert.Equal(2000, Me.Coin);
@@ -219,7 +198,7 @@ public class StoreTests : GameTest
     public void ATappedShelfUpgradesFromItsPanelOnlyUpToTheStoreLevel()
     {
         var shelf = Find<StoreLayoutManager>().placementDict[3];
-        Press(Spot(shelf));
+        Run("touch " + Of(shelf));
         Assert.Contains("levelNextText: 2", Run("show ShelfUpgradePanel"));
         Assert.Contains("Raise your store level first.", Run("ShelfUpgradePanel.UpgradeShelf", "show UIManager"));
         Assert.Equal(0, Sent("upgradeShelf"));
@@ -268,22 +247,20 @@ public class StoreTests : GameTest
         Me.CustomerBonusLeft = 1;
         Me.CustomerUpdate = Server.Now;
         var customer = Shopper();
-        Press(Spot(customer));
+        Run("touch " + Of(customer));
         Assert.Equal(MainCustomerAI.AIStatus.touched, customer.status);
-        Press(Spot(customer));
-        PlayerLoop.RunUntilSettled(0.5f);
+        Run("touch " + Of(customer));
         Assert.Equal(MainCustomerAI.AIStatus.fallDown, customer.status);
         Assert.Equal((5, 0), (Me.SocialCoin, Me.CustomerBonusLeft));
         Assert.Contains(Find<AIManager>().worekrBubbles.GetComponentsInChildren<Text>(), t => t.text == " +5");
         PlayerLoop.Run(3);
-        Press(Spot(customer));
-        Press(Spot(customer));
+        Run("touch " + Of(customer), "touch " + Of(customer));
         Assert.Contains("No more customer bonuses today.", Run("show UIManager"));
         Assert.Equal(1, Sent("getCustomerBonus"));
 
         customer = Shopper();
-        Vector2 at = Spot(customer);   // flung well past where it may have walked in the second before the drag takes it
-        Press(at, 1.5f, at + new Vector2(at.x < 540 ? 600 : -600, 0));
+        Vector2 at = OnScreen(customer.transform.position);   // held a second, then flung well past where it may have walked meanwhile
+        Run("drag " + Of(customer) + " " + At(at + new Vector2(at.x < 540 ? 600 : -600, 0)) + " 0.3 1.2");
         PlayerLoop.Run(10);
         Assert.True(customer == null);
     }
@@ -293,7 +270,7 @@ public class StoreTests : GameTest
     {
         for (int i = 0; i < 120; i++, PlayerLoop.Run(1))
         {
-            var customer = All<MainCustomerAI>().FirstOrDefault(c => c.enabled && c.status == MainCustomerAI.AIStatus.shoppingWait && Spot(c, 0).x >= 0);
+            var customer = All<MainCustomerAI>().FirstOrDefault(c => c.enabled && c.status == MainCustomerAI.AIStatus.shoppingWait && InSight(c));
             if (customer != null) return customer;
         }
         return null;
@@ -305,15 +282,15 @@ public class StoreTests : GameTest
         var interact = Find<AIInteractManager>();
         var cashier = All<WorkerAI>().Single(w => w.IsCheckoutMember);
         while (cashier.isWorking) PlayerLoop.Frame();
-        Press(Spot(cashier));
+        Run("touch " + Of(cashier));
         Assert.Same(cashier, interact.selectedWorker);
         Assert.True(interact.transform.Find("SelectedCircle(Clone)").gameObject.activeSelf);
 
         // an open grid in sight (not under garbage): it walks there
-        Press(Find<StoreLayoutManager>().openGridList.Values.Where(g => g.opened).Select(g => Spot(g, 0)).First(at => at.x >= 0));
+        Run("touch " + Of(Find<StoreLayoutManager>().openGridList.Values.First(g => g.opened && InSight(g))));
         Assert.False(cashier.IsCheckoutMember);
         Assert.True(interact.transform.Find("MovePointer(Clone)").gameObject.activeSelf);
-        Press(Spot(GameObject.Find("checkoutCounter").transform));
+        Run("touch checkoutCounter");
         PlayerLoop.Run(5);
         Assert.True(cashier.IsCheckoutMember);
         Assert.Equal(WorkerAI.AIStatus.checkOut, cashier.status);
@@ -325,28 +302,16 @@ public class StoreTests : GameTest
     {
         var cam = Find<CameraDrag>().transform;
         Vector3 start = cam.position;
-        for (int i = 0; i < 10; i++)
-        {
-            Input.touches = new[] { new Touch { position = new Vector2(540 - 20 * i, 960), deltaPosition = new Vector2(-20, 0), phase = TouchPhase.Moved } };
-            PlayerLoop.Frame();
-        }
-        Input.touches = new Touch[0];
-        PlayerLoop.Frame();
+        Run("drag 540,960 340,960 0.33");
         Assert.True(cam.position.y == start.y && (cam.position - start).magnitude > 0.5f);
 
         start = cam.position;
-        for (int i = 0; i < 10; i++)
-        {
-            Input.touches = new[] { -1, 1 }.Select(d => new Touch { fingerId = d, position = new Vector2(540 + d * (100 + 10 * i), 960), deltaPosition = new Vector2(10 * d, 0), phase = TouchPhase.Moved }).ToArray();
-            PlayerLoop.Frame();
-        }
-        Input.touches = new Touch[0];
-        PlayerLoop.Frame();
+        Run("pinch 540,960 2 0.33");
         Assert.True(cam.position.y < start.y - 1);   // nearer the floor
 
         var layout = Find<StoreLayoutManager>();
         var shown = layout.wallList.Where(w => w.wallModel.activeSelf).ToList();
-        Run("StoreMainUI.Turn 1");
+        Run("StoreMainUI.Turn 1", "wait 1");
         Assert.Equal(315, cam.eulerAngles.y, 1);
         Assert.NotEqual(shown, layout.wallList.Where(w => w.wallModel.activeSelf).ToList());
         Assert.All(layout.wallList, w => Assert.Equal(!DStore.Utils.CheckVisible(315, w.rotation), w.wallModel.activeSelf));
