@@ -5,7 +5,8 @@
 //   Type.Method args...   call a public method of the active component of that type (as a tap would)
 //   Type.field value      type into that component's InputField, or set its Toggle/Slider/Dropdown
 //   show Type             print the texts that this component's active objects show
-//   tap Name              tap the active clickable (button, toggle, any pointer-click handler) of that name or type, the topmost
+//   tap Name              tap the active clickable (button, toggle, any pointer-click handler) of that name, or on an object
+//                         with a component of that type; the topmost
 //   Type[i], Name[i]      in any of these: the i-th active one (0 the first, in the order of the hierarchy);
 //   Type[Parent]          the one on or under an object named Parent
 //   touch P               put a finger on P and lift it; P is a screen point x,y or an object, Type[i] or Name[i]
@@ -182,12 +183,13 @@ public static class Start
         return last ? list[list.Count - 1] : list[0];
     }
 
-    /// <summary>Taps a button, toggle or other pointer-click handler whose object or type has that name, as a finger would.</summary>
+    /// <summary>Taps a button, toggle or other pointer-click handler whose object has that name or a component of that type, as a finger would.</summary>
     static void Tap(string selector)
     {
         string name = Name(selector);
         var target = Pick(selector, UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-            .Where(c => c is UnityEngine.EventSystems.IPointerClickHandler && c.isActiveAndEnabled && (c.name == name || c.GetType().Name == name)), true);
+            .Where(c => c is UnityEngine.EventSystems.IPointerClickHandler && c.isActiveAndEnabled && (c.name == name || c.GetComponents<Component>().Any(o => o.GetType().Name == name))
+                        && (c.GetComponent<Graphic>() == null || c.GetComponent<Graphic>().raycastTarget)), true);   // a finger reaches what takes raycasts
         var eventSystem = UnityEngine.EventSystems.EventSystem.current;
         var at = ScreenPoint(target.gameObject);
         ((UnityEngine.EventSystems.IPointerClickHandler)target).OnPointerClick(eventSystem == null ? null

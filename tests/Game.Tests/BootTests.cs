@@ -28,12 +28,28 @@ public class BootTests : GameTest
     public void RefusingTheTermsKeepsContinueDisabled()
     {
         var logo = Find<LogoScript>();
-        Run("LogoScript.agreeCheck false", "LogoScript.AgreeChanged");
+        Run("LogoScript.agreeCheck true", "LogoScript.agreeCheck false", "tap ContinueBtn");   // the check box and the button as wired
         Assert.False(logo.continueBtn.interactable);
-        Run("LogoScript.agreeCheck true", "LogoScript.AgreeChanged");
+        Assert.Contains("ToPlayerInfoPanel/ContinueBtn/ContinueText: Continue", Run("show LogoScript"));
+        Run("LogoScript.agreeCheck true");
         Assert.True(logo.continueBtn.interactable);
-        Run("LogoScript.ContinueGame");
+        Run("tap ContinueBtn");
         Assert.Contains("RegisterPanel/RegisterAccountText: Start as guest", Run("show LogoScript"));
+        Run("tap RegisterAccountText", "tap SkipButton");
+        Assert.Equal(DSceneManager.SceneType.STORE, DSceneManager.Instance.CurrentScene);
+    }
+
+    [Fact]
+    public void TheServersClockKeepsAPauseAfterARestart()
+    {
+        string state = System.IO.Path.Combine(dataFolder, "server.json");
+        Server.Stop();
+        Start.StartServer(state);
+        EnterStoreAsGuest();
+        Run("pause 7200");
+        Server.Stop();
+        Start.StartServer(state);
+        Assert.InRange((Server.Now - DateTime.UtcNow).TotalHours, 1.9, 2.1);
     }
 
     [Fact]

@@ -80,6 +80,12 @@ public class ChatTests : GameTest
         Assert.Contains("titleText: Chat with " + other.State.Name, chat);
         Assert.Contains("contentText: hi there", chat);
         Assert.All(Server.FindPlayer(me).Chats, m => Assert.Contains(me, m["read"].Select(r => (string)r)));
+
+        var third = new OtherPlayer(Server);   // a second conversation, the list's second row
+        third.Say(me, "me too");
+        Run("UIManager.ReturnPanel", "wait 6");
+        Assert.Contains("msgText: me too", OpenChatList());
+        Assert.Contains("contentText: me too", Run("tap ChatInfoFrame[1]", "show ChatPanel"));
     }
 
     [Fact]

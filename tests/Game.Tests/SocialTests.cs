@@ -285,8 +285,8 @@ public class SocialTests : GameTest
         EnterStreet();
         Run("SocialScript.SetStreetType FATE");
         Select(b.Id);
-        UnityEngine.Object.FindObjectsOfType<AppearancePicture>().First(a => a.playerId == b.Id).ClickVisit();
-        Assert.Contains("Visit Guest", Run("show UIManager"));
+        var visitable = UnityEngine.Object.FindObjectsOfType<AppearancePicture>().Where(a => a.clickImage.raycastTarget).ToList();   // not the player's own
+        Assert.Contains("Visit Guest", Run("tap clickImage[" + visitable.FindIndex(a => a.playerId == b.Id) + "]", "show UIManager"));
         Confirm();
         Assert.Equal(DSceneManager.SceneType.FRIEND_STORE, DSceneManager.Instance.CurrentScene);
         Assert.Equal(1, b.Visits);
@@ -350,10 +350,7 @@ public class SocialTests : GameTest
 
         var invite = UIManager.Instance.ShowPanel("InvitePanel").GetComponent<FacebookInvite>();
         invite.InitData("{\"data\":[{\"id\":\"100000000000002\",\"name\":\"Ann\",\"picture\":{\"data\":{\"url\":\"" + Server.BaseUrl + "ann.png\"}}}]}");
-        var ann = invite.content.GetComponentInChildren<FriendScript>();
-        ann.toggleObject.GetComponent<Toggle>().isOn = true;
-        ann.Invite();
-        Run("FacebookInvite.Invite");
+        Run("FriendScript.toggleObject true", "FacebookInvite.Invite");   // the row's toggle marks it
         Assert.Equal(new[] { "100000000000002" }, Me.InvitedAccount);
     }
 }

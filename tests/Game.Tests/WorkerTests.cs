@@ -30,6 +30,8 @@ public class WorkerTests : GameTest
             panel.workerListContent.Cast<Transform>().Select(t => t.GetComponent<WorkerItem>().workerId));
         Assert.Equal(new[] { true, true, true, false, false, false }, panel.partyMemberPanel.Select(m => m.workerBackground.gameObject.activeSelf));
         Assert.Contains("These are your staff.", Run("show TutorialGodVoiceScript"));
+        Run("tap TutorialGodVoice");   // a tap closes the hint
+        Assert.False(UIManager.Instance.CheckPanelExist("TutorialGodVoice"));
 
         Run("WorkerItem.WorkerAddInParty");
         Assert.Contains("WorkerItem_200103/OperateButton/OperateText: Assign", Run("show WorkerPanelManager"));

@@ -4,8 +4,8 @@
 // "layer=N" set those, "pos=x/y/z" and "euler=x/y/z" its local position and rotation, "box=x/y/z" its BoxCollider's size,
 // "onClick=Type.Method" a Button's persistent call (a public method of the component of that type on the button's
 // object or its parents, else the first active in the scene; "Type.Method(arg)" passes a constant), "onValueChanged="
-// the same for a Toggle (the method gets the new value unless the call gives one),
-// "field=path/from/root" binds a script's reference field, "field*N" gives an array
+// the same for a Toggle or an InputField (a method that takes one gets the new value unless the call gives one),
+// "field=path/from/root" binds a script's reference field (or "field=Prefab" to another prefab), "field*N" gives an array
 // field N elements (children field_0 ... where they exist, else blanks; an element that is a serializable
 // struct gets its reference fields from the objects of their names under field_i).
 // Null serialized reference fields are then filled as DESIGN.md says (see Bind): bound to an object of the
@@ -139,7 +139,7 @@ namespace UnityEngine
                 if (c.StartsWith("euler=")) go.transform.localEulerAngles = Vec(c.Substring(6));
                 else if (c.StartsWith("pos=")) go.transform.localPosition = Vec(c.Substring(4));
                 else if (c.StartsWith("box=")) go.GetComponent<BoxCollider>().size = Vec(c.Substring(4));
-                else if (c.StartsWith("onClick=") || c.StartsWith("onValueChanged=")) go.GetComponent<Selectable>().persistent = c.Substring(c.IndexOf('=') + 1);
+                else if (c.StartsWith("onClick=") || c.StartsWith("onValueChanged=")) go.GetComponent<Selectable>().persistent = c.Substring(c.IndexOf('=') + 1);   // a Toggle's or InputField's onValueChanged
             }
             foreach (var child in node.children) Build(child, go);
             return go;
@@ -246,7 +246,7 @@ namespace UnityEngine
             if (path != null)
             {
                 var t = all[0].transform.Find(path);
-                return t == null ? null : Pick(type, t.gameObject);
+                return Pick(type, t != null ? t.gameObject : Get(path));   // else a prefab of its own, as the editor references one
             }
             bool isComponent = typeof(Component).IsAssignableFrom(type);
             Func<GameObject, bool> fits = g => type == typeof(GameObject) || !isComponent || Pick(type, g) != null;

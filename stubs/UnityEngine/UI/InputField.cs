@@ -129,7 +129,7 @@ namespace UnityEngine.UI
             if (filtered == m_Text) { UpdateLabel(); return; }
             m_Text = filtered;
             UpdateLabel();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Text);
+            if (sendCallback) { m_OnValueChanged.Invoke(m_Text); InvokePersistent(null); }
         }
 
         // Drops what the line type and validation do not allow and cuts to the character limit.
