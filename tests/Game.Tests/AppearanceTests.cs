@@ -28,8 +28,6 @@ public class AppearanceTests : GameTest
         return Run("show UIManager");
     }
 
-    static System.Action Click(string button) { return () => GameObject.Find(button).GetComponent<Button>().OnPointerClick(null); }
-
     // The shop: a type tab, then an item of it, count, confirm.
     void Buy(int id, int count = 1)
     {
@@ -168,10 +166,10 @@ public class AppearanceTests : GameTest
     public void ShopTabBuyPanelCountAndBuy()
     {
         var shop = Find<AppearanceShopUI>();
-        Tap(shop.appearanceTypeList.GetChild(1));
+        Run("tap TypeButton(Clone)[1]");   // the second tab, signs
         var items = shop.appearanceList.GetComponentsInChildren<AppearanceEvent>();
         Assert.Equal(new[] { 852001, 852002 }, items.Select(e => e.appearanceData.appearance_id));
-        items[0].OnPointerClick(null);
+        Run("tap AppearanceEvent[0]");
         Assert.True(shop.buyPanel.activeSelf);
         Assert.Contains("nameText: Wooden sign", Run("show AppearanceShopUI"));
         Run("AppearanceShopUI.PlusBuyCount", "AppearanceShopUI.PlusBuyCount", "AppearanceShopUI.MinusBuyCount");
