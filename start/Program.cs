@@ -148,7 +148,7 @@ public static class Start
         return null;
     }
 
-    /// <summary>Frames without a request under way after which a command's answers count as in: those that start another
+    /// <summary>Seconds without a request under way after which a command's answers count as in: those that start another
     /// request do so within a few frames.</summary>
     const float Settle = 0.3f;
 
@@ -200,8 +200,8 @@ public static class Start
 
     static readonly Dictionary<string, Action<string[]>> Touches = new Dictionary<string, Action<string[]>>
     {
-        { "touch", a => Press(new[] { Point(a[0]) }, new[] { Point(a[0]) }, 0f, 0f) },
-        { "hold", a => Press(new[] { Point(a[0]) }, new[] { Point(a[0]) }, 0f, Seconds(a, 1, 0f)) },
+        { "touch", a => { var at = new[] { Point(a[0]) }; Press(at, at, 0f, 0f); } },
+        { "hold", a => { var at = new[] { Point(a[0]) }; Press(at, at, 0f, Seconds(a, 1, 0f)); } },
         { "drag", a => { var from = Point(a[0]); Press(new[] { from }, new[] { Point(a[1]) }, Seconds(a, 2, 0.5f), Seconds(a, 3, 0f)); } },
         { "pinch", a =>
             {
@@ -245,7 +245,9 @@ public static class Start
     {
         var xy = token.Split(',');
         float x, y;
-        if (xy.Length == 2 && float.TryParse(xy[0], out x) && float.TryParse(xy[1], out y)) return new Vector2(x, y);
+        var invariant = System.Globalization.CultureInfo.InvariantCulture;
+        if (xy.Length == 2 && float.TryParse(xy[0], System.Globalization.NumberStyles.Float, invariant, out x)
+            && float.TryParse(xy[1], System.Globalization.NumberStyles.Float, invariant, out y)) return new Vector2(x, y);
         string name = Name(token);
         var type = ResolveType(name, false);
         var objects = type != null ? UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().Select(c => c.transform)
