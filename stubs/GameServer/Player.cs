@@ -166,10 +166,7 @@ namespace GameServer
 
             var shelves = data.Rows("ShelfData").OfType<JObject>().ToList();
             var goodsShelves = shelves.Where(s => data.ShelfTypeCode(s) == "shelf").ToList();
-            // Shelves whose first goods a level-1 store may sell come first.
-            var chosen = goodsShelves
-                .OrderBy(s => NeedsAt(s, 1).All(n => MaterialLevel(data, (int)n["shelf_item"]) <= 1) ? 0 : 1)
-                .ThenBy(s => (int)s["shelf_class"]).ThenBy(s => (int)s["shelf_id"]).Take(ShelfCount).ToList();
+            var chosen = goodsShelves.OrderBy(s => (int)s["shelf_id"]).Take(ShelfCount).ToList();
 
             // Shelves in two columns at the back, the checkout by the door, entry and exit on the front wall.
             for (int i = 0; i < chosen.Count; i++)
@@ -207,12 +204,6 @@ namespace GameServer
         {
             var needs = shelf["arrayData"] as JArray;
             return needs == null ? Enumerable.Empty<JObject>() : needs.OfType<JObject>().Where(n => (int)n["start_level"] <= level);
-        }
-
-        static int MaterialLevel(Tables data, int material)
-        {
-            var row = data.Row("MaterialData", "id", material);
-            return row == null ? int.MaxValue : (int)row["level"];
         }
 
         static int CheapestDecoration(Tables data, string table)

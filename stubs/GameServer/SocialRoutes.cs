@@ -14,7 +14,8 @@ namespace GameServer
     {
         public List<string> Friends = new List<string>(), ThumbedUp = new List<string>(), BindAccount = new List<string>(),
             Bound = new List<string>(), InvitedAccount = new List<string>(), Reports = new List<string>();
-        public List<int> Needs = new List<int>(), PersonalityTags = new List<int>();
+        public List<int> Needs = new List<int>(), PersonalityTags = new List<int>(), Interests = new List<int>();
+        public List<JObject> Labels = new List<JObject>();   // the tags players gave this one: {from, to, tag, score}
         public Dictionary<string, DateTime> Following = new Dictionary<string, DateTime>();
         public Dictionary<string, JObject> BuyGifts = new Dictionary<string, JObject>();   // receiver id -> {from, to, times, date}
         public Dictionary<int, List<string>> BindRewards = new Dictionary<int, List<string>>();
@@ -31,27 +32,44 @@ namespace GameServer
         public const int Invite = 1410, BuyGift = 1415, Friend = 1420, Record = 1700;
         const int StreetBind = 701;
 
-        public static int SocialLevel(Player p, Tables data)
+        public static int SocialLevel(Player p, Tables data, DateTime now)
         {
-            return data.Rows("SocialLevelData").OfType<JObject>().Where(r => p.SocialExp >= (int)r["experience"]).Select(r => (int)r["lv"]).DefaultIfEmpty(1).Max();
+            int exp = SocialExp(p, data, now);
+            return data.Rows("SocialLevelData").OfType<JObject>().Where(r => exp >= (int)r["experience"]).Select(r => (int)r["lv"]).DefaultIfEmpty(1).Max();
+        }
+
+        /// <summary>The social experience now: it wanes on each game day after the first without a gift sent
+        /// (social_exp_lose a day, and social_exp_lose_plus more on each further day up to social_exp_lose_plus_day),
+        /// as PlayerSocialData reads it.</summary>
+        public static int SocialExp(Player p, Tables data, DateTime now)
+        {
+            Func<DateTime, DateTime> day = t => t.AddHours(8 - data.ConfigNumber("default_update_hour", 0)).Date;
+            int days = (int)(day(now) - day(p.SendUpdate == DateTime.MinValue ? p.CreatedAt : p.SendUpdate)).TotalDays;
+            int lose = (int)data.ConfigNumber("social_exp_lose", 0), plus = (int)data.ConfigNumber("social_exp_lose_plus", 0), plusDays = (int)data.ConfigNumber("social_exp_lose_plus_day", 0);
+            int exp = p.SocialExp;
+            if (days > 1) exp -= lose * (days - 1);
+            if (days > 2) { int end = Math.Min(plusDays, days - 2); exp -= (plus + end * plus) * end / 2; }
+            if (days - 2 > plusDays) exp -= (days - 2 - plusDays) * plus * plusDays;
+            int max = data.Rows("SocialLevelData").OfType<JObject>().Select(r => (int)r["experience"]).DefaultIfEmpty(0).Max();
+            return Math.Min(Math.Max(0, exp), max);
         }
 
         /// <summary>Blocks of a cost table (NeedCostData, FriendShopCostData) open at the player's social level, keyed by id.</summary>
-        static JObject Blocks(Player p, Tables data, string table, Func<int, int> type)
+        static JObject Blocks(Player p, Tables data, DateTime now, string table, Func<int, int> type)
         {
-            int lv = SocialLevel(p, data);
+            int lv = SocialLevel(p, data, now);
             return new JObject(data.Rows(table).OfType<JObject>().Where(r => (int)r["level"] <= lv)
                 .Select(r => new JProperty((string)r["id"], new JObject { ["open"] = true, ["type"] = type((int)r["id"] - 1), ["num"] = 0, ["price"] = 0 })));
         }
 
-        public static JObject NeedJson(Player p, Tables data)
+        public static JObject NeedJson(Player p, Tables data, DateTime now)
         {
-            return Blocks(p, data, "NeedCostData", i => i < p.Needs.Count ? p.Needs[i] : 0);
+            return Blocks(p, data, now, "NeedCostData", i => i < p.Needs.Count ? p.Needs[i] : 0);
         }
 
-        public static JObject FriendShopJson(Player p, Tables data)
+        public static JObject FriendShopJson(Player p, Tables data, DateTime now)
         {
-            return new JObject { ["_id"] = p.Id, ["shop"] = Blocks(p, data, "FriendShopCostData", i => 0), ["shopUpdate"] = "" };
+            return new JObject { ["_id"] = p.Id, ["shop"] = Blocks(p, data, now, "FriendShopCostData", i => 0), ["shopUpdate"] = "" };
         }
 
         public static JObject BindJson(Player p)
@@ -64,7 +82,7 @@ namespace GameServer
             };
         }
 
-        public static JObject SocialJson(Player p, Tables data)
+        public static JObject SocialJson(Player p, Tables data, DateTime now)
         {
             if (p.Gifts.Count == 0) Server.NewGifts(p, data);
             return new JObject
@@ -72,12 +90,12 @@ namespace GameServer
                 ["_id"] = p.Id,
                 ["gps_data"] = GpsJson(p),
                 ["send"] = new JArray(), ["sendUpdate"] = Js(p.SendUpdate == DateTime.MinValue ? p.CreatedAt : p.SendUpdate),
-                ["social_level"] = SocialLevel(p, data), ["social_exp"] = p.SocialExp,
+                ["social_level"] = SocialLevel(p, data, now), ["social_exp"] = p.SocialExp,
                 ["friend"] = FriendsJson(p),
                 ["follow"] = new JObject { ["today"] = new JArray(), ["update_date"] = "" },
                 ["bind"] = BindJson(p),
                 ["gift"] = new JObject { ["update"] = Js(p.GiftUpdate), ["refresh"] = p.GiftRefresh, ["list"] = p.Gifts },
-                ["need"] = NeedJson(p, data), ["needSelect"] = new JArray(),
+                ["need"] = NeedJson(p, data, now), ["needSelect"] = new JArray(),
                 ["invited_account"] = new JArray(p.InvitedAccount), ["invited_count"] = p.InvitedAccount.Count,
             };
         }
@@ -93,10 +111,10 @@ namespace GameServer
         }
 
         /// <summary>The social part of the login: social data, friend shop, friend requests.</summary>
-        public static void AddSocialLogin(Answer a, Player p, Tables data)
+        public static void AddSocialLogin(Answer a, Player p, Tables data, DateTime now)
         {
-            a.Tag(Social, new JObject { ["all"] = SocialJson(p, data) });
-            a.Tag(FriendShop, new JObject { ["all"] = FriendShopJson(p, data) });
+            a.Tag(Social, new JObject { ["all"] = SocialJson(p, data, now) });
+            a.Tag(FriendShop, new JObject { ["all"] = FriendShopJson(p, data, now) });
             a.Tag(Invite, new JObject { ["list"] = new JArray(p.Invites) });
         }
     }
@@ -112,7 +130,7 @@ namespace GameServer
             routes[s + "getStreetData"] = GetStreetData;
             routes[s + "getBaseData"] = c => Street(c, StreetBindType(), ((c.Body["playerIds"] as JArray) ?? new JArray()).Select(t => (string)t).Where(players.ContainsKey).Distinct().Select(id => players[id]));
             routes[s + "getFriendData"] = GetFriendData;
-            routes[s + "updateSocialData"] = c => { Tags.AddSocialLogin(c.Answer, SignedIn(c), data); c.Changed = true; };
+            routes[s + "updateSocialData"] = c => { Tags.AddSocialLogin(c.Answer, SignedIn(c), data, Now); c.Changed = true; };
             routes[s + "follow/"] = c => Follow(c, true);
             routes[s + "unfollow/"] = c => Follow(c, false);
             routes[s + "thumbup/"] = c => ThumbUp(c, true);
@@ -244,10 +262,12 @@ namespace GameServer
             {
                 ["friend"] = new JObject
                 {
-                    ["playerId"] = t.Id, ["updateDate"] = Tags.Js(Now), ["player"] = Tags.PlayerJson(t), ["social"] = Tags.SocialJson(t, data),
-                    ["appearance"] = Appearance(t), ["friendShop"] = Tags.FriendShopJson(t, data), ["labels"] = new JArray(), ["my_labels"] = new JArray(),
-                    ["personality"] = new JObject { ["_id"] = t.Id, ["myself"] = new JArray(t.PersonalityTags), ["interest"] = new JArray() },
+                    ["playerId"] = t.Id, ["updateDate"] = Tags.Js(Now), ["player"] = Tags.PlayerJson(t), ["social"] = Tags.SocialJson(t, data, Now),
+                    ["appearance"] = Appearance(t), ["labels"] = new JArray(t.Labels), ["my_labels"] = new JArray(t.Labels.Where(l => (string)l["from"] == p.Id)),
+                    ["personality"] = new JObject { ["_id"] = t.Id, ["myself"] = new JArray(t.PersonalityTags), ["interest"] = new JArray(t.Interests) },
                 },
+                // The keyed shop goes beside the friend, where the client turns it into a list.
+                ["friendShop"] = Tags.FriendShopJson(t, data, Now),
             };
             if (store)
             {
@@ -259,6 +279,7 @@ namespace GameServer
                 body["customer"] = new JObject { ["_id"] = t.Id, ["customer"] = Tags.CustomersJson(t.Customers) };
             }
             c.Answer.Tag(Tags.Friend, body);
+            if (p.BuyGifts.TryGetValue(t.Id, out var buy) && GameDay(DateOf((string)buy["date"])) == GameDay(Now)) c.Answer.Tag(Tags.BuyGift, new JObject { ["buyGift"] = buy });
             if (p.Following.ContainsKey(t.Id)) c.Answer.Tag(Tags.Social, new JObject { ["follow"] = t.Id });
             if (p.ThumbedUp.Contains(t.Id)) c.Answer.Tag(Tags.Social, new JObject { ["thumbup"] = t.Id });
         }
@@ -409,8 +430,19 @@ namespace GameServer
             buy["times"] = (int)buy["times"] + 1;
             buy["date"] = Tags.Js(Now);
             p.BuyGifts[t.Id] = buy;
+            // A gift sent is social experience (social_exp_send); a new social level opens more wanted items and friend shop blocks.
+            int level = Tags.SocialLevel(p, data, Now);
+            p.SocialExp = Tags.SocialExp(p, data, Now) + (int)data.ConfigNumber("social_exp_send", 0);
+            p.SendUpdate = Now;
+            Act(c, p, 700801);
             c.Changed = true;
             c.Answer.Tag(Tags.BuyGift, new JObject { ["buyGift"] = buy });
+            c.Answer.Tag(Tags.Social, new JObject { ["send"] = new JObject { ["add"] = t.Id, ["update"] = new JObject { ["sendUpdate"] = Tags.Js(p.SendUpdate), ["social_exp"] = p.SocialExp } } });
+            if (Tags.SocialLevel(p, data, Now) > level)
+            {
+                c.Answer.Tag(Tags.Social, new JObject { ["need"] = Tags.NeedJson(p, data, Now) });
+                c.Answer.Tag(Tags.FriendShop, new JObject { ["all"] = Tags.FriendShopJson(p, data, Now) });
+            }
             c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
         }
 
@@ -419,7 +451,7 @@ namespace GameServer
             var p = SignedIn(c);
             p.Needs = ((c.Body["itemIds"] as JArray) ?? new JArray()).Select(t => (int)Number(t)).ToList();
             c.Changed = true;
-            c.Answer.Tag(Tags.Social, new JObject { ["need"] = Tags.NeedJson(p, data) });
+            c.Answer.Tag(Tags.Social, new JObject { ["need"] = Tags.NeedJson(p, data, Now) });
         }
 
         // Binding codes and Facebook invites ----------------------------------------------------------------------
@@ -500,7 +532,7 @@ namespace GameServer
             foreach (var id in (c.Body["recieveIds"] as JArray ?? new JArray()).Select(t => (string)t))
                 if (!p.InvitedAccount.Contains(id)) p.InvitedAccount.Add(id);
             c.Changed = true;
-            c.Answer.Tag(Tags.Social, new JObject { ["all"] = Tags.SocialJson(p, data) });
+            c.Answer.Tag(Tags.Social, new JObject { ["all"] = Tags.SocialJson(p, data, Now) });
         }
     }
 }

@@ -3,6 +3,7 @@
 // login/calculateRevenue does):
 //   POST game/store/updateShelves  a placed shelf moved or turned: 1100 update.
 //   POST game/store/newShelf       a new shelf (level 1) for its goods at level 1 and its price: 1100 update + last_number, 1020, 1010.
+//                                  Each of these answers 1060 update with the goods the shelf opens at its level that were not on sale.
 //   POST game/store/placeShelf     a stockpiled shelf put on the floor: 1100 update + stock remove.
 //   POST game/store/upgradeShelf   the next level for its goods and price (no higher than the store level): 1100 update, 1020, 1010.
 //   POST game/store/openGrid       {floor, grid "x_y"} next to an open grid, for its GridData price: 1100 open_grid, the walls moved, 1010.
@@ -10,7 +11,11 @@
 //   POST game/store/updateDecorate {floor|wall: {floor, floor_image|wall_image}}: 1100 floor_image|wall_image.
 //   GET  game/store/getCustomerBonus?type=falldown|getin  customer_bonus_social_coin social coins, customer_bonus_day_limit a day: 1005, 1010.
 //   GET  game/store/unlockCustomer?customer_id=  the customer at its first level: 1070 update.
-//   GET  game/activity/updateDaily  the day's quests (those counted by action times): 1720 daily, dailyUpdate.
+//   GET  game/activity/updateDaily  the day's quests, every QuestData row, renewed once a day at quest_daily_update_hour (UTC+8)
+//                                  and at login: 1720 daily, dailyUpdate. A quest counted by action times starts from today's count.
+//   GET  game/activity/getQuestReward?type=daily&id=  a finished quest's reward (its progress counted as StateManager counts
+//                                  it), else 91009: 1005, 1010, 1020, 1720 update {type, id, data}.
+// The actions the quests count (1710 update): 700701 a customer bonus taken, 700801 a gift sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +28,7 @@ namespace GameServer
         public DateTime CustomerUpdate;
         public DateTime DailyUpdate;
         public JArray DailyQuests = new JArray();
+        public Dictionary<int, int> Actions = new Dictionary<int, int>();   // action type -> times
     }
 
     public sealed partial class Server
@@ -88,6 +94,7 @@ namespace GameServer
                 p.CustomerBonusLeft--;
                 p.SocialCoin += bonus;
                 p.CustomerUpdate = Now;
+                Act(c, p, 700701);
                 c.Changed = true;
                 c.Answer.Tag(Tags.GetInfo, new JObject { ["customer_bonus"] = bonus });
                 c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
@@ -105,15 +112,65 @@ namespace GameServer
             routes["game/activity/updateDaily"] = c =>
             {
                 var p = SignedIn(c);
-                p.DailyUpdate = Now;
-                p.DailyQuests = new JArray(data.Rows("QuestData").OfType<JObject>().Where(q => (int)q["target"] == (int)q["questType"]).Select((q, i) => new JObject
-                {
-                    ["id"] = i, ["quest_id"] = q["id"], ["index"] = i, ["state"] = false, ["forceClose"] = false,
-                    ["benchmark"] = new JArray(new JObject { ["level"] = q["level"], ["target"] = q["target"], ["num"] = q["num"], ["baseNum"] = 0 }),
-                }));
+                RenewDaily(p);
                 c.Changed = true;
                 c.Answer.Tag(Tags.Quest, new JObject { ["daily"] = p.DailyQuests, ["dailyUpdate"] = Tags.Js(p.DailyUpdate) });
             };
+            routes["game/activity/getQuestReward"] = c =>
+            {
+                var p = SignedIn(c);
+                var quest = c.Arg("type") == "daily" ? p.DailyQuests.OfType<JObject>().FirstOrDefault(q => (string)q["id"] == c.Arg("id")) : null;
+                if (quest == null) throw new GameError(NotFound);
+                var row = data.Row("QuestData", "id", (int)quest["quest_id"]);
+                if ((bool)quest["state"] || !quest["benchmark"].OfType<JObject>().All(b => QuestDone(p, b, (int)row["questType"]))) throw new GameError(91009);
+                Give(c, p, 0, 0, row["reward"].Select(t => (int)t).ToArray());
+                quest["state"] = true;
+                c.Answer.Tag(Tags.Quest, new JObject { ["update"] = new JObject { ["type"] = "daily", ["id"] = quest["id"], ["data"] = quest } });
+            };
+        }
+
+        /// <summary>Quest types whose progress is the player's state (StateManager.GetNowAmount); the others count action times.</summary>
+        static readonly int[] StateQuests = { 700101, 700201, 700301, 700401, 700601 };
+
+        /// <summary>New daily quests once the quest day has turned.</summary>
+        internal void RenewDaily(Player p)
+        {
+            Func<DateTime, DateTime> day = t => t.AddHours(8 - data.ConfigNumber("quest_daily_update_hour", 0)).Date;
+            if (p.DailyUpdate != DateTime.MinValue && day(p.DailyUpdate) == day(Now)) return;
+            p.DailyUpdate = Now;
+            p.DailyQuests = new JArray(data.Rows("QuestData").OfType<JObject>().Select((q, i) => new JObject
+            {
+                ["id"] = i, ["quest_id"] = q["id"], ["index"] = i, ["state"] = false, ["forceClose"] = false,
+                ["benchmark"] = new JArray(new JObject
+                {
+                    ["level"] = q["level"], ["target"] = q["target"], ["num"] = q["num"],
+                    ["baseNum"] = StateQuests.Contains((int)q["questType"]) ? 0 : p.Actions.GetValueOrDefault((int)q["target"]),
+                }),
+            }));
+        }
+
+        /// <summary>A quest goal reached, counted as StateManager.CheckCompleteBenchmark counts it.</summary>
+        bool QuestDone(Player p, JObject goal, int type)
+        {
+            int target = (int)goal["target"], num = Math.Max((int)goal["num"], 1), level = Math.Max((int)goal["level"], 1);
+            int all = (int)data.ConfigNumber("quest_target_all", 0);
+            switch (type)
+            {
+                case 700101: case 700201:
+                    return p.Floors.SelectMany(f => f.Placements.Values).Concat(p.Stockpile.Values).Count(s => (s.ShelfId == target || target == all)
+                        && (int)data.Row("ShelfData", "shelf_id", s.ShelfId)["shelf_type"] < 979000 && s.Level >= level) >= num;
+                case 700301: return p.RevenuePerHour >= num;
+                case 700401: return p.RevenueLevel >= level;
+                case 700601: return p.Workers.Count(w => (w.Key == target || target == all) && w.Value.Level >= level) >= num;
+                default: return p.Actions.GetValueOrDefault(target) - (int)goal["baseNum"] >= num;
+            }
+        }
+
+        /// <summary>Counts an action the quests follow and tells the client (1710 update).</summary>
+        void Act(Call c, Player p, int type)
+        {
+            p.Actions[type] = p.Actions.GetValueOrDefault(type) + 1;
+            c.Answer.Tag(Tags.Action, new JObject { ["update"] = new JArray(new JObject { ["actionType"] = type.ToString(), ["times"] = p.Actions[type] }) });
         }
 
         /// <summary>A shelf request: settles the revenue, runs the change on the floor's placement (it answers the
@@ -127,6 +184,11 @@ namespace GameServer
             int id = change(p, f, s, (int)s["placement_id"]);
             c.Changed = true;
             c.Answer.Tag(Tags.Placement, Update(p, f, id));
+            // The goods the shelf opens at its level join the goods on sale, at their price.
+            var goods = StartingStore.NeedsAt(data.Row("ShelfData", "shelf_id", f.Placements[id].ShelfId), f.Placements[id].Level)
+                .Select(n => (int)n["shelf_item"]).Where(m => !p.Goods.ContainsKey(m) && data.Row("MaterialData", "id", m) != null).Distinct().ToList();
+            foreach (int m in goods) p.Goods[m] = (double)data.Row("MaterialData", "id", m)["price"];
+            if (goods.Count > 0) c.Answer.Tag(Tags.Goods, new JObject { ["update"] = new JObject { ["material"] = new JObject(goods.Select(m => new JProperty(m.ToString(), new JObject { ["price"] = p.Goods[m] }))) } });
             c.Answer.Tag(Tags.Bag, new JObject { ["all"] = Tags.BagJson(p) });
             c.Answer.Tag(Tags.PlayerTag, new JObject { ["player"] = Tags.PlayerJson(p) });
         }

@@ -187,7 +187,7 @@ namespace GameServer
             a.Tag(Workers, new JObject { ["worker"] = WorkersJson(p) });
             a.Tag(Party, new JObject { ["party"] = PartyJson(p) });
             a.Tag(LittleGame, LittleGameJson(p));
-            AddSocialLogin(a, p, data);
+            AddSocialLogin(a, p, data, now);
             a.Tag(Personality, new JObject
             {
                 ["all"] = new JObject
@@ -200,7 +200,7 @@ namespace GameServer
             });
             a.Tag(Appearance, new JObject { ["appearance"] = AppearanceJson(p, data) });
             a.Tag(GachaPool, new JObject { ["all"] = new JObject { ["pool"] = Keyed(p.AppearancePools, l => new JObject { ["list"] = new JArray(l) }), ["insurance"] = p.Insurance.DeepClone(), ["novice_times"] = 0, ["novice"] = true } });
-            a.Tag(Action, new JObject { ["all"] = new JObject { ["action"] = new JObject() } });
+            a.Tag(Action, new JObject { ["all"] = new JObject { ["action"] = Keyed(p.Actions, n => new JValue(n)) } });
             a.Tag(Quest, new JObject
             {
                 ["all"] = new JObject

@@ -5,17 +5,6 @@ using Xunit;
 
 public class BootTests : GameTest
 {
-    /// <summary>The start run again (same server); a new device also forgets the saved account.</summary>
-    void Restart(bool newDevice = false)
-    {
-        if (newDevice) PlayerPrefs.DeleteAll();
-        PlayerLoop.Reset();
-        PluginStandIns.StandIns.Reset();
-        GameRequest.token = "";
-        Start.Boot();
-        Run("LogoScript.agreeCheck true", "LogoScript.AgreeChanged", "LogoScript.ContinueGame");
-    }
-
     GameServer.Player Player { get { return Server.Players.Single(); } }
 
     void Phone(string panel, string region, string number)

@@ -28,6 +28,17 @@ public abstract class GameTest : EngineTest
             "LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp", "wait 2");
     }
 
+    /// <summary>The start run again (same server); a new device also forgets the saved account.</summary>
+    protected void Restart(bool newDevice = false)
+    {
+        if (newDevice) PlayerPrefs.DeleteAll();
+        PlayerLoop.Reset();
+        PluginStandIns.StandIns.Reset();
+        GameRequest.token = "";
+        Start.Boot();
+        Run("LogoScript.agreeCheck true", "LogoScript.AgreeChanged", "LogoScript.ContinueGame");
+    }
+
     protected T Find<T>() where T : Component { return (T)Start.Find(typeof(T).Name); }
 
     public override void Dispose()

@@ -211,6 +211,35 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void AGiftSentRaisesTheSocialLevelAndTheGiftsLeftOutlastARestart()
+    {
+        var b = NewPlayer();
+        EnterStreet(me => { me.Gifts = JArray.Parse("[{type:101101,num:5,price:[990001,50],sent:false}]"); me.SocialExp = 40; me.SendUpdate = Server.Now; });
+        Run("SocialScript.SetStreetType FATE");
+        Select(b.Id);
+        Run("SocialScript.ShowIntercationPanel", "InteractionPanel.BuyGift", "SocialGiftItem.Click", "SocialGiftPanel.ConfrimSend", "SocialGiftPanel.FinalConfirm");
+        Assert.Equal((50, 2), (Me.SocialExp, UserManager.Instance.PlayerSocialData.socialLevel));
+        Assert.Contains("LevelText: Lv 2", Run("show SocialGiftPanel"));
+        Assert.Equal(2, UserManager.Instance.PlayerSocialData.need.Count(n => n.open));   // a second wanted item opens
+
+        Restart();
+        Run("tap AccountPanel", "wait 2", "DSceneManager.LoadSocial", "SocialScript.SetStreetType FATE");
+        Select(b.Id);
+        Assert.Contains("TimesText: 2 gifts left", Run("SocialScript.ShowIntercationPanel", "InteractionPanel.BuyGift", "show SocialGiftPanel"));
+    }
+
+    [Fact]
+    public void AFriendsShopShowsTheBlocksHisSocialLevelOpens()
+    {
+        var b = NewPlayer();
+        EnterStreet();
+        Run("SocialScript.SetStreetType FATE");
+        Select(b.Id);
+        string shop = Run("SocialScript.ShowIntercationPanel", "InteractionPanel.Shop", "show FriendShopPanel");
+        Assert.Equal(1, Count(shop, "NoneText: Nothing here"));   // the first of four blocks is open at social level 1
+    }
+
+    [Fact]
     public void GiftsAreLimitedByLevelAndTimesAndTheListRefreshesFreeThenForSoySauce()
     {
         var b = NewPlayer();

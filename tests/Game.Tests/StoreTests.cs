@@ -321,20 +321,33 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void TheDetailPanelShowsTheStoreAndTheQuestButtonRenewsStaleDailies()
+    public void TheDetailPanelShowsTheStoreAndAFinishedDailyQuestIsClaimedOnce()
     {
         string detail = Run("StoreMainUI.OpenDetailInformationPanel", "show StoreDetailInfoPanel");
         Assert.Contains("levelText: Store level 1", detail);
         Assert.Contains("revenueText: 45/h", detail);
         Assert.Contains("customerGetinRewardLimitText: Walk-in rewards 0/10", detail);
 
-        Run("StoreDetailInfoPanel.ClosePanel", "StoreMainUI.ShowQuest", "UIManager.ReturnPanel");
-        Assert.Equal(0, Sent("updateDaily"));
-        UserManager.Instance.PlayerQuestData.DailyUpdate = DNetworkManager.Now.AddDays(-2);
-        string quests = Run("StoreMainUI.ShowQuest", "show QuestPanel");
-        Assert.Equal(1, Sent("updateDaily"));
-        Assert.Contains("ProgressText: 0/5", quests);
-        Assert.Equal(2, Me.DailyQuests.Count);
-        Assert.True(DStore.Date.IsToday(UserManager.Instance.PlayerQuestData.DailyUpdate, 5));
+        string quests = Run("StoreDetailInfoPanel.ClosePanel", "StoreMainUI.ShowQuest", "show QuestPanel");
+        Assert.Equal(0, Sent("updateDaily"));   // the login brought today's
+        Assert.Contains("NameText: Have 3 staff\nQuestList/QuestItem(Clone)/ProgressText: Done", quests);
+        Assert.Contains("The reward conditions are not met yet.", Run("tap GetButton[0]", "show UIManager"));
+        Run("wait 3", "tap GetButton[4]");
+        Assert.Equal(50, Me.SocialCoin);
+        Assert.DoesNotContain("Have 3 staff", Run("show QuestPanel"));
+        Assert.True((bool)Me.DailyQuests[4]["state"]);
+    }
+
+    [Fact]
+    public void NewGoodsRaiseTheRevenueAndTheStoreLevelUpToTheSocialStreet()
+    {
+        lock (Server.SyncRoot) { Me.Materials[104101] = 2; Me.Materials[102102] = 2; }
+        Run("pause 3600", "StoreMainUI.ShelfListButtonOnClick", "tap ShelfItemPanel_404001", "UIManager.ReturnPanel", "wait 3");
+        Assert.Equal((2, 24.0), (Me.RevenueLevel, Me.Goods[104101]));
+        Assert.Contains("mainRevenueValue: 69/h", Run("show StoreMainUI"));
+        Run("StoreMainUI.ShowShelfList", "tap upgradeButton[ShelfListItem_Upgrade_402001]", "wait 3");
+        Assert.Equal((3, 85), (Me.RevenueLevel, Me.RevenuePerHour));
+        Run("UIManager.ReturnPanel", "tap SocialButton", "wait 3");
+        Assert.Equal(DSceneManager.SceneType.SOCIAL, DSceneManager.Instance.CurrentScene);
     }
 }

@@ -344,6 +344,7 @@ public class EditStoreManager : MonoBehaviour
         request.SetCompleteAction(() =>
         {
             AudioSourceManager.Instance.PlaySoundShelfPlace();
+            DNetworkManager.Instance.CalculateRevenue();
             QuestPanel.UpdateQuest();
         });
         request.SetFinishAction(layoutManager.SetupScene);

@@ -3,9 +3,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The "QuestPanel" (StoreMainUI.ShowQuest): the player's open quests of every kind, each a "QuestItem" row
-// ("NameText", "ProgressText", "RewardImage", "RewardImage/RewardText"): its progress ("completed" once the
-// goal is reached) and its reward. A quest shown is read. UpdateQuest refreshes an open panel and the store's
-// notice marks after something the quests count has changed.
+// ("NameText", "ProgressText", "RewardImage", "RewardImage/RewardText", "GetButton"): its progress ("completed"
+// once the goal is reached), its reward, and the button that claims it (the server refuses an unfinished one).
+// A quest shown is read. UpdateQuest refreshes an open panel and the store's notice marks after something the
+// quests count has changed.
 public class QuestPanel : MonoBehaviour
 {
     private static readonly string[] QUEST_TYPES = { "type_quest_new", "type_quest_level", "type_quest_drama", "type_quest_activity", "type_quest_daily", "type_quest_material" };
@@ -55,8 +56,19 @@ public class QuestPanel : MonoBehaviour
                 List<int> reward = file.GetReward();
                 item.Find("RewardImage").GetComponent<Image>().sprite = AssetManager.Instance.GetImage(reward[0]);
                 item.Find("RewardImage/RewardText").GetComponent<Text>().text = reward[1].ToString();
+                item.Find("GetButton/GetText").GetComponent<Text>().text = LanguageManager.GetText("receive");
+                int id = quest.id;
+                string questType = type;
+                item.Find("GetButton").GetComponent<Button>().onClick.AddListener(() => GetReward(questType, id));
                 InfoManager.Instance.UpdateNewEvent("quest_" + quest.quest_id);
             }
         }
+    }
+
+    private void GetReward(string type, int id)
+    {
+        GeneralGetRequest request = new GeneralGetRequest("game/activity/getQuestReward", "type", type, "id", id.ToString());
+        request.SetCompleteAction(UpdateQuest);
+        DNetworkManager.Instance.PushRequest(request).StartSend();
     }
 }
