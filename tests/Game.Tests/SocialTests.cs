@@ -214,11 +214,12 @@ public class SocialTests : GameTest
     public void AGiftSentRaisesTheSocialLevelAndTheGiftsLeftOutlastARestart()
     {
         var b = NewPlayer();
-        EnterStreet(me => { me.Gifts = JArray.Parse("[{type:101101,num:5,price:[990001,50],sent:false}]"); me.SocialExp = 40; me.SendUpdate = Server.Now; });
+        EnterStreet(me => { me.Gifts = JArray.Parse("[{type:101101,num:5,price:[990001,50],sent:false}]"); me.SocialExp = 65; me.SendUpdate = Server.Now.AddDays(-3); });
         Run("SocialScript.SetStreetType FATE");
         Select(b.Id);
         Run("SocialScript.ShowIntercationPanel", "InteractionPanel.BuyGift", "SocialGiftItem.Click", "SocialGiftPanel.ConfrimSend", "SocialGiftPanel.FinalConfirm");
-        Assert.Equal((50, 2), (Me.SocialExp, UserManager.Instance.PlayerSocialData.socialLevel));
+        // three days without a gift took 10 + 10 + 5: 40 left, and the gift's 10 more
+        Assert.Equal((50, 50, 2), (Me.SocialExp, UserManager.Instance.PlayerSocialData.socialExp, UserManager.Instance.PlayerSocialData.socialLevel));
         Assert.Contains("LevelText: Lv 2", Run("show SocialGiftPanel"));
         Assert.Equal(2, UserManager.Instance.PlayerSocialData.need.Count(n => n.open));   // a second wanted item opens
 
