@@ -7,8 +7,8 @@
 //   POST game/store/placeShelf     a stockpiled shelf put on the floor: 1100 update + stock remove.
 //   POST game/store/upgradeShelf   the next level for its goods and price (no higher than the store level): 1100 update, 1020, 1010.
 //   POST game/store/openGrid       {floor, grid "x_y"} next to an open grid, for its GridData price: 1100 open_grid, the walls moved, 1010.
-//   POST game/store/buyDecorate    {floor_image|wall_image: id} for its price: 1100 new_floor_image|new_wall_image, 1010.
-//   POST game/store/updateDecorate {floor|wall: {floor, floor_image|wall_image}}: 1100 floor_image|wall_image.
+//   POST game/store/buyDecorate    {floor_image|wall_image: id} for its price, one not owned (else 90130): 1100 new_floor_image|new_wall_image, 1010.
+//   POST game/store/updateDecorate {floor|wall: {floor, floor_image|wall_image}}, one owned (else 90131): 1100 floor_image|wall_image.
 //   GET  game/store/getCustomerBonus?type=falldown|getin  customer_bonus_social_coin social coins, customer_bonus_day_limit a day: 1005, 1010.
 //   GET  game/store/unlockCustomer?customer_id=  the customer at its first level: 1070 update.
 //   GET  game/activity/updateDaily  the day's quests, every QuestData row, renewed once a day at quest_daily_update_hour (UTC+8)
@@ -33,6 +33,8 @@ namespace GameServer
 
     public sealed partial class Server
     {
+        const int OwnedAlready = 90130, NotOwned = 90131;
+
         partial void RegisterStoreRoutes()
         {
             routes["game/store/updateShelves"] = c => Shelf(c, (p, f, s, id) => { Move(f.Placements[id], s); return id; });
@@ -68,6 +70,7 @@ namespace GameServer
                 bool floor = c.Body["floor_image"] != null;
                 int id = (int)c.Body[floor ? "floor_image" : "wall_image"];
                 var row = data.Row(floor ? "FloorDecorateData" : "WallDecorateData", "id", id);
+                if ((floor ? p.OwnFloor : p.OwnWall).Contains(id)) throw new GameError(OwnedAlready);
                 Spend(p, (int)row["cost_type"], (int)row["cost"]);
                 (floor ? p.OwnFloor : p.OwnWall).Add(id);
                 c.Changed = true;
@@ -81,6 +84,7 @@ namespace GameServer
                 var body = c.Body[kind];
                 int image = (int)body[kind + "_image"], number = (int)body["floor"];
                 var f = p.Floors.First(x => x.Number == number);
+                if (!(kind == "floor" ? p.OwnFloor : p.OwnWall).Contains(image)) throw new GameError(NotOwned);
                 if (kind == "floor") f.FloorImage = image; else f.WallImage = image;
                 c.Changed = true;
                 c.Answer.Tag(Tags.Placement, new JObject { [kind + "_image"] = new JObject { ["floor"] = number, ["image"] = image } });

@@ -262,6 +262,12 @@ public class ShopTests : GameTest
         Assert.Single(Server.Requests, r => r == "GET game/player/getAnnounce");
         Assert.Contains("titleText: [News] Welcome to DStore", Run("show AnnouncePanel"));
         Assert.Contains("titleText: [News] Welcome to DStore", Run("pause 3600", "DSceneManager.LoadStoreAppearance", "AppearanceUI.OpenAnnounce", "show AnnouncePanel"));
+
+        var viewed = InfoManager.Instance.announceNotice.ViewDate;
+        Restart();
+        Run("tap AccountPanel", "wait 2", "pause 3600");
+        Assert.Equal(viewed, InfoManager.Instance.announceNotice.ViewDate);
+        Assert.False(InfoManager.Instance.announceNotice.bNew);
     }
 
     [Fact]

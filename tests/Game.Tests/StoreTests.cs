@@ -225,6 +225,10 @@ public class StoreTests : GameTest
         Assert.Equal((1000L, 920002), (Me.Coin, Me.Floors[0].WallImage));
         Assert.Contains(920002, Me.OwnWall);
         Assert.Equal("Wall_Brick", wall());
+        All<DecorateEvent>().Single(d => d.id == 920002).BuyDecorate();   // again, as a second device would
+        Confirm();
+        Assert.Contains("You own this already.", Run("show UIManager", "wait 3"));
+        Assert.Equal((1000L, 1), (Me.Coin, Me.OwnWall.Count(w => w == 920002)));
         All<DecorateEvent>().Single(d => d.id == 920001).Decorate();
         PlayerLoop.RunUntilSettled();
         Assert.Equal((920001, "Wall_White"), (Me.Floors[0].WallImage, wall()));
@@ -236,6 +240,9 @@ public class StoreTests : GameTest
         Confirm();
         Assert.Contains("Not enough coins.", Run("show UIManager"));
         Assert.DoesNotContain(910002, Me.OwnFloor);
+        All<DecorateEvent>().Single(d => d.id == 910002).Decorate();
+        Assert.Contains("Buy this first.", Run("wait 3", "show UIManager"));
+        Assert.Equal(910001, Me.Floors[0].FloorImage);
         Run("UIManager.ReturnPanel");
         Assert.Equal("Floor_Wood", floor());
         Assert.False(Find<EditStoreManager>().bOpenPanel);

@@ -47,7 +47,8 @@ namespace UnityEngine
             var result = new Dictionary<string, object>(StringComparer.Ordinal);
             if (!File.Exists(path)) return result;
             JObject root;
-            try { root = JObject.Parse(File.ReadAllText(path)); }
+            // Strings come back as stored: none is read as a date.
+            try { root = JsonConvert.DeserializeObject<JObject>(File.ReadAllText(path), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) ?? new JObject(); }
             catch (JsonException e)
             {
                 Debug.LogWarning("PlayerPrefs: cannot read " + path + ": " + e.Message);
