@@ -48,7 +48,7 @@ namespace GameServer
             routes["login/calculateRevenue"] = CalculateRevenue;
             routes["game/player/incBagCapacity"] = IncBagCapacity;
             RegisterStoreRoutes(); RegisterWorkerRoutes(); RegisterAppearanceRoutes(); RegisterShopRoutes();
-            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterOtherRoutes();
+            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterProfileRoutes();
         }
 
         // Each feature's routes live in a file of their own.
@@ -59,7 +59,7 @@ namespace GameServer
         partial void RegisterSocialRoutes();
         partial void RegisterChatRoutes();
         partial void RegisterWarRoutes();
-        partial void RegisterOtherRoutes();
+        partial void RegisterProfileRoutes();
 
         // Sign-in -----------------------------------------------------------------------------------
 

@@ -263,8 +263,8 @@ namespace GameServer
                 ["friend"] = new JObject
                 {
                     ["playerId"] = t.Id, ["updateDate"] = Tags.Js(Now), ["player"] = Tags.PlayerJson(t), ["social"] = Tags.SocialJson(t, data, Now),
-                    ["appearance"] = Appearance(t), ["labels"] = new JArray(t.Labels), ["my_labels"] = new JArray(t.Labels.Where(l => (string)l["from"] == p.Id)),
-                    ["personality"] = new JObject { ["_id"] = t.Id, ["myself"] = new JArray(t.PersonalityTags), ["interest"] = new JArray(t.Interests) },
+                    ["appearance"] = Appearance(t), ["labels"] = Tags.LabelsJson(t), ["my_labels"] = new JArray(t.Labels.Where(l => (string)l["from"] == p.Id)),
+                    ["personality"] = Tags.PersonalityJson(t),
                 },
                 // The keyed shop goes beside the friend, where the client turns it into a list.
                 ["friendShop"] = Tags.FriendShopJson(t, data, Now),

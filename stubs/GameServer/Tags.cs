@@ -188,16 +188,7 @@ namespace GameServer
             a.Tag(Party, new JObject { ["party"] = PartyJson(p) });
             a.Tag(LittleGame, LittleGameJson(p));
             AddSocialLogin(a, p, data, now);
-            a.Tag(Personality, new JObject
-            {
-                ["all"] = new JObject
-                {
-                    ["_id"] = p.Id, ["birthday"] = "", ["zodiac"] = 0, ["instruction"] = "", ["city"] = "",
-                    ["myself"] = new JArray(), ["interest"] = new JArray(),
-                    ["fortune"] = new JObject { ["wealth"] = 0, ["love"] = 0, ["business"] = 0, ["update"] = "" },
-                },
-                ["labels"] = new JArray(),
-            });
+            a.Tag(Personality, new JObject { ["all"] = PersonalityJson(p), ["labels"] = LabelsJson(p) });
             a.Tag(Appearance, new JObject { ["appearance"] = AppearanceJson(p, data) });
             a.Tag(GachaPool, new JObject { ["all"] = new JObject { ["pool"] = Keyed(p.AppearancePools, l => new JObject { ["list"] = new JArray(l) }), ["insurance"] = p.Insurance.DeepClone(), ["novice_times"] = 0, ["novice"] = true } });
             a.Tag(Action, new JObject { ["all"] = new JObject { ["action"] = Keyed(p.Actions, n => new JValue(n)) } });

@@ -298,6 +298,33 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void ProfileEditsAndTagsGivenAreKeptAndARefusedEditClosesItsPanel()
+    {
+        var answer = new HttpClient().PostAsync(Server.BaseUrl + "login/login", new StringContent("")).Result;
+        var other = Server.FindPlayer((string)JObject.Parse(answer.Content.ReadAsStringAsync().Result)["tags"][0]["body"]["user"]["_id"]);
+        EnterStoreAsGuest();
+        Change(p => p.RevenueLevel = 3);
+        Run("UIManager.PushNameBox -", "NameScript.nameInput Mika", "NameScript.ClickConfirm", "DSceneManager.LoadSocial", "SocialScript.EditPicture",
+            "ProfilePanel.ChangeGender", "ProfileEditPanel.femaleToggle false", "ProfileEditPanel.Confirm",
+            "ProfilePanel.ChangeBirthday", "ProfileEditPanel.monthDropdown 7", "ProfileEditPanel.dayDropdown 23", "ProfileEditPanel.Confirm",
+            "ProfilePanel.ChangeInterest", "tap PersonalityTagFrame[SelectPersonalityPanel]", "SelectPersonalityPanel.Confirm");
+        var limit = (JValue)Server.Data.Config("max_personality_tags");
+        limit.Value = 0L;   // the server allows fewer tags than the client offers: the edit is refused
+        Run("ProfilePanel.ChangePersonality", "tap PersonalityTagFrame[SelectPersonalityPanel]");
+        Assert.Contains("That cannot be saved.", Shown(() => Find<SelectPersonalityPanel>().Confirm()));
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<SelectPersonalityPanel>());
+        limit.Value = 5L;
+        Run("UIManager.ReturnPanel", "SocialScript.SetStreetType FATE", "FriendInfoPanel.Click", "SocialScript.EditPicture",
+            "ProfilePanel.ChangeAbout", "tap PersonalityTagFrame[SelectPersonalityPanel]", "SelectPersonalityPanel.Confirm");
+        Assert.Equal(Me.Id, (string)other.Labels.Single()["from"]);
+
+        Restart();
+        string profile = Run("tap AccountPanel", "wait 2", "DSceneManager.LoadSocial", "SocialScript.EditPicture", "show ProfilePanel");
+        foreach (var shown in new[] { "nameText: Mika", "genderText: Male", "birthdayText: 8/24", "zodiacText: Virgo", "InterestingTagItem(Clone)/TagText: " }) Assert.Contains(shown, profile);
+        Assert.DoesNotContain("myselfContent", profile);
+    }
+
+    [Fact]
     public void AnotherPlayersProfileHasTheActionBar()
     {
         var answer = new HttpClient().PostAsync(Server.BaseUrl + "login/login", new StringContent("")).Result;

@@ -10,7 +10,7 @@ using SimpleJSON;
 // - Gender: POST game/player/updateGender {gender} (answer tag 1010).
 // - Birthday, month and day: POST game/player/updatePersonality {birthday:"2000-MM-dd"} (answer tag 1450).
 // - Self-introduction: POST game/player/updatePersonality {instruction} (answer tag 1450).
-// When the change is in, the panel closes and the caller's action runs.
+// When the change is in, the caller's action runs; the panel closes on the answer, a refusal too.
 public class ProfileEditPanel : MonoBehaviour
 {
     private enum EditType { PICTURE, GENDER, BIRTHDAY, INSTRUCTION }
@@ -156,10 +156,10 @@ public class ProfileEditPanel : MonoBehaviour
         request.SetCompleteAction(() =>
         {
             Debug.Log("ProfileEditPanel " + editType + " : " + json.ToString());
-            Close();
             if (updateAction != null)
                 updateAction();
         });
+        request.SetFinishAction(Close);
         DNetworkManager.Instance.PushRequest(request).StartSend();
     }
 

@@ -10,7 +10,7 @@ using SimpleJSON;
 //   (answer tag 1450).
 // - ABOUT: the personality tags the player gives a friend; Confirm sends POST game/social/setLabels
 //   {playerId, labels:[ids]} (answer tag 1420 labels, select_labels).
-// When the change is in, the panel closes and the caller's action runs.
+// When the change is in, the caller's action runs; the panel closes on the answer, a refusal too.
 public class SelectPersonalityPanel : MonoBehaviour
 {
     public enum SelectType { INTEREST, PERSONALITY, ABOUT }
@@ -117,10 +117,10 @@ public class SelectPersonalityPanel : MonoBehaviour
         request.SetCompleteAction(() =>
         {
             Debug.Log("SelectPersonalityPanel " + selectType + " : " + json.ToString());
-            Close();
             if (updateAction != null)
                 updateAction();
         });
+        request.SetFinishAction(Close);
         DNetworkManager.Instance.PushRequest(request).StartSend();
     }
 
