@@ -11,6 +11,7 @@ namespace GameServer
         public List<JObject> Market = new List<JObject>(), PieceShop = new List<JObject>(), Video = new List<JObject>();
         public DateTime MarketUpdate, PieceUpdate, VideoUpdate, OrderUpdate;
         public int MarketRefreshes, PieceRefreshes, VideoTimes, OrderTimes, OrderLimit, OrderCost, OrderIncreaseCost;
+        public Dictionary<string, JObject> BuyShops = new Dictionary<string, JObject>();   // coinShop, socialCoinShop: {times, cost_times, update}
 
         // Mails (tag 1030) as the client reads them (GameData.Mail)
         public List<JObject> Mails = new List<JObject>();

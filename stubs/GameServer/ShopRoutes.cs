@@ -1,5 +1,10 @@
 // The game server stand-in: the shop (market, piece shop and video slots, their refreshes, orders), the slot,
 // mail and gifts, announcements (the server's AnnounceData table, banners as base64 "image") and pictures.
+//   GET game/purchase/buyShop?type=COIN|SOCIAL_COIN&...  coins or social points for soy sauce: the n-th exchange of the
+//       day takes the n-th BuyShopData row giving them, as many a day as there are rows (else 90104): 1005, 1010, 1020,
+//       1025 coinShop|socialCoinShop {times, cost_times, update}.
+//   GET game/purchase/buyVideoSoysauce  a video watched: shop_market_video_soysauce soy sauce, within the day's
+//       shop_market_video_limit videos (else 90105): 1005, 1010, 1020, 1025 all.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +26,18 @@ namespace GameServer
             routes["game/purchase/buyPieceShop/"] = c => Buy(c, p => p.PieceShop);
             routes["game/purchase/order"] = Order;
             routes["game/purchase/orderIncreaseTimes"] = MoreOrders;
+            routes["game/purchase/buyShop"] = BuyShop;
+            routes["game/purchase/buyVideoSoysauce"] = c =>
+            {
+                var p = SignedIn(c);
+                var now = Now;
+                if (!SameDay(p.VideoUpdate, now, "default_update_hour")) p.VideoTimes = 0;
+                if (p.VideoTimes >= data.ConfigNumber("shop_market_video_limit", 0)) throw new GameError(90105);
+                Give(c, p, 0, 0, 990010, (int)data.ConfigNumber("shop_market_video_soysauce", 0));
+                p.VideoTimes++;
+                p.VideoUpdate = now;
+                c.Answer.Tag(Tags.Market, new JObject { ["all"] = Tags.MarketJson(p, data, now) });
+            };
             routes["game/littlegame/slot"] = routes["game/littlegame/slot/"] = Slot;
             routes["game/player/getNewMail"] = c => c.Answer.Tag(1030, new JObject { ["list"] = new JArray(SignedIn(c).Mails.Where(m => string.CompareOrdinal((string)m["sendDate"], c.Arg("date")) > 0)) });
             routes["game/player/receiveGift/"] = c => Receive(c, m => (string)m["_id"] == c.Path.Split('/').Last());
@@ -104,6 +121,25 @@ namespace GameServer
         {
             double shift = 8 - data.ConfigNumber(hourKey, 0);
             return a.AddHours(shift).Date == b.AddHours(shift).Date;
+        }
+
+        void BuyShop(Call c)
+        {
+            var p = SignedIn(c);
+            bool coin = c.Arg("type") == "COIN";
+            string key = coin ? "coinShop" : "socialCoinShop";
+            var rows = data.Rows("BuyShopData").OfType<JObject>().Where(r => (int)r["reward_type"] == (coin ? 990001 : 990004)).OrderBy(r => (int)r["id"]).ToList();
+            var now = Now;
+            var shop = p.BuyShops.TryGetValue(key, out var today) && SameDay(DateOf((string)today["update"]), now, "default_update_hour") ? today
+                : new JObject { ["times"] = 0, ["cost_times"] = 0, ["update"] = "" };
+            if ((int)shop["times"] >= rows.Count) throw new GameError(90104);
+            var row = rows[Math.Min((int)shop["cost_times"], rows.Count - 1)];
+            Give(c, p, (int)row["cost_type"], (int)row["cost_num"], (int)row["reward_type"], (int)(double)row["reward_num"]);
+            shop["times"] = (int)shop["times"] + 1;
+            shop["cost_times"] = (int)shop["cost_times"] + 1;
+            shop["update"] = Tags.Js(now);
+            p.BuyShops[key] = shop;
+            c.Answer.Tag(Tags.Market, new JObject { [key] = shop });
         }
 
         // An order: with order tickets (617103) one a unit, else social coin rising by order_increasing a unit, within the day's limit.

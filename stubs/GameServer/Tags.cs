@@ -209,14 +209,20 @@ namespace GameServer
             Server.Stock(p, data, now);
             return new JObject
             {
-                ["videoTimes"] = p.VideoTimes, ["video"] = new JArray(p.Video), ["videoSoysauce"] = 0, ["videoUpdateDate"] = Js(p.VideoUpdate),
+                ["videoTimes"] = p.VideoTimes, ["video"] = new JArray(p.Video), ["videoSoysauce"] = (int)data.ConfigNumber("shop_market_video_soysauce", 0), ["videoUpdateDate"] = Js(p.VideoUpdate),
                 ["refreshTimes"] = p.MarketRefreshes, ["data"] = new JArray(p.Market), ["updateDate"] = Js(p.MarketUpdate),
-                ["coinShopTimes"] = 0, ["coinShopCostTimes"] = 0, ["coinShopUpdate"] = "",
-                ["socialCoinShopTimes"] = 0, ["socialCoinShopCostTimes"] = 0, ["socialCoinShopUpdate"] = "",
+                ["coinShopTimes"] = BuyShop(p, "coinShop", "times"), ["coinShopCostTimes"] = BuyShop(p, "coinShop", "cost_times"), ["coinShopUpdate"] = BuyShop(p, "coinShop", "update"),
+                ["socialCoinShopTimes"] = BuyShop(p, "socialCoinShop", "times"), ["socialCoinShopCostTimes"] = BuyShop(p, "socialCoinShop", "cost_times"),
+                ["socialCoinShopUpdate"] = BuyShop(p, "socialCoinShop", "update"),
                 ["pieceShopRefreshTimes"] = p.PieceRefreshes, ["pieceShop"] = new JArray(p.PieceShop), ["pieceShopUpdate"] = Js(p.PieceUpdate),
                 ["orderTimes"] = p.OrderTimes, ["orderLimit"] = p.OrderLimit, ["orderCost"] = p.OrderCost,
                 ["orderIncreaseCost"] = p.OrderIncreaseCost, ["orderUpdate"] = Js(p.OrderUpdate),
             };
+        }
+
+        static JToken BuyShop(Player p, string shop, string field)
+        {
+            return p.BuyShops.TryGetValue(shop, out var s) ? s[field] : field == "update" ? (JToken)"" : 0;
         }
 
         static JObject LittleGameJson(Player p)

@@ -245,6 +245,22 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void CoinsAreBoughtWithSoySauceRowByRowAndAVideoGivesSoySauce()
+    {
+        EnterStoreAsGuest();
+        Run("UserManager.CheckResourceEnoughWithError 990001 99999 false", "tap ConfirmButton", "BuyCoinPanel.ClickBuy", "wait 3", "BuyCoinPanel.ClickBuy");
+        Assert.Equal((3000L + 1000 + 2200, 20 - 5 - 10), (Me.Coin, Me.SoySauce));
+        string panel = Run("show BuyCoinPanel");
+        Assert.Contains("costText: 20", panel);
+        Assert.Contains("remainingText: 3/5 left", panel);
+
+        Run("wait 3", "BuyCoinPanel.ClickBuy", "tap CancelButton");   // too little soy sauce: the box offers a video instead
+        Assert.Contains("Watch a video to get 5 Soy sauce?", Run("show UIManager"));
+        Run("tap ConfirmButton");
+        Assert.Equal((10, 1, 2), (Me.SoySauce, Me.VideoTimes, (int)Me.BuyShops["coinShop"]["times"]));
+    }
+
+    [Fact]
     public void AnnouncementsShowTheCurrentOnesAndKeepTheViewedDate()
     {
         EnterStoreAsGuest();
