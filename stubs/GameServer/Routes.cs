@@ -101,6 +101,7 @@ namespace GameServer
             var now = Now;
             CountLoginDay(p, now);
             RenewDaily(p);
+            WriteFansbook(p);
             p.Initialized = true;
             Tags.AddLoginData(c.Answer, p, data, now, AccountJson(p));
             AddChatLoginData(c.Answer, p); AddWarLoginData(c.Answer, p, now); AnnounceList(c);

@@ -16,6 +16,11 @@
 //   GET  game/activity/getQuestReward?type=daily&id=  a finished quest's reward (its progress counted as StateManager counts
 //                                  it), else 91009: 1005, 1010, 1020, 1720 update {type, id, data}.
 // The actions the quests count (1710 update): 700701 a customer bonus taken, 700801 a gift sent.
+//   POST game/store/getFansbook {date}  the customers' comments: 1440 list, openDate (the fansbook read now). Once a game
+//                                  day (and at login) each customer of the store leaves one, a FansbookData row of its
+//                                  own drawn at random: satisfied by the goods on sale (a goods row), or by the staff's
+//                                  friendliness or speed against the store level's need (friendly_tag, speed_tag rows),
+//                                  favorable by its level; the last 30 are kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +34,8 @@ namespace GameServer
         public DateTime DailyUpdate;
         public JArray DailyQuests = new JArray();
         public Dictionary<int, int> Actions = new Dictionary<int, int>();   // action type -> times
+        public List<JObject> Fansbook = new List<JObject>();                // GameData.FansbookData
+        public DateTime FansbookUpdate, FansbookOpen;
     }
 
     public sealed partial class Server
@@ -120,6 +127,14 @@ namespace GameServer
                 c.Changed = true;
                 c.Answer.Tag(Tags.Quest, new JObject { ["daily"] = p.DailyQuests, ["dailyUpdate"] = Tags.Js(p.DailyUpdate) });
             };
+            routes["game/store/getFansbook"] = c =>
+            {
+                var p = SignedIn(c);
+                WriteFansbook(p);
+                p.FansbookOpen = Now;
+                c.Changed = true;
+                c.Answer.Tag(Tags.Fansbook, Tags.FansbookJson(p));
+            };
             routes["game/activity/getQuestReward"] = c =>
             {
                 var p = SignedIn(c);
@@ -131,6 +146,40 @@ namespace GameServer
                 quest["state"] = true;
                 c.Answer.Tag(Tags.Quest, new JObject { ["update"] = new JObject { ["type"] = "daily", ["id"] = quest["id"], ["data"] = quest } });
             };
+        }
+
+        /// <summary>The day's comments, one a customer, once a game day.</summary>
+        internal void WriteFansbook(Player p)
+        {
+            var now = Now;
+            if (p.FansbookUpdate != DateTime.MinValue && GameDay(p.FansbookUpdate) == GameDay(now)) return;
+            p.FansbookUpdate = now;
+            var need = data.Row("RevenueLevelData", "level", p.RevenueLevel);
+            Func<string, int> staff = stat => (int)Math.Min(100, 60 * p.Workers.Sum(w => Math.Floor(Number(data.Row("WorkerData", "worker_id", w.Key)["initial_" + stat])
+                + Number(data.Row("WorkerData", "worker_id", w.Key)["grow_" + stat]) * (w.Value.Level - 1))) / Math.Max(1, Number(need["need_" + stat])));
+            foreach (var customer in p.Customers)
+            {
+                var rows = data.Rows("FansbookData").OfType<JObject>().Where(r => (int)r["customer_id"] == customer.Key).ToList();
+                if (rows.Count == 0) continue;
+                var row = rows[Random.Shared.Next(rows.Count)];
+                int type = (int)row["comment_type"], favorable = Math.Min(100, 50 * customer.Value);
+                int satisfy = type == (int)data.ConfigNumber("friendly_tag", 1) ? staff("fri") : type == (int)data.ConfigNumber("speed_tag", 2) ? staff("spd")
+                    : p.Goods.ContainsKey(type) ? 100 : 0;
+                // As FansbookFileData reads its rows: the last satisfy row reached, the first favorable row that covers it.
+                var levels = row["arrayData"].OfType<JObject>().ToList();
+                var satisfied = levels.LastOrDefault(r => satisfy >= (int)r["satisfy"]) ?? levels[0];
+                var kinds = satisfied["arrayData"].OfType<JObject>().First(r => (int)r["favorable"] >= favorable)["arrayData"].OfType<JObject>().ToList();
+                var kind = kinds[Random.Shared.Next(kinds.Count)];
+                int serial = (int)kind["arrayData"][0]["serial_id"];
+                p.Fansbook.Add(new JObject
+                {
+                    ["_id"] = StartingStore.RandomHex(12), ["customer_id"] = customer.Key, ["comment_type"] = type, ["satisfy"] = satisfy,
+                    ["favorable"] = favorable, ["comment_kind"] = kind["comment_kind"], ["serial_id"] = serial, ["target"] = type,
+                    ["finish"] = satisfied == levels.Last(), ["updateDate"] = Tags.Js(now),
+                    ["message"] = new JArray(new JObject { ["customer_id"] = customer.Key, ["serial_id"] = serial }),
+                });
+            }
+            p.Fansbook = p.Fansbook.Skip(Math.Max(0, p.Fansbook.Count - 30)).ToList();
         }
 
         /// <summary>Quest types whose progress is the player's state (StateManager.GetNowAmount); the others count action times.</summary>

@@ -13,7 +13,7 @@ namespace GameServer
     {
         public const int User = 1000, Config = 1001, GetInfo = 1005, PlayerTag = 1010, Login = 1015, Bag = 1020,
             Market = 1025, Purchase = 1026, Goods = 1060, Customer = 1070, Placement = 1100, Status = 1160,
-            Workers = 1200, Party = 1250, LittleGame = 1300, Social = 1400, FriendShop = 1405, Personality = 1450,
+            Workers = 1200, Party = 1250, LittleGame = 1300, Social = 1400, FriendShop = 1405, Fansbook = 1440, Personality = 1450,
             Appearance = 1500, GachaPool = 1610, Action = 1710, Quest = 1720;
 
         /// <summary>"2026-12-10T18:21:05.000Z"; empty for a date never set.</summary>
@@ -189,6 +189,7 @@ namespace GameServer
             a.Tag(LittleGame, LittleGameJson(p));
             AddSocialLogin(a, p, data, now);
             a.Tag(Personality, new JObject { ["all"] = PersonalityJson(p), ["labels"] = LabelsJson(p) });
+            a.Tag(Fansbook, FansbookJson(p));
             a.Tag(Appearance, new JObject { ["appearance"] = AppearanceJson(p, data) });
             a.Tag(GachaPool, new JObject { ["all"] = new JObject { ["pool"] = Keyed(p.AppearancePools, l => new JObject { ["list"] = new JArray(l) }), ["insurance"] = p.Insurance.DeepClone(), ["novice_times"] = 0, ["novice"] = true } });
             a.Tag(Action, new JObject { ["all"] = new JObject { ["action"] = Keyed(p.Actions, n => new JValue(n)) } });
@@ -218,6 +219,11 @@ namespace GameServer
                 ["orderTimes"] = p.OrderTimes, ["orderLimit"] = p.OrderLimit, ["orderCost"] = p.OrderCost,
                 ["orderIncreaseCost"] = p.OrderIncreaseCost, ["orderUpdate"] = Js(p.OrderUpdate),
             };
+        }
+
+        public static JObject FansbookJson(Player p)
+        {
+            return new JObject { ["list"] = new JArray(p.Fansbook), ["openDate"] = Js(p.FansbookOpen) };
         }
 
         static JToken BuyShop(Player p, string shop, string field)

@@ -346,6 +346,21 @@ public class StoreTests : GameTest
     }
 
     [Fact]
+    public void EachCustomerCommentsOnceADayOnWhatTheStoreOffersUntilTheFansbookIsRead()
+    {
+        Assert.Contains("messageCountText: 2", Run("show StoreMainUI"));
+        var cola = Me.Fansbook.Single(f => (int)f["customer_id"] == 300101);
+        Assert.Equal((101101, 100, true), ((int)cola["comment_type"], (int)cola["satisfy"], (bool)cola["finish"]));
+        lock (Server.SyncRoot) Me.Goods.Remove(101101);
+        Run("pause 86400");
+        cola = Me.Fansbook.Last(f => (int)f["customer_id"] == 300101);
+        Assert.Equal((0, false), ((int)cola["satisfy"], (bool)cola["finish"]));
+        DNetworkManager.Instance.PushRequest(GeneralPostRequest.GetFansbook()).StartSend();
+        PlayerLoop.RunUntilSettled();
+        Assert.Equal((4, 0), (UserManager.Instance.PlayerFansbook.Count(), InfoManager.Instance.GetFansbookNoticeCount()));
+    }
+
+    [Fact]
     public void NewGoodsRaiseTheRevenueAndTheStoreLevelUpToTheSocialStreet()
     {
         lock (Server.SyncRoot) { Me.Materials[104101] = 2; Me.Materials[102102] = 2; }
