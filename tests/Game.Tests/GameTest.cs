@@ -35,6 +35,7 @@ public abstract class GameTest : EngineTest
         PlayerLoop.Reset();
         PluginStandIns.StandIns.Reset();
         GameRequest.token = "";
+        SocialScript.bCache = false;   // a new process keeps no street
         Start.Boot();
         Run("LogoScript.agreeCheck true", "LogoScript.AgreeChanged", "LogoScript.ContinueGame");
     }

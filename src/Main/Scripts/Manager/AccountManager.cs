@@ -313,7 +313,8 @@ public class AccountManager : MonoBehaviour
                 bLogin = true;
                 if (bReload)
                 {
-                    DSceneManager.Instance.LoadStore();
+                    // The store again from the new login's data, even when it is the scene now
+                    DSceneManager.Instance.LoadScene(DSceneManager.SceneType.STORE, true);
                 }
             });
             DNetworkManager.Instance.PushRequest(request).StartSend();
