@@ -11,7 +11,10 @@
 //                                     Without _id (entering after a Firebase sign-in, RegisterWithFirebase): the
 //                                     player of that Firebase user, else a new one (with the phone number this
 //                                     session last checked); answers the account only.
-//   POST login/registerWithFacebook   the same with fbid + fbToken ("fbtoken-<fbid>"), found by Firebase user or fbid.
+//   POST login/registerWithFacebook   the same with fbid + fbToken ("fbtoken-<fbid>", refused without), found by Firebase user or fbid.
+//   POST login/getFriends, login/getInvitableFriends  {fbid, token}: the Facebook user's friends (FacebookData, the server's
+//                                     own table of Facebook test users) who play (a player is bound to them) or who do not:
+//                                     "data" [{id, name, picture: {data: {url}}}] beside the tags.
 //   POST login/getCustomTokenWithPassword  {_id, passwordhash}, the saved account: 1000 user + customToken.
 //   POST login/changeAccount          {account, password}: 1000 user, customToken, changeAccount {_id, account}.
 //   POST login/changePassword         {password}: sets the password; 1000 user (the new passwordhash).
@@ -37,7 +40,9 @@ namespace GameServer
         void RegisterRoutes()
         {
             routes["login/login"] = Login;
-            routes["login/registerWithFacebook"] = Login;
+            routes["login/registerWithFacebook"] = c => { CheckFacebook(c.Arg("fbid"), c.Arg("fbToken")); Login(c); };
+            routes["login/getFriends"] = c => FacebookFriends(c, true);
+            routes["login/getInvitableFriends"] = c => FacebookFriends(c, false);
             routes["login/getCustomTokenWithPassword"] = CustomToken;
             routes["login/changeAccount"] = ChangeAccount;
             routes["login/changePassword"] = ChangePassword;
@@ -191,6 +196,19 @@ namespace GameServer
             }
             c.Changed = true;
             c.Answer.Tag(Tags.User, AccountJson(p));
+        }
+
+        void FacebookFriends(Call c, bool playing)
+        {
+            string fbid = c.Arg("fbid");
+            CheckFacebook(fbid, c.Arg("token"));
+            var user = data.Row("FacebookData", "id", fbid);
+            var friends = (user == null ? new JArray() : (JArray)user["friends"]).Select(f => data.Row("FacebookData", "id", (string)f))
+                .Where(f => f != null && players.Values.Any(p => p.FacebookId == (string)f["id"]) == playing);
+            c.Answer.Data = new JArray(friends.Select(f => new JObject
+            {
+                ["id"] = f["id"], ["name"] = f["name"], ["picture"] = new JObject { ["data"] = new JObject { ["url"] = BaseUrl + "game/player/getPicture/" + f["id"] } },
+            }));
         }
 
         /// <summary>The Facebook stand-in's access token is "fbtoken-" and the Facebook user id.</summary>

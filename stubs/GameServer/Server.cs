@@ -343,6 +343,7 @@ namespace GameServer
         public JArray TagList { get; } = new JArray();
         public JObject Error;
         public byte[] File;           // a picture answered instead of the tags
+        public JArray Data;           // a list answered beside the tags (the Facebook friends, as the Graph API lists them)
 
         public void Tag(int tag, JToken body)
         {
@@ -353,6 +354,7 @@ namespace GameServer
         {
             var o = new JObject { ["tags"] = TagList };
             if (Error != null) o["error"] = Error;
+            if (Data != null) o["data"] = Data;
             return o;
         }
     }

@@ -378,9 +378,12 @@ public class SocialTests : GameTest
         Run("EnterSocialRestrictPanel.BindFB", "DSceneManager.LoadSocial");
         Assert.Equal(DSceneManager.SceneType.SOCIAL, DSceneManager.Instance.CurrentScene);
 
-        var invite = UIManager.Instance.ShowPanel("InvitePanel").GetComponent<FacebookInvite>();
-        invite.InitData("{\"data\":[{\"id\":\"100000000000002\",\"name\":\"Ann\",\"picture\":{\"data\":{\"url\":\"" + Server.BaseUrl + "ann.png\"}}}]}");
-        Run("FriendScript.toggleObject true", "FacebookInvite.Invite");   // the row's toggle marks it
+        string invitable = Run("UIManager.ShowPanel InvitePanel", "show FacebookInvite");   // the Facebook friends who do not play
+        Assert.Equal(3, Count(invitable, "NameObject: "));
+        Assert.Contains("NameObject: Ann", invitable);
+        Run("FriendScript[0].toggleObject true", "FacebookInvite.Invite");   // the row's toggle marks it
         Assert.Equal(new[] { "100000000000002" }, Me.InvitedAccount);
+        var empty = new HttpClient().PostAsync(Server.BaseUrl + "login/registerWithFacebook", new StringContent("{}")).Result.Content.ReadAsStringAsync().Result;
+        Assert.Contains("90021", empty);   // no Facebook token, no player
     }
 }

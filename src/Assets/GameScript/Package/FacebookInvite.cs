@@ -8,6 +8,19 @@ public class FacebookInvite : MonoBehaviour {
 	public GameObject friendResource; // FriendScript
 	public GameObject content; // content
 
+	// Opened: the signed-in Facebook user's friends who do not play yet, one row each
+	private void OnEnable()
+	{
+		AccessToken token = AccessToken.CurrentAccessToken;
+		FacebookRequest request = FacebookRequest.Facebook(FacebookRequest.RequestType.GET_INVITABLE_FRIENDS, token == null ? "" : token.UserId, token == null ? "" : token.TokenString);
+		request.SetCompleteAction(() =>
+		{
+			DStore.Utils.DestoryAllChildren(content.transform);
+			InitData(request.RawResult);
+		});
+		DNetworkManager.Instance.PushRequest(request).StartSend();
+	}
+
 	public void InitData(string rawResult)
 	{
 		JSONNode data = JSON.Parse (rawResult);

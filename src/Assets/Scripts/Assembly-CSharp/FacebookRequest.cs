@@ -15,6 +15,10 @@ public class FacebookRequest : GameRequest
 
     string data;
     string path;
+    UnityEngine.Networking.UnityWebRequest www;
+
+    // The answer as it came (the friends lists answer a Graph API list beside the tags)
+    public string RawResult { get { return www.downloadHandler.text; } }
 
     public FacebookRequest()
     {
@@ -100,6 +104,7 @@ public class FacebookRequest : GameRequest
     public sealed override UnityEngine.Networking.UnityWebRequest InitRequest()
     {
         string url = IPConsts.IP_LOGIN_SERVER + path;
-        return UnityEngine.Networking.UnityWebRequest.Post(url, data);
+        www = UnityEngine.Networking.UnityWebRequest.Post(url, data);
+        return www;
     }
 }
