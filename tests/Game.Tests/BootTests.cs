@@ -128,6 +128,17 @@ public class BootTests : GameTest
         Phone("EnterSocialRestrictPanel.BindPhone", "JP", "9012345678");
         Assert.Null(UnityEngine.Object.FindObjectOfType<AccountPanel>());
         Assert.True(FirebaseManager.Instance.IsBinding());
+
+        // The link is seen on another device: its number reaches the bound guest, and no one else may take it
+        string guest = UserManager.Instance.playerId;
+        Restart(newDevice: true);
+        Phone("LogoScript.ClickLoginPhone", "JP", "9012345678");
+        Assert.Equal(guest, UserManager.Instance.playerId);
+        Restart(newDevice: true);
+        Run("LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp", "UIManager.ShowPanel EnterSocialRestrictPanel");
+        Phone("EnterSocialRestrictPanel.BindPhone", "TW", "912345678");
+        Assert.Contains("already associated with a different user", Run("show UIManager"));
+        Assert.False(FirebaseManager.Instance.IsBinding());
     }
 
     [Fact]
@@ -147,7 +158,7 @@ public class BootTests : GameTest
             Run("LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp", "UIManager.ShowPanel EnterSocialRestrictPanel", "EnterSocialRestrictPanel.BindFB");
             Assert.Equal(i == 0 ? "100000000000002" : null, Server.FindPlayer(AccountManager.Instance.id).FacebookId);
         }
-        Assert.Contains("Facebook sign-in failed.", Run("show UIManager"));
+        Assert.Contains("already associated with a different user", Run("show UIManager"));   // the sign-in refuses a Facebook user already linked
     }
 
     [Fact]

@@ -12,9 +12,15 @@
 //     ("fbtoken-<facebook user id>"); any other token gives a credential that sign-in refuses.
 //   * Signing in with a credential picks the user that credential was linked to; failing that, a user
 //     whose id is derived from the phone number / Facebook user id, so it is the same one every run.
+//   * The users and their links are kept in the file DSTORE_FIREBASE (unset: firebase.json in
+//     Application.persistentDataPath), read before each sign-in or link and written after it, so every device
+//     that uses the file sees the same accounts: a number linked on one device signs in to that user on another.
 // Every *Async method returns a task that is already complete (faulted with a FirebaseException on error).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -140,6 +146,7 @@ namespace Firebase.Auth
             if (!IsSignedIn) return FirebaseAuth.Fail<FirebaseUser>(AuthError.NoSignedInUser, "This user is not signed in.");
             if (credential == null || !credential.IsValid())
                 return FirebaseAuth.Fail<FirebaseUser>(AuthError.InvalidCredential, "The supplied auth credential is malformed or has expired.");
+            auth.Load();
             string owner;
             if (auth.links.TryGetValue(credential.LinkKey, out owner))
             {
@@ -150,6 +157,7 @@ namespace Firebase.Auth
             if (providers.Exists(p => p.ProviderId == credential.Provider))
                 return FirebaseAuth.Fail<FirebaseUser>(AuthError.ProviderAlreadyLinked, "User has already been linked to the given provider.");
             auth.Link(this, credential);
+            auth.Save();
             Debug.Log("[Firebase Auth] linked " + credential + " to user " + UserId);
             return Task.FromResult(this);
         }
@@ -195,8 +203,10 @@ namespace Firebase.Auth
 
         public Task<FirebaseUser> SignInAnonymouslyAsync()
         {
+            Load();
             var user = new FirebaseUser(this, NewUserId(), true);
             users[user.UserId] = user;
+            Save();
             SetCurrent(user);
             Debug.Log("[Firebase Auth] signed in anonymously as " + user.UserId);
             return Task.FromResult(user);
@@ -207,11 +217,13 @@ namespace Firebase.Auth
         {
             if (string.IsNullOrEmpty(token) || token.Length > 128 || HasWhiteSpace(token))
                 return Fail<FirebaseUser>(AuthError.InvalidCustomToken, "The custom token format is incorrect.");
+            Load();
             FirebaseUser user;
             if (!users.TryGetValue(token, out user))
             {
                 user = new FirebaseUser(this, token, false);
                 users[token] = user;
+                Save();
             }
             SetCurrent(user);
             Debug.Log("[Firebase Auth] signed in with custom token as " + user.UserId);
@@ -223,6 +235,7 @@ namespace Firebase.Auth
         {
             if (credential == null || !credential.IsValid())
                 return Fail<FirebaseUser>(AuthError.InvalidCredential, "The supplied auth credential is malformed or has expired.");
+            Load();
             FirebaseUser user;
             string owner;
             if (links.TryGetValue(credential.LinkKey, out owner) && users.TryGetValue(owner, out user))
@@ -239,6 +252,7 @@ namespace Firebase.Auth
                 }
                 user.IsAnonymous = false;
                 if (!user.providers.Exists(p => p.ProviderId == credential.Provider)) Link(user, credential);
+                Save();
                 SetCurrent(user);
             }
             Debug.Log("[Firebase Auth] signed in with " + credential + " as " + user.UserId);
@@ -254,6 +268,42 @@ namespace Firebase.Auth
             user.IsAnonymous = false;
             if (credential.Provider == PhoneAuthProvider.ProviderId) user.PhoneNumber = credential.Subject;
             if (string.IsNullOrEmpty(user.DisplayName) && !string.IsNullOrEmpty(credential.DisplayName)) user.DisplayName = credential.DisplayName;
+        }
+
+        static string StorePath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("DSTORE_FIREBASE");
+                return string.IsNullOrEmpty(path) ? Path.Combine(Application.persistentDataPath, "firebase.json") : path;
+            }
+        }
+
+        /// <summary>Takes in the users of the file, each with its providers ([provider, subject, name]), and their links.</summary>
+        internal void Load()
+        {
+            if (!File.Exists(StorePath)) return;
+            foreach (var stored in JsonSerializer.Deserialize<List<StoredUser>>(File.ReadAllText(StorePath)))
+            {
+                FirebaseUser user;
+                if (!users.TryGetValue(stored.id, out user)) users[stored.id] = user = new FirebaseUser(this, stored.id, stored.anonymous);
+                user.IsAnonymous = stored.anonymous;
+                user.providers.Clear();
+                foreach (var p in stored.providers) Link(user, new Credential(p[0], p[1], p[2], true));
+            }
+        }
+
+        internal void Save()
+        {
+            var stored = users.Values.Select(u => new StoredUser { id = u.UserId, anonymous = u.IsAnonymous, providers = u.providers.Select(p => new[] { p.ProviderId, p.UserId, p.DisplayName }).ToList() });
+            File.WriteAllText(StorePath, JsonSerializer.Serialize(stored.ToList()));
+        }
+
+        sealed class StoredUser
+        {
+            public string id { get; set; }
+            public bool anonymous { get; set; }
+            public List<string[]> providers { get; set; }
         }
 
         void SetCurrent(FirebaseUser user)
