@@ -23,6 +23,8 @@
 // Game:
 //   GET  login/timeSync               no tags: the answer's server-time header is the point.
 //   GET  login/resourceVersion/<platform>  1000 version (from the asset manifest).
+//   GET  login/qrcode?text=            the QR code of the text, a PNG (made by QRCoder); the login's server config points
+//                                     qrcode_url here.
 //   POST login/calculateRevenue       {revenue:{startDate,endDate,earning,revenue,people,...}}: settles the coins
 //                                     earned since the settle date, no more than the shelves' goods can earn in
 //                                     that time; 1010 player, 1005 items [990001, coins], 1070 customers a level-up opens.
@@ -49,6 +51,7 @@ namespace GameServer
             routes["login/checkPhoneNumber"] = CheckPhoneNumber;
             routes["login/bindFacebook"] = BindFacebook;
             routes["login/timeSync"] = c => { };
+            routes["login/qrcode"] = c => c.Answer.File = new QRCoder.PngByteQRCode(new QRCoder.QRCodeGenerator().CreateQrCode(c.Arg("text"), QRCoder.QRCodeGenerator.ECCLevel.M)).GetGraphic(4);
             routes["login/resourceVersion/"] = c => c.Answer.Tag(Tags.User, new JObject { ["version"] = assets.Version(c.Path.Split('/').Last()).ToString(CultureInfo.InvariantCulture) });
             routes["login/calculateRevenue"] = CalculateRevenue;
             routes["game/player/incBagCapacity"] = IncBagCapacity;
@@ -108,7 +111,7 @@ namespace GameServer
             RenewDaily(p);
             WriteFansbook(p);
             p.Initialized = true;
-            Tags.AddLoginData(c.Answer, p, data, now, AccountJson(p));
+            Tags.AddLoginData(c.Answer, p, data, now, AccountJson(p), BaseUrl + "login/qrcode?text=");
             AddChatLoginData(c.Answer, p); AddWarLoginData(c.Answer, p, now); AnnounceList(c);
         }
 

@@ -179,7 +179,7 @@ namespace GameServer
                         var call = new Call(request.HttpMethod, path, ParseBody(body), ParseQuery(q < 0 ? "" : raw.Substring(q + 1)), request.Headers, session) { Raw = body };
                         Run(route, call);
                         Deliver(call);
-                        Write(response, 200, call.Answer.File != null ? "image/jpeg" : "application/json; charset=utf-8", call.Answer.File ?? Encoding.UTF8.GetBytes(call.Answer.ToJson().ToString(Formatting.None)), false);
+                        Write(response, 200, call.Answer.File != null ? (call.Answer.File[0] == 0x89 ? "image/png" : "image/jpeg") : "application/json; charset=utf-8", call.Answer.File ?? Encoding.UTF8.GetBytes(call.Answer.ToJson().ToString(Formatting.None)), false);
                         if (call.Changed) Save();
                         return;
                     }

@@ -169,12 +169,14 @@ namespace GameServer
         }
 
         /// <summary>Everything the client loads after it logs in: the account, config, the player, the store and its people.</summary>
-        public static void AddLoginData(Answer a, Player p, Tables data, DateTime now, JObject user)
+        public static void AddLoginData(Answer a, Player p, Tables data, DateTime now, JObject user, string qrcodeUrl)
         {
             a.Tag(User, user);
-            a.Tag(Config, new JArray(new[] { "offline_max_day", "time_multiple" }
+            var config = new JArray(new[] { "offline_max_day", "time_multiple" }
                 .Where(n => data.Config(n) != null)
-                .Select(n => new JObject { ["name"] = n, ["value"] = data.Config(n).DeepClone() })));
+                .Select(n => new JObject { ["name"] = n, ["value"] = data.Config(n).DeepClone() }));
+            config.Add(new JObject { ["name"] = "qrcode_url", ["value"] = qrcodeUrl });
+            a.Tag(Config, config);
             a.Tag(PlayerTag, new JObject { ["player"] = PlayerJson(p) });
             a.Tag(Login, LoginJson(p, now));
             a.Tag(Bag, new JObject { ["all"] = BagJson(p) });

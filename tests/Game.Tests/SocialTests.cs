@@ -332,6 +332,7 @@ public class SocialTests : GameTest
         Assert.Contains("CountText: 0/5", page);
         Assert.Contains("SerialText: " + Me.Account, page);
         Assert.Contains("InviteCardPanel(Clone)/RewardTimesText: 0/5", page);
+        Assert.True(Find<InviteCardPanel>().qrcodeImage.sprite.texture.width > 100);   // the QR code of the invite link, from the server
         var log = new System.IO.StringWriter();
         var stdout = Debug.Output;
         Debug.Output = log;
