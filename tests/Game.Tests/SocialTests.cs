@@ -230,6 +230,18 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void SendingAGiftFromTheOwnMenuChoosesAFriendFirst()
+    {
+        var b = NewPlayer();
+        EnterStreet(me => { me.Friends.Add(b.Id); b.Friends.Add(me.Id); });
+        Run("SocialScript.ShowIntercationPanel", "InteractionPanel.SendGift");
+        Assert.Contains("NameText: Guest", Run("show SendGiftPanel"));
+        string gift = Run("tap SendGiftItem(Clone)", "show SocialGiftPanel");
+        Assert.Contains("TimesText: 3 gifts left", gift);
+        Assert.Equal(b.Id, SocialManager.Instance.GetFriend(b.Id).playerId);
+    }
+
+    [Fact]
     public void AFriendsShopShowsTheBlocksHisSocialLevelOpens()
     {
         var b = NewPlayer();

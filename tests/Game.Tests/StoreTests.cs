@@ -346,7 +346,7 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void EachCustomerCommentsOnceADayOnWhatTheStoreOffersUntilTheFansbookIsRead()
+    public void EachCustomerCommentsOnceADayOnWhatTheStoreOffersAndTheFansbookLeadsToIt()
     {
         Assert.Contains("messageCountText: 2", Run("show StoreMainUI"));
         var cola = Me.Fansbook.Single(f => (int)f["customer_id"] == 300101);
@@ -355,9 +355,10 @@ public class StoreTests : GameTest
         Run("pause 86400");
         cola = Me.Fansbook.Last(f => (int)f["customer_id"] == 300101);
         Assert.Equal((0, false), ((int)cola["satisfy"], (bool)cola["finish"]));
-        DNetworkManager.Instance.PushRequest(GeneralPostRequest.GetFansbook()).StartSend();
-        PlayerLoop.RunUntilSettled();
+        string book = Run("StoreMainUI.CustomerButtonOnClick", "show FansBookPanel");
         Assert.Equal((4, 0), (UserManager.Instance.PlayerFansbook.Count(), InfoManager.Instance.GetFansbookNoticeCount()));
+        Assert.Contains("FinishText: Just what I wanted!", book);   // yesterday's cola, met
+        Assert.Contains("shelfNameText: Drink fridge", Run("tap GoButton[0]", "show ShelfDetail"));   // the newest: the cola it lacks
     }
 
     [Fact]

@@ -70,6 +70,7 @@ public class DataManager : MonoBehaviour
     private Dictionary<int, ZodiacData> zodiacDict;
     private Dictionary<int, WorkerTalkData> workerTalkDict;
     private Dictionary<int, CustomerData> customerDict;
+    private List<FansbookFileData> fansbookList;
     private Dictionary<int, List<CustomerRichData>> customerRichDict;
     private Dictionary<int, CustomerTalkData> customerTalkDict;
     private Dictionary<int, MaterialData> materialDict;
@@ -192,6 +193,7 @@ public class DataManager : MonoBehaviour
         workerTalkDict = ToDict(LoadTable<WorkerTalkData>("WorkerTalkData.json"), d => d.id);
 
         customerDict = ToDict(LoadTable<CustomerData>("CustomerData.json"), d => d.id);
+        fansbookList = new List<FansbookFileData>(LoadTable<FansbookFileData>("FansbookData.json"));
         customerRichDict = new Dictionary<int, List<CustomerRichData>>();
         foreach (CustomerRichData row in LoadTable<CustomerRichData>("CustomerRichData.json"))
         {
@@ -590,6 +592,14 @@ public class DataManager : MonoBehaviour
     /// <summary>
     /// 顧客在此營收等級的富有度(取不超過此等級的最高一筆)
     /// </summary>
+    /// <summary>
+    /// 顧客對此評價的評論
+    /// </summary>
+    public FansbookFileData GetFansbookFileData(int customerId, int commentType)
+    {
+        return fansbookList.Find(d => d.customer_id == customerId && d.comment_type == commentType);
+    }
+
     public CustomerRichData GetCustomerRichData(int id, int revenueLevel)
     {
         List<CustomerRichData> list;
