@@ -132,6 +132,7 @@ namespace GameServer
                 Tutorial = data.Rows("TutorialData").Select(r => (int)r["step"]).DefaultIfEmpty(0).Min(),
             };
             p.Name = "Guest#" + p.Account;
+            p.Zodiac = Server.ZodiacOf(data, new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc));
             p.FirebaseUid = p.Id;
 
             var bag = data.Rows("BagCapacityData").OfType<JObject>().OrderBy(r => (int)r["id"]).FirstOrDefault();

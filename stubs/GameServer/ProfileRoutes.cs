@@ -5,6 +5,7 @@
 //                                      | {interest: [InterestTagData ids]} | {myself: [PersonalityTagData ids]}: 1450 all.
 //   POST game/social/setLabels         {playerId, labels: [PersonalityTagData ids]}, the tags the player gives another:
 //                                      1420 labels (that player's tags, scored by how many gave each), select_labels.
+// A new player's zodiac is that of January 1, the birthday the profile shows while none is set.
 // A name left empty, another gender, a date that is none, an unknown tag or more than max_personality_tags is refused (90015).
 using System;
 using System.Collections.Generic;
@@ -79,19 +80,25 @@ namespace GameServer
                 if (!DateTime.TryParseExact(c.Arg("birthday"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out day))
                     throw new GameError(BadProfile);
                 day = new DateTime(2000, day.Month, Math.Min(day.Day, DateTime.DaysInMonth(2000, day.Month)), 0, 0, 0, DateTimeKind.Utc);
-                var zodiac = data.Rows("ZodiacData").OfType<JObject>().FirstOrDefault(z =>
-                {
-                    DateTime start = DateOf((string)z["date_start"]), end = DateOf((string)z["date_end"]);
-                    return (start <= day && day < end) || (start <= day.AddYears(1) && day.AddYears(1) < end);
-                });
                 p.Birthday = day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                p.Zodiac = zodiac == null ? 0 : (int)zodiac["id"];
+                p.Zodiac = ZodiacOf(data, day);
             }
             if (c.Body["instruction"] != null) p.Instruction = c.Arg("instruction");
             if (c.Body["interest"] != null) p.Interests = TagIds(c.Body["interest"], "InterestTagData");
             if (c.Body["myself"] != null) p.PersonalityTags = TagIds(c.Body["myself"], "PersonalityTagData");
             c.Changed = true;
             c.Answer.Tag(Tags.Personality, new JObject { ["all"] = Tags.PersonalityJson(p) });
+        }
+
+        /// <summary>The ZodiacData sign a day of the year 2000 falls in (Capricorn runs into the next year), or 0.</summary>
+        internal static int ZodiacOf(Tables data, DateTime day)
+        {
+            var zodiac = data.Rows("ZodiacData").OfType<JObject>().FirstOrDefault(z =>
+            {
+                DateTime start = DateOf((string)z["date_start"]), end = DateOf((string)z["date_end"]);
+                return (start <= day && day < end) || (start <= day.AddYears(1) && day.AddYears(1) < end);
+            });
+            return zodiac == null ? 0 : (int)zodiac["id"];
         }
 
         /// <summary>Tag ids that a table holds, no more than max_personality_tags, else refused.</summary>
