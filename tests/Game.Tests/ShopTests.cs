@@ -295,6 +295,7 @@ public class ShopTests : GameTest
         Assert.Contains("levelText: 3", profile);
         Assert.Contains("nameText: Guest\n", profile);
         Assert.Contains("birthdayText: 1/1", profile);
+        Assert.Contains("zodiacText: Capricorn", profile);
         Assert.Contains("genderText: Female", profile);
         Assert.Contains("locateText: Unknown", profile);
         Assert.False(Find<ProfilePanel>().actionPanelScript.gameObject.activeSelf);
