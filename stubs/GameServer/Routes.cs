@@ -56,7 +56,7 @@ namespace GameServer
             routes["login/calculateRevenue"] = CalculateRevenue;
             routes["game/player/incBagCapacity"] = IncBagCapacity;
             RegisterStoreRoutes(); RegisterWorkerRoutes(); RegisterAppearanceRoutes(); RegisterShopRoutes();
-            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterProfileRoutes();
+            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterProfileRoutes(); RegisterBuffRoutes();
         }
 
         // Each feature's routes live in a file of their own.
@@ -68,6 +68,7 @@ namespace GameServer
         partial void RegisterChatRoutes();
         partial void RegisterWarRoutes();
         partial void RegisterProfileRoutes();
+        partial void RegisterBuffRoutes();
 
         // Sign-in -----------------------------------------------------------------------------------
 

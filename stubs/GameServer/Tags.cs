@@ -185,7 +185,7 @@ namespace GameServer
             a.Tag(Goods, new JObject { ["all"] = GoodsJson(p) });
             a.Tag(Customer, new JObject { ["all"] = new JObject { ["customer"] = CustomersJson(p.Customers) } });
             a.Tag(Placement, new JObject { ["all"] = PlacementJson(p, data) });
-            a.Tag(Status, new JObject { ["all"] = new JObject { ["amount"] = 0, ["status"] = new JObject() } });
+            a.Tag(Status, new JObject { ["all"] = StatusJson(p) });
             a.Tag(Workers, new JObject { ["worker"] = WorkersJson(p) });
             a.Tag(Party, new JObject { ["party"] = PartyJson(p) });
             a.Tag(LittleGame, LittleGameJson(p));

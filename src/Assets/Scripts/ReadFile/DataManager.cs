@@ -84,6 +84,7 @@ public class DataManager : MonoBehaviour
     private Dictionary<int, PurchaseData> purchaseDict;
     private Dictionary<int, PurchaseGiftData> purchaseGiftDict;
     private BuyShopFileData[] buyShopArray;
+    private BuffData[] buffArray;
     private List<SocialLevelData> socialLevelList;
     private Dictionary<int, SocialBindingReward> socialBindingRewardDict;
     private Dictionary<int, PersonalityTagFile> interestDict;
@@ -221,6 +222,7 @@ public class DataManager : MonoBehaviour
         purchaseDict = ToDict(LoadTable<PurchaseData>("PurchaseData.json"), d => d.id);
         purchaseGiftDict = ToDict(LoadTable<PurchaseGiftData>("PurchaseGiftData.json"), d => d.id);
         buyShopArray = LoadTable<BuyShopFileData>("BuyShopData.json");
+        buffArray = LoadTable<BuffData>("BuffData.json");
 
         socialLevelList = new List<SocialLevelData>(LoadTable<SocialLevelData>("SocialLevelData.json"));
         socialLevelList.Sort((a, b) => a.lv - b.lv);
@@ -841,6 +843,14 @@ public class DataManager : MonoBehaviour
     public IEnumerable<BuyShopFileData> GetBuyShopData()
     {
         return buyShopArray;
+    }
+
+    /// <summary>
+    /// 可購買的 Buff (BuyBuffPanel)
+    /// </summary>
+    public IEnumerable<BuffData> GetBuffData()
+    {
+        return buffArray;
     }
 
     public int GetShopMaxTimes(BuyShopFileData.ShopType type)
