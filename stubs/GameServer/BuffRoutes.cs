@@ -46,6 +46,25 @@ namespace GameServer
             routes["game/player/buyBuff/"] = BuyBuff;
         }
 
+        /// <summary>The hours from start to end, each counted as many times over as the revenue and price buffs then in
+        /// force raise the goods' earning (an assigned price buff counted as if it raised all goods).</summary>
+        double BuffedHours(Player p, DateTime start, DateTime end)
+        {
+            var edges = p.Status.SelectMany(b => new[] { b.GetDate, b.DueDate }).Where(t => t > start && t < end).Concat(new[] { start, end }).Distinct().OrderBy(t => t).ToList();
+            double hours = 0;
+            for (int i = 0; i + 1 < edges.Count; i++)
+            {
+                double factor = 1;
+                foreach (var b in p.Status.Where(b => b.GetDate <= edges[i] && b.DueDate >= edges[i + 1] && (b.StatusType == 813000 || b.StatusType == 813500)))
+                {
+                    var row = data.Row("BuffData", "id", b.Id);
+                    factor *= (string)row["operation"] == "*" ? Number(row["addition"]) / 100 : (100 + Number(row["addition"])) / 100;
+                }
+                hours += (edges[i + 1] - edges[i]).TotalHours * factor;
+            }
+            return hours;
+        }
+
         void BuyBuff(Call c)
         {
             var p = SignedIn(c);

@@ -262,7 +262,7 @@ namespace GameServer
             if ((end - p.SettleDate).TotalDays > maxDays) end = p.SettleDate.AddDays(maxDays);
 
             double rate = GoodsRevenuePerHour(p);
-            double allowed = rate * (end - p.SettleDate).TotalHours * data.ConfigNumber("time_multiple", 1);
+            double allowed = rate * BuffedHours(p, p.SettleDate, end) * data.ConfigNumber("time_multiple", 1);
             double claimed = Number(revenue["earning"]);
             long coins = (long)Math.Floor(Math.Min(Math.Max(claimed, 0), allowed + 1e-6));
 

@@ -27,6 +27,8 @@ public class BuffTests : GameTest
         Assert.Contains("BuffItem(Clone)/NameText: Revenue", list);
         Assert.Contains("BuffItem(Clone)/EffectText: +20%", list);
         Assert.Matches(@"BuffItem\(Clone\)/TimeText: 00:59:\d\d", list);
+        Run("pause 1800", "DNetworkManager.CalculateRevenue");   // the server pays the half hour at the buffed rate
+        Assert.Equal(2500 + (long)(revenue * 1.2f / 2), Me.Coin, 1f);
 
         Restart();
         Run("LogoScript.ClickLogin");
