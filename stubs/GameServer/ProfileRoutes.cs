@@ -5,6 +5,7 @@
 //                                      | {interest: [InterestTagData ids]} | {myself: [PersonalityTagData ids]}: 1450 all.
 //   POST game/social/setLabels         {playerId, labels: [PersonalityTagData ids]}, the tags the player gives another:
 //                                      1420 labels (that player's tags, scored by how many gave each), select_labels.
+// At the game day's first login the day's fortune is drawn: wealth, love, business, each 1 to config fortune_max (1450 fortune).
 // A name left empty, another gender, a date that is none, an unknown tag or more than max_personality_tags is refused (90015).
 using System;
 using System.Collections.Generic;
@@ -18,6 +19,8 @@ namespace GameServer
     {
         public string Birthday = "", Instruction = "";
         public int Zodiac;
+        public int FortuneWealth, FortuneLove, FortuneBusiness;
+        public DateTime FortuneUpdate;
     }
 
     public static partial class Tags
@@ -28,7 +31,7 @@ namespace GameServer
             {
                 ["_id"] = p.Id, ["birthday"] = p.Birthday, ["zodiac"] = p.Zodiac, ["instruction"] = p.Instruction, ["city"] = "",
                 ["myself"] = new JArray(p.PersonalityTags), ["interest"] = new JArray(p.Interests),
-                ["fortune"] = new JObject { ["wealth"] = 0, ["love"] = 0, ["business"] = 0, ["update"] = "" },
+                ["fortune"] = new JObject { ["wealth"] = p.FortuneWealth, ["love"] = p.FortuneLove, ["business"] = p.FortuneBusiness, ["update"] = Js(p.FortuneUpdate) },
             };
         }
 
@@ -59,6 +62,17 @@ namespace GameServer
             });
             routes["game/player/updatePersonality"] = UpdatePersonality;
             routes["game/social/setLabels"] = SetLabels;
+        }
+
+        /// <summary>At the game day's first login: the day's fortune.</summary>
+        void DrawFortune(Player p, DateTime now)
+        {
+            if (GameDay(p.FortuneUpdate) == GameDay(now)) return;
+            int max = (int)data.ConfigNumber("fortune_max", 5);
+            p.FortuneWealth = Random.Shared.Next(1, max + 1);
+            p.FortuneLove = Random.Shared.Next(1, max + 1);
+            p.FortuneBusiness = Random.Shared.Next(1, max + 1);
+            p.FortuneUpdate = now;
         }
 
         /// <summary>A change of the player's basic data, answered with it (1010).</summary>

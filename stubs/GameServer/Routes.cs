@@ -108,6 +108,7 @@ namespace GameServer
             }
             var now = Now;
             CountLoginDay(p, now);
+            DrawFortune(p, now);
             RenewDaily(p);
             WriteFansbook(p);
             p.Initialized = true;

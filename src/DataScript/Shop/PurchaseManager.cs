@@ -7,7 +7,8 @@ using UnityEngine.Purchasing;
 /// the store reports paid comes to ProcessPurchase: its receipt goes to the server
 /// (game/purchase/purchase) and the purchase stays pending in the store until the server has credited
 /// it (tag 1026 "complete" → ConfirmPendingPurchase). A purchase the store refuses ends there.
-/// A component on its own object, kept across scenes (Singleton); it opens the store in Start.
+/// A component of the DSceneManager object (added once MainScene is in and the tables are loaded), kept across
+/// scenes; it opens the store in Start. A purchase that fails is told to the player.
 /// </summary>
 public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
 {
@@ -83,6 +84,7 @@ public class PurchaseManager : Singleton<PurchaseManager>, IStoreListener
     {
         Debug.Log("OnPurchaseFailed : " + product.definition.id + " , " + reason);
         UIManager.Instance.SetWaitingPurchase(false);
+        UIManager.Instance.PopUpMessage(LanguageManager.GetText("purchase_failed"));
     }
     #endregion
 }

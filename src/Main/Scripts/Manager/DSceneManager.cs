@@ -277,6 +277,9 @@ public class DSceneManager : MonoBehaviour
 			yield return null;
 		}
 
+        if (GetComponent<PurchaseManager>() == null)
+            gameObject.AddComponent<PurchaseManager>();
+
         if(AccountManager.Instance.HasInitAccount())
         {
             AccountManager.Instance.StartManager();
