@@ -56,7 +56,7 @@ namespace GameServer
             routes["login/calculateRevenue"] = CalculateRevenue;
             routes["game/player/incBagCapacity"] = IncBagCapacity;
             RegisterStoreRoutes(); RegisterWorkerRoutes(); RegisterAppearanceRoutes(); RegisterShopRoutes();
-            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterProfileRoutes(); RegisterBuffRoutes();
+            RegisterSocialRoutes(); RegisterChatRoutes(); RegisterWarRoutes(); RegisterProfileRoutes(); RegisterBuffRoutes(); RegisterRouletteRoutes();
         }
 
         // Each feature's routes live in a file of their own.
@@ -69,6 +69,7 @@ namespace GameServer
         partial void RegisterWarRoutes();
         partial void RegisterProfileRoutes();
         partial void RegisterBuffRoutes();
+        partial void RegisterRouletteRoutes();
 
         // Sign-in -----------------------------------------------------------------------------------
 

@@ -188,7 +188,7 @@ namespace GameServer
             a.Tag(Status, new JObject { ["all"] = StatusJson(p) });
             a.Tag(Workers, new JObject { ["worker"] = WorkersJson(p) });
             a.Tag(Party, new JObject { ["party"] = PartyJson(p) });
-            a.Tag(LittleGame, LittleGameJson(p));
+            a.Tag(LittleGame, LittleGameJson(p, data));
             AddSocialLogin(a, p, data, now);
             a.Tag(Personality, new JObject { ["all"] = PersonalityJson(p), ["labels"] = LabelsJson(p) });
             a.Tag(Fansbook, FansbookJson(p));
@@ -233,18 +233,14 @@ namespace GameServer
             return p.BuyShops.TryGetValue(shop, out var s) ? s[field] : field == "update" ? (JToken)"" : 0;
         }
 
-        static JObject LittleGameJson(Player p)
+        static JObject LittleGameJson(Player p, Tables data)
         {
             var settle = new JObject { ["match_key"] = "", ["now"] = "", ["rank"] = 0, ["get"] = false };
             return new JObject
             {
                 ["all"] = new JObject
                 {
-                    ["roulette"] = new JObject
-                    {
-                        ["revenue_level"] = p.RevenueLevel, ["last_roulette"] = 0, ["last_index"] = 0, ["last_event"] = 0,
-                        ["times"] = 0, ["reward"] = 0, ["update"] = "",
-                    },
+                    ["roulette"] = RouletteJson(p, data),
                     ["bingo"] = new JObject { ["arrayData"] = new JArray(), ["bingo_reward"] = new JArray(), ["bingo_collect_reward"] = new JArray() },
                     ["buffBox"] = new JArray(),
                     ["memgame"] = new JObject { ["times"] = 0, ["reward"] = new JArray(), ["content"] = new JArray() },

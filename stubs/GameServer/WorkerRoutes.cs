@@ -163,13 +163,17 @@ namespace GameServer
         // initDrama/{dramaId}/{chapter}
         void InitDrama(Call c)
         {
-            var p = SignedIn(c);
             var parts = c.Path.Split('/');
-            string chapter = parts[4];
+            StartDrama(c, SignedIn(c), parts[3], parts[4]);
+        }
+
+        /// <summary>A chapter waiting in the drama book begins (the collection's start, a roulette's worker event).</summary>
+        void StartDrama(Call c, Player p, string dramaId, string chapter)
+        {
             if (!p.DramaBook.Remove(chapter)) throw new GameError(90060);   // not waiting in the book
-            var drama = data.Row("DramaData", "id", parts[3]);
+            var drama = data.Row("DramaData", "id", dramaId);
             p.DramaStep = new JObject { ["eventId"] = 0, ["dramaId"] = drama["id"], ["chapter"] = int.Parse(chapter) };
-            p.Workers[(int)drama["relate_worker"]].Drama[parts[3]] = new JObject { ["chapter"] = int.Parse(chapter), ["bNext"] = false };
+            p.Workers[(int)drama["relate_worker"]].Drama[dramaId] = new JObject { ["chapter"] = int.Parse(chapter), ["bNext"] = false };
             PlayDrama(c, p, drama, (int)Chapter(drama, chapter)["arrayData"][0]["talk_id"], 0);
         }
 

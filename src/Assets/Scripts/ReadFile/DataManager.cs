@@ -99,6 +99,8 @@ public class DataManager : MonoBehaviour
     private List<WarSectionRankFile> warSectionRankList;
     private List<WarRankSectionFile> warRankSectionList;
     private List<SlotFileData> slotList;
+    private List<RouletteData> rouletteList;
+    private List<RouletteCostData> rouletteCostList;
     private List<BagCapacityData> bagCapacityList;
     private Dictionary<int, QuestFileData> questDict;
     private Dictionary<string, AudioData> audioDict;
@@ -257,6 +259,9 @@ public class DataManager : MonoBehaviour
 
         slotList = new List<SlotFileData>(LoadTable<SlotFileData>("SlotData.json"));
         slotList.Sort((a, b) => a.revenue_lv - b.revenue_lv);
+        rouletteList = new List<RouletteData>(LoadTable<RouletteData>("RouletteData.json"));
+        rouletteCostList = new List<RouletteCostData>(LoadTable<RouletteCostData>("RouletteCostData.json"));
+        rouletteCostList.Sort((a, b) => a.revenue_lv - b.revenue_lv);
         bagCapacityList = new List<BagCapacityData>(LoadTable<BagCapacityData>("BagCapacityData.json"));
         bagCapacityList.Sort((a, b) => a.level - b.level);
         questDict = ToDict(LoadTable<QuestFileData>("QuestData.json"), d => d.id);
@@ -895,6 +900,22 @@ public class DataManager : MonoBehaviour
             }
         }
         return result;
+    }
+
+    /// <summary>
+    /// 輪盤的格子
+    /// </summary>
+    public List<RouletteData> GetRouletteData()
+    {
+        return rouletteList;
+    }
+
+    /// <summary>
+    /// 此等級輪盤的花費
+    /// </summary>
+    public RouletteCostData GetRouletteCostByLv(int level)
+    {
+        return rouletteCostList.FindLast(d => d.revenue_lv <= level) ?? rouletteCostList[0];
     }
 
     public QuestFileData GetQuestDataById(int id)
