@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 // The main HUD on MainCanvas (UIManager.mainUI), kept across scenes: the resource bar (coins, soy sauce,
 // social points, kept up to date by UIManager's change events) and the operate buttons that switch between
-// the store, the street, the shop and the social street.
+// the store, the street, the shop, the social street and the lucky roulette.
 // The operate buttons show only in the game scenes, while no stacked panel is open and while the scene
 // wants them (SetOperateButtonVisible); the current scene's button is not pressable.
 // A resource can be frozen so its number stays put (e.g. while a bet is running) until it is recovered.
@@ -28,6 +28,7 @@ public class MainUIScript : MonoBehaviour
     public Button appearanceButton;
     public Button shopButton;
     public Button socialButton;
+    public Button rouletteButton;
 
     [Header("White Flash")]
     public Image whiteFlashImage;
@@ -119,6 +120,7 @@ public class MainUIScript : MonoBehaviour
         appearanceButton.interactable = bButtonActive && sceneType != DSceneManager.SceneType.STORE_APPEARANCE;
         shopButton.interactable = bButtonActive && sceneType != DSceneManager.SceneType.SHOP;
         socialButton.interactable = bButtonActive && sceneType != DSceneManager.SceneType.SOCIAL;
+        rouletteButton.interactable = bButtonActive && sceneType != DSceneManager.SceneType.ROULETTE;
     }
 
     public void UpdateButtonScripte(DSceneManager.SceneType type)
@@ -175,6 +177,12 @@ public class MainUIScript : MonoBehaviour
     {
         AudioSourceManager.Instance.PlaySoundClick();
         DSceneManager.Instance.LoadSocial();
+    }
+
+    public void ClickRoulette()
+    {
+        AudioSourceManager.Instance.PlaySoundClick();
+        DSceneManager.Instance.LoadRoulette();
     }
     #endregion
 
