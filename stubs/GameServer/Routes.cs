@@ -128,6 +128,10 @@ namespace GameServer
                 p.LoginContinuedDays = p.LastLogin != DateTime.MinValue && day(now) == day(p.LastLogin).AddDays(1) ? p.LoginContinuedDays + 1 : 1;
                 p.MaxContinuedDays = Math.Max(p.MaxContinuedDays, p.LoginContinuedDays);
                 p.LoginDays++;
+                // The day's login reward (config login_reward, round the list) comes as a system mail.
+                var rewards = data.Config("login_reward") as JArray;
+                if (rewards != null && rewards.Count > 0)
+                    SendMail(data, now, p, 820001, "", false, rewards[(p.LoginContinuedDays - 1) % rewards.Count].Values<int>().ToArray());
             }
             p.LastLogin = now;
         }

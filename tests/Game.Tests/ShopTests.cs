@@ -211,19 +211,19 @@ public class ShopTests : GameTest
         }
         string box = Run("DSceneManager.LoadStoreAppearance", "AppearanceUI.OpenGiftBox", "show GiftMailBoxPanel");
         Assert.Contains("giftMailTitle: Gift from Amy", box);
-        Assert.Contains("giftMailCountText: 3", box);
-        UnityEngine.Object.FindObjectsOfType<GiftMailItem>()[1].RecieveGiftMail();
+        Assert.Contains("giftMailCountText: 4", box);   // the welcome, the day's login reward and the two gifts
+        UnityEngine.Object.FindObjectsOfType<GiftMailItem>().First(m => m.giftMailTitle.text == "Gift from Amy").RecieveGiftMail();
         PlayerLoop.RunUntilSettled();
         Assert.Equal(30, Me.SocialCoin);
-        Assert.Equal(2, Me.Mails.Count);
-        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<GiftMailItem>().Length);
+        Assert.Equal(3, Me.Mails.Count);
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<GiftMailItem>().Length);
 
         Assert.Contains("Your bag is full.", Run("GetItemScript.ClickConfirm", "GiftMailBoxPanel.ReceiveAll", "show UIManager"));
         Change(p => p.Materials[101101] = 0);
         Run("DSceneManager.LoadStoreAppearance", "AppearanceUI.OpenGiftBox", "GiftMailBoxPanel.ReceiveAll");
         Assert.Equal(75, Me.Materials[101101]);
         Assert.Equal(5, Me.Inventory[617103]);
-        Assert.Single(Me.Mails);
+        Assert.Equal(2, Me.Mails.Count);
         Assert.Contains("receivedText: Received", Run("GetItemListScript.ClickConfirm", "show GiftMailBoxPanel"));
     }
 

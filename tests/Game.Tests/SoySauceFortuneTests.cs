@@ -47,5 +47,6 @@ public class SoySauceFortuneTests : GameTest
         Run("pause 86400");
         Assert.True(Me.FortuneUpdate > drawn);
         Assert.Contains(Drawn(), ShowFortune());
+        Assert.Equal(new[] { 990004, 20 }, Me.Mails.Last()["item_array"].Select(t => (int)t));   // the second day's login reward, in the gift box
     }
 }
