@@ -120,9 +120,7 @@ namespace GameServer
 
         void CountLoginDay(Player p, DateTime now)
         {
-            // A game day starts at default_update_hour, on the game's clock (UTC+8).
-            int hour = (int)data.ConfigNumber("default_update_hour", 0);
-            Func<DateTime, DateTime> day = d => d.AddHours(8 - hour).Date;
+            Func<DateTime, DateTime> day = GameDay;
             if (p.LastLogin == DateTime.MinValue || day(now) > day(p.LastLogin))
             {
                 p.LoginContinuedDays = p.LastLogin != DateTime.MinValue && day(now) == day(p.LastLogin).AddDays(1) ? p.LoginContinuedDays + 1 : 1;

@@ -119,8 +119,7 @@ namespace GameServer
         /// <summary>Are both dates in one game day (UTC+8, starting at the configured hour)?</summary>
         bool SameDay(DateTime a, DateTime b, string hourKey)
         {
-            double shift = 8 - data.ConfigNumber(hourKey, 0);
-            return a.AddHours(shift).Date == b.AddHours(shift).Date;
+            return DayOf(data, a, hourKey) == DayOf(data, b, hourKey);
         }
 
         void BuyShop(Call c)

@@ -43,8 +43,7 @@ namespace GameServer
         /// as PlayerSocialData reads it.</summary>
         public static int SocialExp(Player p, Tables data, DateTime now)
         {
-            Func<DateTime, DateTime> day = t => t.AddHours(8 - data.ConfigNumber("default_update_hour", 0)).Date;
-            int days = (int)(day(now) - day(p.SendUpdate == DateTime.MinValue ? p.CreatedAt : p.SendUpdate)).TotalDays;
+            int days = (int)(Server.DayOf(data, now) - Server.DayOf(data, p.SendUpdate == DateTime.MinValue ? p.CreatedAt : p.SendUpdate)).TotalDays;
             int lose = (int)data.ConfigNumber("social_exp_lose", 0), plus = (int)data.ConfigNumber("social_exp_lose_plus", 0), plusDays = (int)data.ConfigNumber("social_exp_lose_plus_day", 0);
             int exp = p.SocialExp;
             if (days > 1) exp -= lose * (days - 1);
@@ -164,8 +163,6 @@ namespace GameServer
         }
 
         static string PathEnd(Call c) { return c.Path.Split('/').Last(); }
-
-        /// <summary>A game day starts at default_update_hour on the game's clock (UTC+8).</summary>
 
         static DateTime DateOf(string s)
         {

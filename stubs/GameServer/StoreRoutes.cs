@@ -188,8 +188,7 @@ namespace GameServer
         /// <summary>New daily quests once the quest day has turned.</summary>
         internal void RenewDaily(Player p)
         {
-            Func<DateTime, DateTime> day = t => t.AddHours(8 - data.ConfigNumber("quest_daily_update_hour", 0)).Date;
-            if (p.DailyUpdate != DateTime.MinValue && day(p.DailyUpdate) == day(Now)) return;
+            if (p.DailyUpdate != DateTime.MinValue && SameDay(p.DailyUpdate, Now, "quest_daily_update_hour")) return;
             p.DailyUpdate = Now;
             p.DailyQuests = new JArray(data.Rows("QuestData").OfType<JObject>().Select((q, i) => new JObject
             {
@@ -333,10 +332,16 @@ namespace GameServer
             }
         }
 
+        /// <summary>The day of a time on the game's clock (UTC+8), a day starting at the hour that config hourKey names.</summary>
+        internal static DateTime DayOf(Tables data, DateTime t, string hourKey = "default_update_hour")
+        {
+            return t.AddHours(8 - data.ConfigNumber(hourKey, 0)).Date;
+        }
+
         /// <summary>The game day of a time (it starts at default_update_hour, UTC+8).</summary>
         DateTime GameDay(DateTime t)
         {
-            return t.AddHours(8 - data.ConfigNumber("default_update_hour", 0)).Date;
+            return DayOf(data, t);
         }
     }
 }
