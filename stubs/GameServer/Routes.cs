@@ -268,7 +268,7 @@ namespace GameServer
             double rate = GoodsRevenuePerHour(p);
             double allowed = rate * BuffedHours(p, p.SettleDate, end) * data.ConfigNumber("time_multiple", 1);
             double claimed = Number(revenue["earning"]);
-            long coins = (long)Math.Floor(Math.Min(Math.Max(claimed, 0), allowed + 1e-6));
+            long coins = (long)Math.Round(Math.Min(Math.Max(claimed, 0), allowed + 1e-6));   // rounded, as the client adds it
 
             p.Coin += coins;
             p.SettleDate = end;

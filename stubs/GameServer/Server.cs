@@ -44,7 +44,7 @@ namespace GameServer
             this.stateFile = stateFile;
             if (stateFile != null && File.Exists(stateFile))
             {
-                var state = JToken.Parse(File.ReadAllText(stateFile));
+                var state = ParseJson(File.ReadAllText(stateFile));
                 if (state is JObject) clockOffset = TimeSpan.FromSeconds((double)state["clockOffset"]);
                 foreach (var p in (state is JObject ? state["players"] : state).ToObject<List<Player>>() ?? new List<Player>())
                     players[p.Id] = p;

@@ -176,6 +176,22 @@ public class BootTests : GameTest
     }
 
     [Fact]
+    public void AfterALoginTheHudShowsTheCoinsTheNextSettleGives()
+    {
+        EnterStoreAsGuest();
+        string hud = Run("pause 2700", "show MainUIScript");   // a long pause logs in again
+        Run("DNetworkManager.CalculateRevenue");
+        Assert.InRange(Player.Coin, 3030, 3040);
+        Assert.Contains("CoinText: " + Player.Coin + "\n", hud);
+        Server.ClockOffset += TimeSpan.FromMinutes(20);
+        Restart();
+        hud = Run("LogoScript.ClickLogin", "show MainUIScript");
+        Run("DNetworkManager.CalculateRevenue");
+        Assert.InRange(Player.Coin, 3045, 3055);
+        Assert.Contains("CoinText: " + Player.Coin + "\n", hud);
+    }
+
+    [Fact]
     public void ABagFullAnswerOffersToExpandAndShortCoinsOpenBuyCoin()
     {
         EnterStoreAsGuest();

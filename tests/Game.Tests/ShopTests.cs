@@ -179,6 +179,20 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void AMailIsReceivedAfterTheServerRestartsFromItsStateFile()
+    {
+        string state = Path.Combine(dataFolder, "server.json");
+        Server.Stop();
+        Start.StartServer(state);
+        EnterStoreAsGuest();
+        Server.Stop();
+        Start.StartServer(state);
+        Restart();
+        Run("LogoScript.ClickLogin", "DSceneManager.LoadStoreAppearance", "AppearanceUI.OpenGiftBox", "GiftMailItem.RecieveGiftMail", "GiftMailDetailPanel.ReceiveGift");
+        Assert.Equal(5, Me.Inventory[617103]);
+    }
+
+    [Fact]
     public void TheGiftBoxListsMailsAndReceivesOneInItsDetail()
     {
         EnterStoreAsGuest();

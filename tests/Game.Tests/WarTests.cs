@@ -106,20 +106,36 @@ public class WarTests : GameTest
         Assert.Equal(2, Me.WarOpponents.Count);
     }
 
-    [Fact]
-    public void BeingRaidedShowsTheRaidOnEnteringTheStore()
+    /// <summary>Another player beats the guest and takes the first punishment item; returns it.</summary>
+    int Raid()
     {
-        Enter(0);
         a.Send("game/littlegame/initWar");
         a.Send("game/littlegame/war/" + me + "/0");
         int item = (int)a.State.WarOpponents.First(o => (string)o["_id"] == me)["punishment"][0];
         a.Send("game/player/updatePunish?playerId=" + me + "&punishment=" + item);
+        return item;
+    }
+
+    [Fact]
+    public void BeingRaidedShowsTheRaidOnEnteringTheStore()
+    {
+        Enter(0);
+        int item = Raid();
         Run("wait 6");
         Assert.Contains("GET game/player/updatePunish", Server.Requests);
         Assert.Equal(5, UserManager.Instance.PlayerBag.ownMaterial[item].quantity);
         string raid = Run("MainUIScript.ClickAppearance", "MainUIScript.ClickStore", "show BeAttackedPanel");
         Assert.Contains("titleText: Your store was raided!", raid);
         Assert.Contains("messageText: A rival raided your store and took " + LanguageManager.GetName(item) + " x5.", raid);
+    }
+
+    [Fact]
+    public void ARaidSufferedWhileAwayShowsAtTheNextLogin()
+    {
+        Enter(0);
+        Raid();
+        Assert.Contains("titleText: Your store was raided!", Run("pause 3600", "show BeAttackedPanel"));
+        Assert.Equal(DSceneManager.SceneType.STORE, DSceneManager.Instance.CurrentScene);
     }
 
     [Fact]

@@ -39,6 +39,8 @@ public class WorkerTests : GameTest
         Run("UIManager.ReturnPanel");
         Assert.Equal(new[] { 200101, 200102, -1, -1, -1, -1 }, P.Parties[0]);
         Assert.Equal(new[] { 200101, 200102 }, Object.FindObjectsOfType<WorkerAI>().Select(w => w.workerId).OrderBy(i => i));
+        Run("StoreMainUI.WorkerButtonOnClick", "WorkerItem[2].WorkerAddInParty", "UIManager.ReturnPanel");   // put back: in the running store at once
+        Assert.Equal(new[] { 200101, 200102, 200103 }, Object.FindObjectsOfType<WorkerAI>().Select(w => w.workerId).OrderBy(i => i));
     }
 
     [Fact]

@@ -17,6 +17,8 @@ public class RevenueManager : MonoBehaviour {
 
     private float earning;              // 目前每秒獲得收入
     public float earningBefore;         // 之前每秒獲得收益
+    private PlayerBasicData revenueData;     // the player data whose coin holds revenueAdded
+    private int revenueAdded;                // revenue since its settle date already added to that coin
 
     private System.DateTime startDate;       // 計算開始日期
     private System.DateTime nextDate;        // 下個時間點(Buff更新，來計算總收益)
@@ -584,11 +586,16 @@ public class RevenueManager : MonoBehaviour {
             if (bLogAll) {
                 Debug.Log(printStr);
             }
+            if (UserManager.Instance.PlayerBasicData != revenueData) {
+                revenueData = UserManager.Instance.PlayerBasicData;     // a coin from the server holds none of it yet
+                revenueAdded = 0;
+            }
             System.DateTime start = UserManager.Instance.PlayerBasicData.SettleDate;
             startDate = DNetworkManager.Now;
 
             var dataInSecond = CalculateRevenue(start, startDate);
-            int tmp = Mathf.RoundToInt(dataInSecond.earning);
+            int tmp = Mathf.RoundToInt(dataInSecond.earning) - revenueAdded;   // only what the coin does not hold yet
+            revenueAdded += tmp;
 
             if (bLogAll) {
                 printStr += "get " + tmp + " between " + start + " to " + startDate + " , earning : " + earning + "\n";

@@ -55,6 +55,6 @@ public class StoreManager : MonoBehaviour
 
     public GameData.PlayerPartyData GetPartyData()
     {
-        return partyData;
+        return IsMe() ? UserManager.Instance.PlayerPartyData : partyData;   // the own party as it is now
     }
 }

@@ -313,8 +313,8 @@ public class AccountManager : MonoBehaviour
                 bLogin = true;
                 if (bReload)
                 {
-                    // The store again from the new login's data, even when it is the scene now
-                    DSceneManager.Instance.LoadScene(DSceneManager.SceneType.STORE, true);
+                    // The store again from the new login's data, even when it is the scene now, and the raids suffered meanwhile
+                    DSceneManager.Instance.LoadScene(DSceneManager.SceneType.STORE, true, string.Empty, UIManager.Instance.ShowBeAttackEvents);
                 }
             });
             DNetworkManager.Instance.PushRequest(request).StartSend();
