@@ -277,8 +277,9 @@ public static class Start
         if (canvas != null) canvas = canvas.rootCanvas;
         if (go.transform is RectTransform && canvas != null && (canvas.renderMode != RenderMode.WorldSpace || canvas.worldCamera == null))
             return go.transform.position;
-        var camera = canvas != null ? canvas.worldCamera
-            : UnityEngine.Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.gameObject.scene == go.scene) ?? Camera.main;
+        var camera = canvas != null ? canvas.worldCamera     // else the scene's own camera, its main one first (the store's, the storefront's)
+            : UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled && c.gameObject.scene == go.scene)
+                .OrderBy(c => c.CompareTag("MainCamera") ? 0 : 1).FirstOrDefault() ?? Camera.main;
         var collider2D = go.GetComponent<Collider2D>();
         return camera.WorldToScreenPoint(collider2D != null ? collider2D.bounds.center : go.transform.position);
     }

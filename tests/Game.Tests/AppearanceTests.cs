@@ -114,6 +114,20 @@ public class AppearanceTests : GameTest
     }
 
     [Fact]
+    public void TheOperationSpritesAndTheDecorationAreTouchedApart()
+    {
+        Buy(852001, 2);
+        Run("AppearanceUI.ArrangeMode", "tap OwnAppearanceEvent[0]");
+        var item = Find<AppearanceArrange>().selectedObject;
+        Assert.Empty(item.GetComponentsInChildren<Camera>(true));
+        Run("touch FlipSprite", "touch ConfirmSprite");
+        Assert.True(item.render.flipX);
+        Assert.Contains("usedText: 1/2", Run("show ArrangeUI"));   // confirmed, not removed
+        Run("touch ArrangementScript[0]", "drag ArrangementScript[0] 700,1200");
+        Assert.InRange(item.transform.position.x, 0.5f, 1.5f);
+    }
+
+    [Fact]
     public void RemoveClearAndUndoRestoreAndAnEmptyStorefrontIsNotSaved()
     {
         Buy(852001, 2);

@@ -336,7 +336,7 @@ public class ShopTests : GameTest
         EnterStoreAsGuest();
         Change(p => p.RevenueLevel = 3);
         Run("UIManager.PushNameBox -", "NameScript.nameInput Mika", "NameScript.ClickConfirm", "DSceneManager.LoadSocial", "SocialScript.EditPicture",
-            "ProfilePanel.ChangeGender", "ProfileEditPanel.femaleToggle false", "ProfileEditPanel.Confirm",
+            "ProfilePanel.ChangeGender", "tap MaleToggle", "ProfileEditPanel.Confirm",   // one tap chooses one
             "ProfilePanel.ChangeBirthday", "ProfileEditPanel.monthDropdown 7", "ProfileEditPanel.dayDropdown 23", "ProfileEditPanel.Confirm",
             "ProfilePanel.ChangeInterest", "tap PersonalityTagFrame[SelectPersonalityPanel]", "SelectPersonalityPanel.Confirm");
         var limit = (JValue)Server.Data.Config("max_personality_tags");

@@ -336,6 +336,14 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void TappingTheOwnPictureOnTheStreetDoesNothing()
+    {
+        EnterStreet();
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<AppearancePicture>(), a => a.playerId == Me.Id);
+        Assert.Equal("error: no active clickImage\n", Run("tap clickImage"));
+    }
+
+    [Fact]
     public void BindingCodeLinksTwoPlayersAndUnbindsAfterTwoConfirms()
     {
         var b = NewPlayer();

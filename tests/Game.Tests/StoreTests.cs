@@ -92,7 +92,7 @@ public class StoreTests : GameTest
     {
         var edit = Find<EditStoreManager>();
         var shelf = Find<StoreLayoutManager>().placementDict[1];
-        Run("hold " + Of(shelf) + " 1.2");
+        Run("hold Shelf_Drink01 1.2");   // its model: aimed through the store camera
         Assert.True(edit.bGridMode);
         Assert.Same(shelf, edit.selectEditPlacement);
         Assert.Equal(0, Find<AIManager>().employeeManager.childCount);
