@@ -240,7 +240,7 @@ public static class Start
         PlayerLoop.Frame();
     }
 
-    /// <summary>A screen point "x,y", or the point over an object of that type or name.</summary>
+    /// <summary>A screen point "x,y", or the point over an object of that type or name (refused when it lies off the screen).</summary>
     static Vector2 Point(string token)
     {
         var xy = token.Split(',');
@@ -252,7 +252,9 @@ public static class Start
         var type = ResolveType(name, false);
         var objects = type != null ? UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().Select(c => c.transform)
             : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == name);
-        return ScreenPoint(Pick(token, objects, false).gameObject);
+        var at = ScreenPoint(Pick(token, objects, false).gameObject);
+        if (at.x < 0 || at.x > Screen.width || at.y < 0 || at.y > Screen.height) throw new ArgumentException(token + " lies off the screen, at " + at);
+        return at;
     }
 
     /// <summary>Where a finger touches the object: over its collider where a ray from the camera meets it first (waiting up to

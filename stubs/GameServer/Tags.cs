@@ -190,6 +190,7 @@ namespace GameServer
             a.Tag(Party, new JObject { ["party"] = PartyJson(p) });
             a.Tag(LittleGame, LittleGameJson(p, data));
             AddSocialLogin(a, p, data, now);
+            a.Tag(Record, new JObject { ["social"] = new JArray(p.Records) });
             a.Tag(Personality, new JObject { ["all"] = PersonalityJson(p), ["labels"] = LabelsJson(p) });
             a.Tag(Fansbook, FansbookJson(p));
             a.Tag(Appearance, new JObject { ["appearance"] = AppearanceJson(p, data) });

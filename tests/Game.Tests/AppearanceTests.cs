@@ -120,11 +120,19 @@ public class AppearanceTests : GameTest
         Run("AppearanceUI.ArrangeMode", "tap OwnAppearanceEvent[0]");
         var item = Find<AppearanceArrange>().selectedObject;
         Assert.Empty(item.GetComponentsInChildren<Camera>(true));
-        Run("touch FlipSprite", "touch ConfirmSprite");
-        Assert.True(item.render.flipX);
+        Run("touch FlipSprite", "touch ScaleSprite", "touch GoTopSprite", "touch ConfirmSprite");   // the start refuses a point off the screen
+        Assert.Equal(new object[] { true, 1.25f, 1000 }, new object[] { item.render.flipX, item.transform.localScale.x, item.render.sortingOrder });
         Assert.Contains("usedText: 1/2", Run("show ArrangeUI"));   // confirmed, not removed
-        Run("touch ArrangementScript[0]", "drag ArrangementScript[0] 700,1200");
-        Assert.InRange(item.transform.position.x, 0.5f, 1.5f);
+
+        // zoomed out, the decoration stands elsewhere on the screen; a drag ends under the finger
+        var camera = Find<AppearanceArrange>().mainCamera;
+        Vector2 before = camera.WorldToScreenPoint(item.transform.position);
+        Run("ArrangeUI.ZoomOut", "wait 1", "touch " + (int)before.x + "," + (int)before.y);
+        Assert.Null(Find<AppearanceArrange>().selectedObject);
+        Run("touch ArrangementScript[0]", "drag ArrangementScript[0] 800,1500");
+        Assert.InRange(((Vector2)camera.WorldToScreenPoint(item.transform.position) - new Vector2(800, 1500)).magnitude, 0f, 3f);
+        Run("touch RemoveSprite");
+        Assert.Contains("usedText: 2/2", Run("show ArrangeUI"));   // back in stock
     }
 
     [Fact]

@@ -25,12 +25,13 @@ public class StoreTests : GameTest
     static string At(Vector2 p) { return p.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + p.y.ToString(System.Globalization.CultureInfo.InvariantCulture); }
     static string Of<T>(T c) where T : Component { return typeof(T).Name + "[" + System.Array.IndexOf(All<T>(), c) + "]"; }
 
-    // Nothing stands between the camera and the top of the object's collider
+    // The top of the object's collider is on the screen, and nothing stands between it and the camera
     static bool InSight(Component c)
     {
         RaycastHit hit;
         var box = c.GetComponent<Collider>().bounds;
-        return Physics.Raycast(Camera.main.ScreenPointToRay(OnScreen(new Vector3(box.center.x, box.max.y, box.center.z))), out hit) && hit.collider.gameObject == c.gameObject;
+        var at = OnScreen(new Vector3(box.center.x, box.max.y, box.center.z));
+        return new Rect(0, 0, Screen.width, Screen.height).Contains(at) && Physics.Raycast(Camera.main.ScreenPointToRay(at), out hit) && hit.collider.gameObject == c.gameObject;
     }
 
     // Drags a shelf in edit mode so that its centre comes over the floor point

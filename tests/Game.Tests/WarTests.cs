@@ -129,12 +129,17 @@ public class WarTests : GameTest
         Assert.Contains("messageText: A rival raided your store and took " + LanguageManager.GetName(item) + " x5.", raid);
     }
 
-    [Fact]
-    public void ARaidSufferedWhileAwayShowsAtTheNextLogin()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]   // received live, its notice waiting for the next store entry
+    public void ARaidSufferedWhileAwayShowsAtTheNextLogin(bool live)
     {
         Enter(0);
-        Raid();
-        Assert.Contains("titleText: Your store was raided!", Run("pause 3600", "show BeAttackedPanel"));
+        int item = Raid();
+        if (live) Run("wait 6");
+        string raid = Run("pause 3600", "show BeAttackedPanel");
+        Assert.Contains("messageText: A rival raided your store and took " + LanguageManager.GetName(item) + " x5.", raid);
+        Assert.Contains("dateText: ", raid);
         Assert.Equal(DSceneManager.SceneType.STORE, DSceneManager.Instance.CurrentScene);
     }
 
