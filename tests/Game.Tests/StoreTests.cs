@@ -34,12 +34,12 @@ public class StoreTests : GameTest
         return new Rect(0, 0, Screen.width, Screen.height).Contains(at) && Physics.Raycast(Camera.main.ScreenPointToRay(at), out hit) && hit.collider.gameObject == c.gameObject;
     }
 
-    // Drags a shelf in edit mode so that its centre comes over the floor point
+    // Drags a shelf in edit mode by its model's name (touched over its position) so that its centre comes over the floor point
     void Drag(PlacementScript shelf, Vector3 centre)
     {
         Vector2 from = OnScreen(shelf.transform.position);
         Vector3 floor = Find<EditStoreManager>().TransPosToFloor(from), at = shelf.transform.position;
-        Run("drag " + At(from) + " " + At(OnScreen(floor + centre - new Vector3(at.x, 0, at.z))));
+        Assert.DoesNotContain("error", Run("drag " + shelf.Data.shelfData.prefab + " " + At(OnScreen(floor + centre - new Vector3(at.x, 0, at.z)))));
     }
 
     int Sent(string route) { return Server.Requests.Count(r => r.EndsWith(route)); }

@@ -2,7 +2,7 @@
 // Assets/Resources/prefabs*.txt: a line per object, "Name: Component Component ...", children indented
 // under their parent. Among the components: "!inactive" makes the object start inactive, "tag=T" and
 // "layer=N" set those, "pos=x/y/z" and "euler=x/y/z" its local position and rotation, "box=x/y/z" its BoxCollider's size,
-// "raycastTarget=false" its graphic's, "orthographic" its Camera's projection, a Toggle under an object with a ToggleGroup is in that group,
+// "raycastTarget=false" its graphic's, "orthographic=true" its Camera's projection, a Toggle under an object with a ToggleGroup is in that group,
 // "onClick=Type.Method" a Button's persistent call (a public method of the component of that type on the button's
 // object or its parents, else the first active in the scene; "Type.Method(arg)" passes a constant), "onValueChanged="
 // the same for a Toggle or an InputField (a method that takes one gets the new value unless the call gives one),
@@ -142,7 +142,7 @@ namespace UnityEngine
                 else if (c.StartsWith("box=")) go.GetComponent<BoxCollider>().size = Vec(c.Substring(4));
                 else if (c.StartsWith("onClick=") || c.StartsWith("onValueChanged=")) go.GetComponent<Selectable>().persistent = c.Substring(c.IndexOf('=') + 1);   // a Toggle's or InputField's onValueChanged
                 else if (c == "raycastTarget=false") go.GetComponent<Graphic>().raycastTarget = false;
-                else if (c == "orthographic") go.GetComponent<Camera>().orthographic = true;
+                else if (c == "orthographic=true") go.GetComponent<Camera>().orthographic = true;
             }
             if (parent != null && go.GetComponent<Toggle>() != null) go.GetComponent<Toggle>().group = parent.GetComponent<ToggleGroup>();
             foreach (var child in node.children) Build(child, go);

@@ -301,6 +301,7 @@ public class EditStoreManager : MonoBehaviour
         if (placement != null)
         {
             placement.SetSelect(true);
+            placement.CameraFocus(true);
             shelfCollision.UpdateFloorCollisionMesh(floor, placement.placement_id);
             shelfCollision.UpdateCollisionMesh(placement.Data);
             shelfCollision.collisionObjectFilter.gameObject.SetActive(true);
