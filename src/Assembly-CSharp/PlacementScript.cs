@@ -504,6 +504,12 @@ public class PlacementScript : MonoBehaviour
         Vector2 result = new Vector2(-1f, -1f);
         float num = __data.shelfData.shelf_width;
         float num2 = __data.shelfData.shelf_height;
+        if (Mathf.RoundToInt(transform.eulerAngles.y / 90f) % 2 != 0)
+        {
+            float numSwap = num;
+            num = num2;
+            num2 = numSwap;
+        }
         float num3 = UnityEngine.Random.Range(-num / 2f, num / 2f);
         float num4 = UnityEngine.Random.Range(-num2 / 2f, num2 / 2f);
         float num5 = transform.position.x + num / 2f;
