@@ -57,6 +57,7 @@ public class SocialGiftItem : MonoBehaviour
             else
             {
                 state = GiftState.OPEN;
+                statePanel.SetActive(false);
                 goodObj.SetActive(true);
             }
         }
