@@ -81,7 +81,7 @@ public class CustomerSpawn : MonoBehaviour
             GameObject target = shelf[shelfNum];
 
             Vector3 SpawnPoint = target.GetComponent<Transform>().position;
-            int rotation = (int)target.GetComponent<Transform>().rotation.y / 90;
+            int rotation = Mathf.RoundToInt(target.GetComponent<Transform>().eulerAngles.y / 90f) % 4;
 
             float offsetX = Random.Range(-target.GetComponent<PlacementScript>().Data.shelfData.shelf_width / 2, target.GetComponent<PlacementScript>().Data.shelfData.shelf_width / 2);
             float offsetZ = Random.Range(-target.GetComponent<PlacementScript>().Data.shelfData.shelf_height / 2, target.GetComponent<PlacementScript>().Data.shelfData.shelf_height / 2);
@@ -110,7 +110,8 @@ public class CustomerSpawn : MonoBehaviour
 
             GameObject newCustomer = Instantiate(customer[ramNum], SpawnPoint, Quaternion.identity, customerManager);
 
-            newCustomer.AddComponent<MainCustomerAI>();
+            if (newCustomer.GetComponent<MainCustomerAI>() == null)
+                newCustomer.AddComponent<MainCustomerAI>();
             newCustomer.GetComponent<MainCustomerAI>().exit = GameObject.FindGameObjectWithTag("exit").GetComponent<Transform>().position;
 
             newCustomer.name = "CustomerAlone";
