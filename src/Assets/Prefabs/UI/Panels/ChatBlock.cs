@@ -69,7 +69,7 @@ public class ChatBlock : MonoBehaviour
     void Update()
     {
         if(aud!=null && state == VoiceState.PLAY && !aud.isPlaying ) {
-            UpdateState(VoiceState.STOP);
+            Stop();
         }else if(aud!=null && state == VoiceState.PLAY ) {
             timeText.text = Date.TimeToMsDigital(((float)aud.timeSamples / frequence));
         }
