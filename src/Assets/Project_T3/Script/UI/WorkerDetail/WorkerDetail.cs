@@ -210,6 +210,7 @@ public class WorkerDetail : MonoBehaviour {
        {
            if (i < workerData.arrayData.Count)
            {
+               this.SkillDescription[i].gameObject.SetActive(true);
                this.SkillDescription[i].text = LanguageManager.GetInfo(workerData.arrayData[i].worker_skill);
                this.SkillDescription[i].color = ConfigManager.GetColor("color_skill_close");
                this.SkillDescription[i].transform.Find("SkillCondition").gameObject.SetActive(true);
@@ -369,6 +370,7 @@ public class WorkerDetail : MonoBehaviour {
            {
                if (i < promotionList.Count)
                {
+                   this.promorionNeedGoods[i].SetActive(true);
                    int itemID = promotionList[i].promotion_item;
                    int itemCount = promotionList[i].promotion_item_count;
                    int ownQuantity = UserManager.Instance.GetOwnQuantity(itemID);
