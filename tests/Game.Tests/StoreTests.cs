@@ -86,6 +86,8 @@ public class StoreTests : GameTest
         Run("pause 1200", "DNetworkManager.CalculateRevenue");
         Assert.InRange(Me.Coin, 3010, 3020);   // 45 an hour for 20 minutes and the time played
         Assert.Contains("CoinText: " + Me.Coin, Run("show MainUIScript"));
+        PlayerLoop.Run(420);
+        Assert.NotEmpty(All<OutDoorCustomerAI>());   // passers-by keep coming
     }
 
     [Fact]

@@ -345,18 +345,20 @@ public class AIManager : MonoBehaviour
                 int cornerCount = outDoorEnd.Count;
                 int lastCorner = Random.Range(0, cornerCount / 4);
                 int corner = 0;
+                int tries = 0;
                 do
                 {
                     corner = Random.Range(0, cornerCount / 4);
-                    count++;
+                    tries++;
                 }
-                while (corner == lastCorner && count < 100);
+                while (corner == lastCorner && tries < 100);
                 int startPoint = lastCorner * 4 + Random.Range(0, 4);
                 int endPoint = corner * 4 + Random.Range(0, 4);
 
                 GameObject tempPrefab = AssetManager.Instance.GetPrefab(customers[ran]);
                 if (tempPrefab == null)
                 {
+                    yield return new WaitForSeconds(spawnTime);
                     continue;
                 }
                 GameObject tempCustomer = Instantiate(tempPrefab, outDoorEnd[startPoint], Quaternion.identity, customerManager);
@@ -574,7 +576,7 @@ public class AIManager : MonoBehaviour
     {
         customerAI.shelfFullStockRoot = shelfFullStockRoot;
         customerAI.aiManager = this;
-        float genRate = (ConfigManager.GetData("throw_garbage_rate").AsFloat / 100);
+        float genRate = ConfigManager.GetData("throw_garbage_rate").AsFloat;
         int ranNumber = UnityEngine.Random.Range(0, 100);
         if (ranNumber < genRate)
         {
