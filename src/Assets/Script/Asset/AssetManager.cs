@@ -257,6 +257,7 @@ public class AssetManager : MonoBehaviour
         if (myLoadedAssetBundle == null)
         {
             Debug.Log("Failed to load AssetBundle!");
+            callback();
             yield break;
         }
 
@@ -663,9 +664,12 @@ public class AssetManager : MonoBehaviour
                 Sprite[] sprites = bundle.LoadAssetWithSubAssets<Sprite>(mainSpriteName);
                 foreach (Sprite sprite in sprites)
                 {
-                    loadedSprite.Add(mainSpriteName + sprite.name, sprite);
+                    loadedSprite[mainSpriteName + sprite.name] = sprite;
                 }
-                return loadedSprite[mainSpriteName + subSpriteName];
+                if (loadedSprite.ContainsKey(mainSpriteName + subSpriteName))
+                {
+                    return loadedSprite[mainSpriteName + subSpriteName];
+                }
             }
         }
         Debug.LogError("Image name not exist: " + subSpriteName);
@@ -921,6 +925,7 @@ public class AssetManager : MonoBehaviour
         }
         catch (System.Exception e)
         {
+            waitForDownload.Remove(id);
             Debug.Log(e);
         }
     }
