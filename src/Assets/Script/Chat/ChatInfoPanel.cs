@@ -55,7 +55,7 @@ public class ChatInfoPanel : MonoBehaviour
         List<GameData.ChatInfoData> list = UserManager.Instance.ChatInfo.Values.ToList();
 
         list.Sort((GameData.ChatInfoData a, GameData.ChatInfoData b) => {
-            return Mathf.RoundToInt((float) (a.UpdateDate - b.UpdateDate).TotalMilliseconds);
+            return a.UpdateDate.CompareTo(b.UpdateDate);
         });
 
         // check chat data and put into name domain
