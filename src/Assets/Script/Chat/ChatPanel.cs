@@ -195,6 +195,7 @@ public class ChatPanel : MonoBehaviour
         InitTopPanel();
         UpdateTitle();
 
+        earliest = DateTime.MaxValue;
         chatMap.Clear();
         Utils.DestoryAllChildren(content.transform);
         id = topic;
