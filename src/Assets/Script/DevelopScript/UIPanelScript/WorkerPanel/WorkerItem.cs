@@ -94,6 +94,7 @@ public class WorkerItem : MonoBehaviour, IPointerClickHandler
             GameData.OwnWorkerData ownWorkerData = UserManager.Instance.GetPlayerWorkerDataById(workerId);
             SetWorkAtParty();
             levelText.text = ownWorkerData.worker_level.ToString();
+            level.SetActive(true);
 
             workerImage.material = null;
 
