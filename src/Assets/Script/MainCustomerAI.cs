@@ -394,7 +394,7 @@ public class MainCustomerAI : MonoBehaviour
         }
         else if (status == AIStatus.draged)
         {
-            resumeStatus = AIStatus.goCheckOut;
+            resumeStatus = AIStatus.shopping;
             resumeDestination = transform.position;
         }
         else
