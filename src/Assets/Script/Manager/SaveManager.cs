@@ -27,7 +27,7 @@ public class SaveManager {
     public static T Load<T>(bool bPrefix, string _loadName, T defaultValue = default(T)) {
         var loadName = GetName(bPrefix, _loadName);
         if (typeof(T) == typeof(string)) {
-            return (T)System.Convert.ChangeType(PlayerPrefs.GetString(loadName, defaultValue.ToString()), typeof(T));
+            return (T)System.Convert.ChangeType(PlayerPrefs.GetString(loadName, System.Convert.ToString(defaultValue)), typeof(T));
         } else if (typeof(T) == typeof(int)) {
             return (T)System.Convert.ChangeType(PlayerPrefs.GetInt(loadName, int.Parse(defaultValue.ToString())), typeof(T));
         } else if (typeof(T) == typeof(float)) {
