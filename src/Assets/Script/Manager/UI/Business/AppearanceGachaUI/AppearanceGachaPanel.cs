@@ -114,7 +114,10 @@ public class AppearanceGachaPanel : MonoBehaviour
         }
         carouselFunction = null;
         prevIndex = 0;
-        SetAppearanceGacha(0);
+        if (gachaDataList.Count > 0)
+        {
+            SetAppearanceGacha(0);
+        }
     }
 
     public void SetAppearanceGacha(int index)
@@ -183,6 +186,7 @@ public class AppearanceGachaPanel : MonoBehaviour
                 yield return new WaitForSeconds( 0.2f );
             }
             InitAppearanceGacha();
+            yield break;
         }
     }
 
