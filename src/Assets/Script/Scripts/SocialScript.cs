@@ -460,7 +460,7 @@ public class SocialScript : MonoBehaviour {
                 UpdateFriend(UserManager.Instance.playerId, true, false);
                 snap.FirstScreen();
             }
-        } else {
+        } else if (dataForSort != null && dataForSort.Count > 0) {
             PlayerBasicData data = dataForSort[0];
             friendPanels[data._id].Click();
         }
@@ -569,7 +569,7 @@ public class SocialScript : MonoBehaviour {
         float offset = 0f;
         RectTransform trans = target.GetComponent<RectTransform>();
         if (trans != null) {
-            float width = trans.rect.x;
+            float width = trans.rect.width;
             offset = width / childCount * index - width / 2;
         }
         Vector3 pos = target.localPosition;
