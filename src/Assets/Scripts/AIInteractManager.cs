@@ -223,6 +223,7 @@ public class AIInteractManager : MonoBehaviour
         }
         if (selectedName == coroutineWorkerName)
         {
+            selectedWorker.Unlocking();
             UnlockWorker();
         }
         workerSelectCDCoroutine = null;
@@ -327,7 +328,7 @@ public class AIInteractManager : MonoBehaviour
                 mouseOnPlane = hit.point;
             }
 
-            Vector3 outPoint = -(customer.position + 10 * (mouseOnPlane - customer.position));
+            Vector3 outPoint = customer.position - 10 * (mouseOnPlane - customer.position);
             StartCoroutine(FlowOutCustomer(customer, outPoint));
         }
         else
