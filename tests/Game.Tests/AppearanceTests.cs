@@ -147,8 +147,8 @@ public class AppearanceTests : GameTest
         Run("AppearanceArrange.Select " + placed[0].arrangementId, "ArrangeUI.RemoveAppearance");
         Assert.Equal(1, AppearanceArrange.appearanceOnScreenCount);
         Assert.Contains("usedText: 1/2", Run("show ArrangeUI"));
-        Run("ArrangeUI.Recover");
-        Assert.Equal(2, AppearanceArrange.appearanceOnScreenCount);
+        Run("ArrangeUI.Recover", "AppearanceArrange.Select " + placed[0].arrangementId, "AppearanceArrange.UnSelect");
+        Assert.Equal(2, AppearanceArrange.appearanceOnScreenCount);   // what came back stays when let go
 
         Run("ArrangeUI.ClearAll");
         Run("tap ConfirmButton");

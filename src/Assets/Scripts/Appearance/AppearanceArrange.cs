@@ -625,6 +625,7 @@ public class AppearanceArrange : MonoBehaviour
             else
             {
                 var ownAppearance = manager.NewAppearance(arrangementId, position, data);
+                ownAppearance.comfirm = true;
             }
         }
     }
@@ -656,6 +657,7 @@ public class AppearanceArrange : MonoBehaviour
             {
                 Debug.Log("Recover clear " + arrangementIds[i]);
                 var ownAppearance = manager.NewAppearance(arrangementIds[i], positions[i], datas[i]);
+                ownAppearance.comfirm = true;
             }
         }
     }
