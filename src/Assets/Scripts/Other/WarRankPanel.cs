@@ -305,7 +305,7 @@ public class WarRankPanel : MonoBehaviour
             DateTime now = DNetworkManager.Now;
             nextSeason = new DateTime(now.Year, now.Month, now.Day, ConfigManager.GetData("war_update_hour").AsInt, 0, 0);
             int addedDay = (7 + ConfigManager.GetData("war_update_weekday").AsInt - (int)nextSeason.DayOfWeek) % 7;
-            if (addedDay == 0)
+            if (addedDay == 0 && nextSeason <= now)
             {
                 addedDay += 7;
             }
