@@ -295,7 +295,7 @@ public class ProfilePanel : MonoBehaviour {
 		var itemRes = AssetManager.Instance.GetPrefab ("PersonalityTagItem");
 		if (tags != null) {
             // Sorted by tag score
-            tags.Sort((PersonalityTagData a, PersonalityTagData b) => { return a.score - b.score; });
+            tags.Sort((PersonalityTagData a, PersonalityTagData b) => { return b.score - a.score; });
 
             int maxTags = ConfigManager.GetData("max_personality_tags").AsInt;
             for (int i = 0; i < tags.Count && i < maxTags; ++i) {
