@@ -73,7 +73,7 @@ public class GiftMailItem : MonoBehaviour
         // 郵件是盲盒的話顯示盲盒圖片,其他先顯示禮物圖片
         if (!mail.mask)
         {
-            if (item_array.Count > 2)
+            if (item_array.Count != 2)
             {
                 itemImage.sprite = AssetManager.Instance.GetImage("Gift");
                 numberText.gameObject.SetActive(false);
