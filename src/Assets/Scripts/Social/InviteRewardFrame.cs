@@ -49,7 +49,7 @@ public class InviteRewardFrame : MonoBehaviour {
             int total = ConfigManager.GetData("binding_times").AsInt;
 
             int old = list != null ? list.list.Count : 0;
-            if (count < total && count > old) {
+            if (count <= total && count > old) {
                 state = ButtonState.CAN_GET;
             } else if (count == total) {
                 // 已取得
