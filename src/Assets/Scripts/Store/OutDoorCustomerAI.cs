@@ -70,7 +70,7 @@ public class OutDoorCustomerAI : MonoBehaviour {
         tryGetInTimes = (int)ConfigManager.GetData("try_getin_times_limit");
         int spd = UserManager.Instance.GetTotalFriendly(DNetworkManager.Now);
         int needSpd = DataManager.Instance.GetRevenueLevelDataByLevel(UserManager.Instance.PlayerBasicData.revenue_level).need_fri;
-        int avaliableCusLevel = Mathf.RoundToInt(spd / needSpd) * 100;
+        int avaliableCusLevel = Mathf.RoundToInt((float)spd / needSpd * 100);
         int extraLevel = avaliableCusLevel / 5;
         getInStoreRate = ConfigManager.GetData("try_getin_lower_limit").AsInt + extraLevel;
         if (getInStoreRate > ConfigManager.GetData("try_getin_upper_limit").AsInt)
@@ -233,7 +233,7 @@ public class OutDoorCustomerAI : MonoBehaviour {
                 WalkToEnd();
                 break;
             case AIStatus.walkingToEnd:
-                if (!charater.pathPending && charater.remainingDistance == 0.0f)
+                if (!charater.pathPending && charater.remainingDistance < 0.1f)
                 {
                     Destroy(bubble.gameObject);
                     Destroy(this.gameObject);
