@@ -127,7 +127,7 @@ public class StoreDetailInfoPanel : MonoBehaviour
         int getinNeedFri = DataManager.Instance.GetRevenueLevelDataByLevel(getinRevenueLevelIndex).need_fri;
         // 能力值➗認識客人的需求點數＝A
         // A * 100
-        int getinGetinRate = Mathf.RoundToInt(((float)getinFriendly / getinNeedFri)) * 100;
+        int getinGetinRate = Mathf.RoundToInt(((float)getinFriendly / getinNeedFri) * 100);
         // 入店率=A*100/5
         int getinEveryGetinRate = getinGetinRate / 5;
         // 最後計算下限
