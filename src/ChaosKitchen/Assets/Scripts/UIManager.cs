@@ -1295,7 +1295,7 @@ public class UIManager : MonoBehaviour
                 channelQueue.Enqueue(chat);
                 if (channelCoroutine == null)
                 {
-                    channelCoroutine = StartCoroutine(PushMarquee(chat.topic));
+                    channelCoroutine = StartCoroutine(PushMarquee(UserManager.Instance.PlayerBasicData.topic));
                 }
             }
         }
