@@ -194,7 +194,7 @@ public class WorkerAI : MonoBehaviour
                 }
                 break;
             case AIStatus.checkOut:
-                FaceDirection(checkoutDirection.x, checkoutDirection.z);
+                FaceDirection(transform.position.x + checkoutDirection.x, transform.position.z + checkoutDirection.z);
                 break;
             case AIStatus.goCleanWalking:
                 if (!charater.pathPending && charater.remainingDistance < (cleanDistance))
@@ -436,6 +436,7 @@ public class WorkerAI : MonoBehaviour
                 aiManager.WorkerLocking(this);
             }
             else {
+                if (nowCoroutine != null) { StopCoroutine(nowCoroutine); }
                 charater.SetDestination(transform.position);
                 animator.SetTrigger("greeting");
                 transform.LookAt(GameObject.Find("StoreCamera").transform);
