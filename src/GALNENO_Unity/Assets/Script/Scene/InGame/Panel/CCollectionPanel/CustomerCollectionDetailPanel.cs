@@ -72,6 +72,11 @@ public class CustomerColleDetailPanel : MonoBehaviour
         introduction.text = LanguageManager.GetInfo(customerId);
 
         DStore.Utils.DestoryAllChildren(favoritesContent);
+        foreach (Transform child in unlockConditionContent)
+        {
+            if (child.gameObject != unlockConditionItem)
+                Destroy(child.gameObject);
+        }
         switch (type)
         {
             case CustomerColleItem.CustomerColleType.UNLOCK:
