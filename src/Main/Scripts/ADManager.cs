@@ -109,6 +109,7 @@ public class ADManager : MonoBehaviour, IRewardedVideoAdListener
     public void onRewardedVideoShown()
     {
         Debug.Log("Video shown");
+        bInit = false;
         SoundManager.PauseAllMusic();
         DSceneManager.bNotlogin = true;
     }
