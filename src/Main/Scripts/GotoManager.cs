@@ -125,6 +125,10 @@ public class GotoManager : Singleton<GotoManager>
         {
             DSceneManager.Instance.LoadStoreAppearance(action);
         }
+        else
+        {
+            action();
+        }
     }
     private void GoToShop()
     {
@@ -143,6 +147,10 @@ public class GotoManager : Singleton<GotoManager>
         if (DSceneManager.Instance.CurrentScene != DSceneManager.SceneType.SOCIAL)
         {            
             DSceneManager.Instance.LoadSocial(action);
+        }
+        else
+        {
+            action();
         }
 
     }
@@ -168,6 +176,10 @@ public class GotoManager : Singleton<GotoManager>
         {
             DSceneManager.Instance.LoadSocial(action);
         }
+        else
+        {
+            action();
+        }
     }
     private void GoToProfile()
     {
@@ -184,6 +196,10 @@ public class GotoManager : Singleton<GotoManager>
         {
             DSceneManager.Instance.LoadSocial(action);
         }
+        else
+        {
+            action();
+        }
     }
     private void GoToFriednShop()
     {
@@ -196,6 +212,10 @@ public class GotoManager : Singleton<GotoManager>
         if (DSceneManager.Instance.CurrentScene != DSceneManager.SceneType.SOCIAL)
         {
             DSceneManager.Instance.LoadSocial(action);
+        }
+        else
+        {
+            action();
         }
     }
 
