@@ -453,11 +453,15 @@ public class CameraDrag : MonoBehaviour
         storeCamera.Render();
 
         //激活这个rt, 并从中中读取像素。
+        RenderTexture previousActive = RenderTexture.active;
         RenderTexture.active = rt;
         Rect readRect = new Rect(0, 0, Screen.width, Screen.height);
         Texture2D screenShot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
         screenShot.ReadPixels(readRect, 0, 0);
         screenShot.Apply();
+        storeCamera.targetTexture = null;
+        RenderTexture.active = previousActive;
+        Destroy(rt);
 
         GameObject panel=UIManager.Instance.ShowPanel("SharePanel", false, false);
         panel.GetComponent<SharePanel>().Init(screenShot, 0);
