@@ -313,6 +313,10 @@ public class ShelfCollision : MonoBehaviour
         float unit_width = ConfigManager.GetData("store_unit_width").AsFloat;
         
         int index = -1;
+        foreach (GameObject g in path_list)
+        {
+            g.SetActive(false);
+        }
         foreach (ClipperLib.PolyNode node in solution.Childs)
         {
             index = CreatePath(node, index + 1);
