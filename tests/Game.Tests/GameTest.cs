@@ -28,6 +28,14 @@ public abstract class GameTest : EngineTest
             "LogoScript.ClickRegisterGuset", "OpeningMovieScript.SkipOp", "wait 2");
     }
 
+    /// <summary>Moves the server's clock on to a Wednesday noon of the game's clock (UTC+8), so that a pause of an hour
+    /// or a day stays clear of the day's and the war week's turn (05:00, Monday).</summary>
+    protected void AtMidWeek()
+    {
+        var now = Server.Now;
+        Server.ClockOffset += now.Date.AddDays(((int)System.DayOfWeek.Wednesday - (int)now.DayOfWeek + 7) % 7 + 7).AddHours(4) - now;
+    }
+
     /// <summary>The start run again (same server); a new device also forgets the saved account.</summary>
     protected void Restart(bool newDevice = false)
     {

@@ -7,7 +7,7 @@ using Xunit;
 // The server's draw is pinned to one lattice by leaving only its rate in the server's table.
 public class RouletteTests : GameTest
 {
-    public RouletteTests() { EnterStoreAsGuest(); }
+    public RouletteTests() { AtMidWeek(); EnterStoreAsGuest(); }
 
     GameServer.Player Me { get { return Server.Players.Single(); } }
 

@@ -217,6 +217,7 @@ public class ShopTests : GameTest
     [Fact]
     public void GiftsThatLeaveTheBoxAreTakenAtOnceOrAllTogetherUnlessTheBagIsFull()
     {
+        AtMidWeek();
         EnterStoreAsGuest();
         lock (Server.SyncRoot)
         {

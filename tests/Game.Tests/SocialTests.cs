@@ -213,6 +213,7 @@ public class SocialTests : GameTest
     [Fact]
     public void AGiftSentRaisesTheSocialLevelAndTheGiftsLeftOutlastARestart()
     {
+        AtMidWeek();
         var b = NewPlayer();
         EnterStreet(me => { me.Gifts = JArray.Parse("[{type:101101,num:5,price:[990001,50],sent:false}]"); me.SocialExp = 65; me.SendUpdate = Server.Now.AddDays(-3); });
         Run("SocialScript.SetStreetType FATE");

@@ -146,6 +146,7 @@ public class WarTests : GameTest
     [Fact]
     public void WarRankShowsTheSectionListAndPaysTheSettledDailyReward()
     {
+        AtMidWeek();
         Enter(0);
         Attack("WarResultPanel.ResultConfirm", "GetItemScript.ClickConfirm", "PunishmentPanel.Leave");
         lock (Server.SyncRoot) Me.RevenueLevel = 5;
