@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The bag and the settings panels (issue 19).
+// The bag and the settings panels.
 public class BagSettingTests : GameTest
 {
     GameServer.Player Me { get { return Server.Players.Single(); } }

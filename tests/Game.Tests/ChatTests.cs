@@ -49,7 +49,7 @@ static class PopUp
     }
 }
 
-// Chat (issue 11): the other players talk through their own sessions; what reaches the guest comes with its
+// Chat: the other players talk through their own sessions; what reaches the guest comes with its
 // next answer or MessageManager's receive every 5 s ("wait 6").
 public class ChatTests : GameTest
 {

@@ -10,7 +10,7 @@ using Xunit;
 using S = DSceneManager.SceneType;
 using static GotoTypeInfo;
 
-// Issue 13: the shortcuts (GotoManager, the go-to popup), the tutorial and daily cells, StateManager,
+// The shortcuts (GotoManager, the go-to popup), the tutorial and daily cells, StateManager,
 // the older store scripts and the requests no job sends yet.
 public class RestTests
 {

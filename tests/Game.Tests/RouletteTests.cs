@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The lucky roulette (issue 20): the Roulette scene reached from the main UI, its spin and the little games it opens.
+// The lucky roulette: the Roulette scene reached from the main UI, its spin and the little games it opens.
 // The server's draw is pinned to one lattice by leaving only its rate in the server's table.
 public class RouletteTests : GameTest
 {

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Shop, order goods, slot, mail and gifts, announcements, profile and sharing (issue 9).
+// Shop, order goods, slot, mail and gifts, announcements, profile and sharing.
 public class ShopTests : GameTest
 {
     GameServer.Player Me { get { return Server.FindPlayer(UserManager.Instance.playerId); } }

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The social street (issue 10): the guest is raised to the street's level on the server; other players
+// The social street: the guest is raised to the street's level on the server; other players
 // are registered on the server as another client would, and act through their own session.
 public class SocialTests : GameTest
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// The soy-sauce packs panel and the daily fortune panel (issue 19).
+// The soy-sauce packs panel and the daily fortune panel.
 public class SoySauceFortuneTests : GameTest
 {
     GameServer.Player Me { get { return Server.Players.Single(); } }

@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// War (issue 12): the guest's login draws its war among the players already there; the server's dice are fixed
+// War: the guest's login draws its war among the players already there; the server's dice are fixed
 // (0 wins, 0.99 loses). The war panel has no opener in the game's code, so UIManager.ShowPanel opens it.
 public class WarTests : GameTest
 {
