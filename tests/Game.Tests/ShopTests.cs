@@ -56,6 +56,12 @@ public class ShopTests : GameTest
         Assert.Matches(@"refreshTimeText: 03:59:\d\d", shop);
         Assert.Contains("\nrefreshTimesText: 0/3", shop);
         Assert.Matches(@"pieceShopRefreshTimeText: 05:59:\d\d", shop);
+        var shopManager = Find<ShopManager>();
+        string timeLeft = shopManager.refreshTimeText.text;
+        shopManager.gameObject.SetActive(false);
+        shopManager.gameObject.SetActive(true);   // the refresh timers run again
+        Run("wait 2");
+        Assert.NotEqual(timeLeft, shopManager.refreshTimeText.text);
 
         var market = Me.Market;
         Assert.Contains("refreshTimesText: 1/3", Run("pause 21600", "DSceneManager.LoadShop", "show ShopManager"));

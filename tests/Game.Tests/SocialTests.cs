@@ -240,6 +240,12 @@ public class SocialTests : GameTest
         string gift = Run("tap SendGiftItem(Clone)", "show SocialGiftPanel");
         Assert.Contains("TimesText: 3 gifts left", gift);
         Assert.Equal(b.Id, SocialManager.Instance.GetFriend(b.Id).playerId);
+
+        var giftPanel = Find<SocialGiftPanel>();
+        Run("SocialGiftPanel.Refresh", "UIManager.ReturnPanel", "tap SendGiftItem(Clone)");   // shown again after a free refresh: its countdown runs on
+        string countdown = giftPanel.countdownText.text;
+        Run("wait 2");
+        Assert.NotEqual(countdown, giftPanel.countdownText.text);
     }
 
     [Fact]

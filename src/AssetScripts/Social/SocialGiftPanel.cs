@@ -58,7 +58,7 @@ public class SocialGiftPanel : MonoBehaviour
     int selectMaxNum;
     int selectCost;
     
-    void Start()
+    void OnEnable()
     {
         StartCoroutine(UpdateRefreshTime());
     }

@@ -154,8 +154,6 @@ public class ShopManager : MonoBehaviour
         SetPiece();
         SetGiftPack();
         SetBuySoySauce();
-        StartCoroutine(UpdateRefreshTime(ShopType.MARKET));
-        StartCoroutine(UpdateRefreshTime(ShopType.PIECE));
         gachaSilverTicketsValueText.ValueChange(UserManager.Instance.GetOwnQuantity(617104));
         pieceCoinValueText.ValueChange(UserManager.Instance.PlayerBasicData.piece_coin);
         gachaTicketsValueText.ValueChange(UserManager.Instance.GetOwnQuantity(617101));
@@ -170,6 +168,8 @@ public class ShopManager : MonoBehaviour
         updateGiftPackEvent += SetGiftPack;
         updateBuySoySauceEvent += SetBuySoySauce;
         updateShopResourceEvent += UpdateShopResource;
+        StartCoroutine(UpdateRefreshTime(ShopType.MARKET));
+        StartCoroutine(UpdateRefreshTime(ShopType.PIECE));
     }
     void OnDisable()
     {
