@@ -249,6 +249,13 @@ public class AppearanceTests : GameTest
         Assert.Equal(new[] { 850001, 852001, 852001, 853001, 853001, 856002 }, Me.OwnAppearance.Values.OrderBy(i => i));
         Run("AppearanceGachaResult.ConfirmAction", "AppearanceGachaPanel.ShowContent");
         Assert.Equal(new[] { "0/1 left", "0/2 left", "0/2 left" }, Find<AppearanceGachaContentPanel>().appearanceContent.GetComponentsInChildren<Text>().Select(t => t.text).OrderBy(t => t));
+
+        bool done = false;   // a decoration with an item after it: the item's box follows, then the caller's action
+        InfoManager.Instance.GetInfo = GameData.GetInfo.GetAppearance(852001, 1);
+        InfoManager.Instance.GetInfo = GameData.GetInfo.GetItem(617110, 1);
+        UIManager.Instance.ShowGetItem(false, () => done = true);
+        Run("AppearanceGachaResult.ConfirmAction", "GetItemScript.ClickConfirm");
+        Assert.True(done);
     }
 
     [Fact]

@@ -656,7 +656,15 @@ public class UIManager : MonoBehaviour
                 myList.AddRange(otherAppearance);
                 GameObject gachaPanel = Instantiate(AssetManager.Instance.GetPrefab("AppearanceGachaResultPanel", string.Empty), TopCanvas, false);
                 AppearanceGachaResult script = gachaPanel.GetComponent<AppearanceGachaResult>();
-                script.SetGachaResult(myList);
+                script.SetGachaResult(myList, delegate ()
+                {
+                    if (HasGet())
+                        PushGetItemCommonBox(action);
+                    else if (HasUnlock())
+                        PushUnlockCommonBox(action);
+                    else if (action != null)
+                        action();
+                });
                 break;
             default:
                 break;

@@ -13,6 +13,8 @@ public class AppearanceGachaResult : MonoBehaviour
     public UIAction uiAction;
     public Animator animator;
 
+    private UnityAction confirmAction;
+
     private void Awake()
     {
         this.uiAction.SetAction(delegate
@@ -21,8 +23,9 @@ public class AppearanceGachaResult : MonoBehaviour
         }, null);
     }
 
-    public void SetGachaResult(List<GameData.GetInfo> result)
+    public void SetGachaResult(List<GameData.GetInfo> result, UnityAction action = null)
     {
+        confirmAction = action;
         title.text = LanguageManager.GetText("result");
         confirm.text = LanguageManager.GetText("popupui_buttoninfo_yes");
 
@@ -85,5 +88,7 @@ public class AppearanceGachaResult : MonoBehaviour
     public void ConfirmAction()
     {
         Destroy(this.gameObject);
+        if (confirmAction != null)
+            confirmAction();
     }
 }
