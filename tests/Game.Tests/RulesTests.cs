@@ -81,12 +81,14 @@ public class RulesTests : GameTest
         EnterStoreAsGuest();
         var answer = SimpleJSON.JSON.Parse("{\"tags\":[" +
             "{\"tag\":1010,\"body\":{\"player\":{\"_id\":\"" + UserManager.Instance.playerId + "\",\"coin\":4321,\"revenue_level\":2}}}," +
-            "{\"tag\":1200,\"body\":{\"worker\":{\"worker_capacity\":20,\"own_worker\":{\"200104\":{\"worker_level\":3,\"worker_exp\":0,\"promotion\":0,\"gain_date\":\"2026-12-10T00:00:00.000Z\",\"drama\":{}}}}}}]}");
+            "{\"tag\":1200,\"body\":{\"worker\":{\"worker_capacity\":20,\"own_worker\":{\"200104\":{\"worker_level\":3,\"worker_exp\":0,\"promotion\":0,\"gain_date\":\"2026-12-10T00:00:00.000Z\",\"drama\":{}}}}}}," +
+            "{\"tag\":1026,\"body\":{\"all\":{\"soysauceDouble\":{},\"fbShopBuyDate\":\"2026-12-10T00:00:00.000Z\"}}}]}");   // no giftBox
         new GameResponseParser().Parse(answer);
         Assert.Equal(4321, UserManager.Instance.PlayerBasicData.coin);
         Assert.Equal(2, UserManager.Instance.PlayerBasicData.revenue_level);
         var worker = Assert.Single(UserManager.Instance.PlayerWorkerData.ownWorker).Value;
         Assert.Equal(3, worker.worker_level);
+        Assert.Equal(10, UserManager.Instance.PlayerPurchase.FbShopBuyDate.Day);
     }
 
     [Fact]

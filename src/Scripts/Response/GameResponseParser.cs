@@ -1654,7 +1654,7 @@ public class GameResponseParser
                 {
                     keyList.Add(k);
                 }
-                originalData = KeyAnalysis(originalData, keyList, keyList.Count, keyList[0]);
+                originalData = KeyAnalysis(originalData, keyList, keyList.Count, keyList[0]) ?? originalData;
             }
             catch (Exception e)
             {
